@@ -1,0 +1,149 @@
+// The device's input, as the start reads it from standard input, one command a line:
+//   wait S | click NAME | send NAME Method [arg] | drag FROM TO | tap NAME | pause | resume | show [NAME] | quit
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Play
+{
+    public static class Commands
+    {
+        /// <summary>Carries out one command line and returns what it prints.</summary>
+        public static string Execute(string line)
+        {
+            var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#")) return "";
+            try
+            {
+                switch (words[0])
+                {
+                    case "wait": Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture)); return "";
+                    case "click": return Click(Find(words[1]));
+                    case "send": return Send(Find(words[1]), words[2], words.Length > 3 ? string.Join(" ", words.Skip(3)) : null);
+                    case "drag": return Drag(Find(words[1]), Find(words[2]));
+                    case "tap": return Tap(Find(words[1]));
+                    case "pause": Engine.SendApplicationPause(true); return "";
+                    case "resume": Engine.SendApplicationPause(false); return "";
+                    case "show": return Show(words.Length > 1 ? Find(words[1]) : null);
+                    case "quit": Engine.Quit(); return "";
+                    default: return "unknown command: " + words[0] + "\n";
+                }
+            }
+            catch (ObjectNotFound e) { return "no active object " + e.Message + "\n"; }
+            catch (IndexOutOfRangeException) { return "missing argument: " + line + "\n"; }
+            catch (FormatException) { return "not a number: " + line + "\n"; }
+        }
+
+        class ObjectNotFound : Exception { public ObjectNotFound(string name) : base(name) { } }
+
+        /// <summary>The active object of that name (or path), in the order of the scene.</summary>
+        public static GameObject Find(string name) =>
+            GameObject.Find(name) ?? Engine.Objects.Where(g => g.transform.parent == null).SelectMany(Tree).FirstOrDefault(g => g.name == name)
+            ?? throw new ObjectNotFound(name);
+
+        static IEnumerable<GameObject> Tree(GameObject g) =>
+            g.activeInHierarchy ? new[] { g }.Concat(g.transform.Cast<Transform>().SelectMany(t => Tree(t.gameObject))) : Enumerable.Empty<GameObject>();
+
+        static string Click(GameObject go)
+        {
+            var button = go.GetComponent<Button>();
+            if (button == null) return go.name + " has no button\n";
+            if (!button.interactable) return go.name + " is not interactable\n";
+            button.onClick.Invoke();
+            return "";
+        }
+
+        /// <summary>Calls the public method on the object's components, as a scene's button that names the method would.</summary>
+        static string Send(GameObject go, string method, string arg)
+        {
+            int calls = 0;
+            foreach (var c in go.GetComponents<MonoBehaviour>())
+            {
+                var m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                    .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == (arg == null ? 0 : 1));
+                if (m == null) continue;
+                var args = arg == null ? new object[0] : new[] { Convert(arg, m.GetParameters()[0].ParameterType) };
+                try { m.Invoke(c, args); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+                calls++;
+            }
+            return calls == 0 ? go.name + " has no public method " + method + "\n" : "";
+        }
+
+        static object Convert(string arg, Type type)
+        {
+            if (type == typeof(string)) return arg;
+            if (type.IsEnum) return Enum.Parse(type, arg, true);
+            if (type == typeof(bool)) return bool.Parse(arg);
+            if (type.IsPrimitive || type == typeof(decimal)) return System.Convert.ChangeType(double.Parse(arg, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
+            var go = Find(arg);
+            return type == typeof(GameObject) ? go : (object)go.GetComponent(type);
+        }
+
+        static string Drag(GameObject from, GameObject to)
+        {
+            var data = new PointerEventData(null) { position = new Vector2(0, 0), pressPosition = new Vector2(0, 0) };
+            Deliver<IPointerDownHandler>(from, h => h.OnPointerDown(data));
+            Deliver<IBeginDragHandler>(from, h => h.OnBeginDrag(data));
+            Engine.Step();
+            Deliver<IDragHandler>(from, h => h.OnDrag(data));
+            Engine.Step();
+            Deliver<IDropHandler>(to, h => h.OnDrop(data));
+            Deliver<IEndDragHandler>(from, h => h.OnEndDrag(data));
+            Deliver<IPointerUpHandler>(from, h => h.OnPointerUp(data));
+            return "";
+        }
+
+        static string Tap(GameObject go)
+        {
+            var data = new PointerEventData(null);
+            Deliver<IPointerDownHandler>(go, h => h.OnPointerDown(data));
+            foreach (var mb in go.GetComponents<MonoBehaviour>()) Engine.SendMessage(mb, "OnMouseDown");
+            Deliver<IPointerUpHandler>(go, h => h.OnPointerUp(data));
+            Deliver<IPointerClickHandler>(go, h => h.OnPointerClick(data));
+            foreach (var mb in go.GetComponents<MonoBehaviour>()) Engine.SendMessage(mb, "OnMouseUpAsButton");
+            return "";
+        }
+
+        /// <summary>Sends the event to the first object, from this one up through its parents, that handles it.</summary>
+        static void Deliver<T>(GameObject go, Action<T> send)
+        {
+            for (var t = go.transform; t != null; t = t.parent)
+            {
+                var handlers = t.gameObject.GetComponents<T>();
+                if (handlers.Length == 0) continue;
+                foreach (var h in handlers) send(h);
+                return;
+            }
+        }
+
+        /// <summary>The active objects (under NAME, or the whole scene) with the text of each text element: the screen's replacement.</summary>
+        static string Show(GameObject root)
+        {
+            var sb = new StringBuilder();
+            var roots = root != null ? new[] { root } : Engine.Objects.Where(g => g.transform.parent == null && g.activeInHierarchy).ToArray();
+            sb.Append("== scene ").Append(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name).Append(" ==\n");
+            foreach (var r in roots) Show(r, 0, sb);
+            return sb.ToString();
+        }
+
+        static void Show(GameObject go, int depth, StringBuilder sb)
+        {
+            if (!go.activeInHierarchy) return;
+            sb.Append(' ', depth * 2).Append(go.name);
+            foreach (var text in go.GetComponents<TMP_Text>()) if (text.enabled) sb.Append(" \"").Append(text.text).Append('"');
+            foreach (var image in go.GetComponents<RawImage>()) if (image.texture != null) sb.Append(" [image ").Append(image.texture.name).Append(']');
+            foreach (var image in go.GetComponents<Image>()) if (image.sprite != null && !string.IsNullOrEmpty(image.sprite.name)) sb.Append(" [image ").Append(image.sprite.name).Append(']');
+            foreach (var button in go.GetComponents<Button>()) sb.Append(button.interactable ? " [button]" : " [button, not interactable]");
+            sb.Append('\n');
+            foreach (Transform child in go.transform) Show(child.gameObject, depth + 1, sb);
+        }
+    }
+}
