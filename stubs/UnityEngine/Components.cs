@@ -24,7 +24,7 @@ namespace UnityEngine
     {
         AnimationClip _clip;
         Dictionary<string, AnimationState> _states;
-        Animation _statesOwner;
+        int _statesOwnerId;
         string _current;
         bool _playing;
         float _startTime, _length;
@@ -35,7 +35,7 @@ namespace UnityEngine
         {
             get
             {
-                if (!ReferenceEquals(_statesOwner, this)) { _states = new Dictionary<string, AnimationState>(); _statesOwner = this; }
+                if (_statesOwnerId != GetInstanceID()) { _states = new Dictionary<string, AnimationState>(); _statesOwnerId = GetInstanceID(); }
                 if (!_states.TryGetValue(name, out var state)) _states[name] = state = new AnimationState { name = name };
                 return state;
             }
@@ -60,7 +60,7 @@ namespace UnityEngine
 
         public void Rewind()
         {
-            if (_states != null && ReferenceEquals(_statesOwner, this)) foreach (var s in _states.Values) s.normalizedTime = 0f;
+            if (_states != null && _statesOwnerId == GetInstanceID()) foreach (var s in _states.Values) s.normalizedTime = 0f;
             if (_playing) _startTime = Time.time;
         }
 

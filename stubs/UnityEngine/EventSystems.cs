@@ -49,21 +49,21 @@ namespace UnityEngine.EventSystems
         }
 
         List<Entry> _triggers;
-        EventTrigger _triggersOwner;
+        int _triggersOwnerId;
 
         // A clone made by Instantiate gets its own list: the entries' kinds without the listeners added in code.
         public List<Entry> triggers
         {
             get
             {
-                if (!ReferenceEquals(_triggersOwner, this))
+                if (_triggersOwnerId != GetInstanceID())
                 {
                     _triggers = (_triggers ?? new List<Entry>()).Select(e => new Entry { eventID = e.eventID }).ToList();
-                    _triggersOwner = this;
+                    _triggersOwnerId = GetInstanceID();
                 }
                 return _triggers;
             }
-            set { _triggers = value; _triggersOwner = this; }
+            set { _triggers = value; _triggersOwnerId = GetInstanceID(); }
         }
 
         void Execute(EventTriggerType id, BaseEventData eventData)

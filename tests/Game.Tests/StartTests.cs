@@ -19,5 +19,18 @@ namespace Game.Tests
             Engine.Run(0.2f);
             Assert.Equal("Main", ActiveScene);
         }
+
+        [Fact]
+        public void StartingTheGame_InRussian_ShowsTheRussianSplash()
+        {
+            string lang = Environment.GetEnvironmentVariable("LANG");
+            Environment.SetEnvironmentVariable("LANG", "ru_RU.UTF-8");
+            try
+            {
+                Start();
+                Assert.Contains("[image SplashScreen_Image_RU]", Run("show"));
+            }
+            finally { Environment.SetEnvironmentVariable("LANG", lang); }
+        }
     }
 }
