@@ -139,7 +139,7 @@ public class GameBoard : MonoBehaviour
 
         ControllerLevel._OnNewMonsterLevelHigh += ShowUnlockedMonsterScreen;
 
-        ZeptoAnalyticsGlobals.OnBeginGameplay();
+        MelsaliaAnalyticsGlobals.OnBeginGameplay();
     }
 
     void Update()
@@ -157,7 +157,7 @@ public class GameBoard : MonoBehaviour
         if (_instance == this)
         {
             _instance = null;
-            ZeptoAnalyticsGlobals.OnEndGameplay();
+            MelsaliaAnalyticsGlobals.OnEndGameplay();
         }
     }
 

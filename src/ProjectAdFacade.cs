@@ -421,7 +421,7 @@ public class ProjectAdFacade : MonoBehaviour, InitialisationProxy.ITarget
 	{
 		Debug.Log("[ProjectAdFacade] SetAdPermission: " + hasPermission);
 		AdFacade._pHasPersonalizedAdConsent = hasPermission;
-		ZeptoAnalyticsGlobals.OnUserChoseDataUsage(hasPermission);
+		MelsaliaAnalyticsGlobals.OnUserChoseDataUsage(hasPermission);
 	}
 	#endregion
 	#region Init

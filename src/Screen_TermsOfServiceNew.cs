@@ -412,7 +412,7 @@ public class Screen_TermsOfServiceNew : ScreenBaseProject
 
         AnalyticsManager.OnAgeGateChosen((ProjectAdFacade._pIsPlayerAdultAge) ? _selectedAge : -1);
 
-        ZeptoAnalyticsGlobals.OnUserAgeSet((ProjectAdFacade._pIsPlayerAdultAge) ? _selectedAge : -1);
+        MelsaliaAnalyticsGlobals.OnUserAgeSet((ProjectAdFacade._pIsPlayerAdultAge) ? _selectedAge : -1);
 
         SoundFacade._pInstance?.PlayOneShotSFX("GuiSelect");
 
