@@ -93,7 +93,16 @@ namespace UnityEngine
         public float GetLayerWeight(int layerIndex) => _layerWeights.TryGetValue(layerIndex, out var v) ? v : (layerIndex == 0 ? 1f : 0f);
     }
 
-    public class AudioSource : Behaviour { }
+    // Remembers what was asked of it (no sound is played): the clip's name, loop, volume, and whether Play was called since the last Stop.
+    public class AudioSource : Behaviour
+    {
+        public string clipName { get; set; }
+        public bool loop { get; set; }
+        public float volume { get; set; } = 1f;
+        public bool isPlaying { get; private set; }
+        public void Play() => isPlaying = true;
+        public void Stop() => isPlaying = false;
+    }
 
     public enum ParticleSystemSimulationSpace { Local, World, Custom }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }

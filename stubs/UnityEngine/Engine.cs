@@ -84,9 +84,10 @@ namespace UnityEngine
             QuitRequested = true;
         }
 
-        /// <summary>A fresh engine: no objects, no scene, time at zero, prefs read again from this save folder.</summary>
+        /// <summary>A fresh engine: every object destroyed (OnDestroy sent), no scene, time at zero, prefs read again from this save folder.</summary>
         public static void Reset(string persistentDataPath)
         {
+            foreach (var root in SceneObjects().Where(g => g.transform._parent == null).ToList()) DestroyNow(root);
             _objects.Clear(); _coroutines.Clear(); _invokes.Clear(); _destroyQueue.Clear(); _sceneBuilders.Clear();
             _loadingComponents = null; _pendingScene = null; _inFrame = false; QuitRequested = false; ExceptionCount = 0;
             Time.Reset();
