@@ -131,6 +131,8 @@ namespace Play
             var roots = root != null ? new[] { root } : Engine.Objects.Where(g => g.transform.parent == null && g.activeInHierarchy).ToArray();
             sb.Append("== scene ").Append(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name).Append(" ==\n");
             foreach (var r in roots) Show(r, 0, sb);
+            if (root == null && MirevexDebugMenuManager._pRootMenus.Count > 0)
+                sb.Append("debug menus: ").Append(string.Join(", ", MirevexDebugMenuManager._pRootMenus.Select(m => m._pName + " (" + m._pButtons.Count + " buttons)"))).Append('\n');
             return sb.ToString();
         }
 

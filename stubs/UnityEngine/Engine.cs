@@ -59,11 +59,20 @@ namespace UnityEngine
             LoadPendingScene();
         }
 
+        /// <summary>Whether Run keeps pace with the wall clock, as a device does (the game also reads the clock).</summary>
+        public static bool RealTime { get; set; } = true;
+
         /// <summary>Runs frames for that many seconds of game time, or until the game quits.</summary>
         public static void Run(float seconds)
         {
             int frames = Mathf.RoundToInt(seconds / FrameTime);
-            for (int i = 0; i < frames && !QuitRequested; i++) Step();
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; i < frames && !QuitRequested; i++)
+            {
+                Step();
+                var ahead = TimeSpan.FromSeconds((i + 1) * FrameTime) - clock.Elapsed;
+                if (RealTime && ahead > TimeSpan.Zero) System.Threading.Thread.Sleep(ahead);
+            }
         }
 
         /// <summary>The phone sending the app to the back (true) or bringing it to the front (false).</summary>
@@ -89,7 +98,7 @@ namespace UnityEngine
         {
             foreach (var root in SceneObjects().Where(g => g.transform._parent == null).ToList()) DestroyNow(root);
             _objects.Clear(); _coroutines.Clear(); _invokes.Clear(); _destroyQueue.Clear(); _sceneBuilders.Clear();
-            _loadingComponents = null; _pendingScene = null; _inFrame = false; QuitRequested = false; ExceptionCount = 0;
+            _loadingComponents = null; _pendingScene = null; _inFrame = false; QuitRequested = false; ExceptionCount = 0; RealTime = true;
             Time.Reset();
             SceneManagement.SceneManager.ResetEvents();
             Application.persistentDataPath = persistentDataPath;
