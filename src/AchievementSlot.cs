@@ -124,7 +124,7 @@ public class AchievementSlot : MonoBehaviour
 				{
 					Vector2 pos = RectTransformUtility.WorldToScreenPoint(ScreenAchievements._pInstance._pUiCamera, 
 					                                                      _rewardImage.transform.position);
-					ScreenInRoom._pInstance.CreateUIReward(pos, _claimType);
+					ScreenInRoom._pInstance.CreateUIReward(pos, _claimType, ScreenInRoom.eUIRewardMovement.STRAIGHT);
 				}
 				// Coins always fly 10 icons whatever the amount. Gems fly one icon per gem, so 5
 				// gems give 5 icons about 0.07 s apart.

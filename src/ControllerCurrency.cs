@@ -329,9 +329,9 @@ public class ControllerCurrency : MonoBehaviour, InitialisationProxy.ITarget
 
 		// track total hard gain
 		ProjectAnalyticsGlobals.IncrementTrackedParam(eProjectParamsTracked.HARD_CURRENCY_GAINED_TOTAL, (int)gemsToAdd);
-		// Paid and free gains go into separate counters. GemsRemove later reads the _CURRENT_ ones
+		// Paid and free gains go into separate totals. GemsRemove later reads the _CURRENT_ ones
 		// back to split each spend.
-		ProjectAnalyticsGlobals.IncrementTrackedParam( boughtHard ? eProjectParamsTracked.HARD_CURRENCY_PURCHASED_CURRENT : eProjectParamsTracked.HARD_CURRENCY_FREE_CURRENT, (int)gemsToAdd);
+		ProjectAnalyticsGlobals.IncrementTrackedParam( boughtHard ? eProjectParamsTracked.HARD_CURRENCY_GAINED_BOUGHT_TOTAL : eProjectParamsTracked.HARD_CURRENCY_GAINED_FREE_TOTAL, (int)gemsToAdd);
 		// track current amount
 		ProjectAnalyticsGlobals.IncrementTrackedParam( boughtHard ? eProjectParamsTracked.HARD_CURRENCY_CURRENT_BOUGHT : eProjectParamsTracked.HARD_CURRENCY_CURRENT_FREE, (int)gemsToAdd);
 
@@ -757,8 +757,8 @@ public class ControllerCurrency : MonoBehaviour, InitialisationProxy.ITarget
 
 		// Spells
 		MirevexDebugMenu rootMenuSpells = new MirevexDebugMenu( "SPELLS" );
-		rootMenuSpells.AddButton( new MirevexDebugMenuButton( rootMenuSpells, "COINS", delegate() { ControllerSpells.CastSpell( ControllerSpells.eSpells.DOUBLE_COINS, Vector3.zero ); } ) );
-		rootMenuSpells.AddButton( new MirevexDebugMenuButton( rootMenuSpells, "BEZERKER", delegate() { ControllerSpells.CastSpell( ControllerSpells.eSpells.BEZERKER_MODE, Vector3.zero ); } ) );
+		rootMenuSpells.AddButton( new MirevexDebugMenuButton( rootMenuSpells, "COINS", delegate() { ControllerSpells.CastSpell( ControllerSpells.eSpells.DOUBLE_COINS, new object[] { Vector3.zero } ); } ) );
+		rootMenuSpells.AddButton( new MirevexDebugMenuButton( rootMenuSpells, "BEZERKER", delegate() { ControllerSpells.CastSpell( ControllerSpells.eSpells.BEZERKER_MODE, new object[] { Vector3.zero } ); } ) );
 		MirevexDebugMenuManager.RegisterRootDebugMenu( rootMenuSpells );
 
 		// Nommies

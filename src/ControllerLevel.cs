@@ -360,7 +360,7 @@ public class ControllerLevel : MonoBehaviour
                 return false;
             if (MergeManager._pInstance == null)
                 return false;
-            int price = MergeManager._pInstance.GetPurchaseCost(level);
+            double price = MergeManager._pInstance.GetPurchaseCost(level);
             // The player must be able to afford the regular price for the offer to show.
             if (ControllerCurrency._pCoins < price)
             {

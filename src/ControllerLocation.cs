@@ -22,6 +22,11 @@ public class ControllerLocation : MonoBehaviour {
 		NURSERY,
 		INTRO_VIDEO,
 		NUM_LOCATIONS,
+		// Other names callers use for the merge game's room (the swamp of the shop steps, the player's home): aliases,
+		// not locations of their own.
+		IN_ROOM = MERGE_GAME,
+		SWAMP = MERGE_GAME,
+		HOME = MERGE_GAME,
 	};
 
 	/// <summary>

@@ -300,7 +300,7 @@ public class ControllerSpells : MonoBehaviour
             {
                 if (Screen_PremiumShop._OnSnapToElementIndex != null)
                 {
-                    Screen_PremiumShop._OnSnapToElementIndex((int)Screen_PremiumShop.eSectionShown.GEMS);
+                    Screen_PremiumShop._OnSnapToElementIndex(1); // the gem purchases, as SpellSlot snaps to
                 }
 
 

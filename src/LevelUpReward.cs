@@ -21,7 +21,7 @@ public class LevelUpReward : MonoBehaviour
     /// </summary>
     public bool Setup ( PlayerLevel.Reward reward )
     {
-    	if(reward._reward == PlayerLevel.RewardType.NONE)
+    	if(reward._reward == PlayerLevel.eReward.NONE)
     	{
     		// don't show this one if there is no reward
     		gameObject.SetActive(false);

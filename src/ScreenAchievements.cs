@@ -534,7 +534,7 @@ public class ScreenAchievements : ScreenBaseProject {
             }
         }
 
-        AnalyticsManager.OnShowLeaderboardScreen(AnalyticsManager.AnalyticsPlacement.leaderboard.ToString(), playerPosition + 1);
+        AnalyticsManager.OnShowLeaderboardScreen("leaderboard", playerPosition + 1);
     }
 
 	//Exit the screen.

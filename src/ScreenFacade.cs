@@ -26,6 +26,9 @@ public class ScreenFacade : MonoBehaviour
 
 	public ScreenBase _pCurrentScreen { get; private set; }
 
+	/// <summary>True once Start has registered the scene's screens (a freshly loaded scene's facade is not yet ready).</summary>
+	public bool _pScreensRegistered { get; private set; }
+
 	/// <summary>True while any popup is open over the current screen.</summary>
 	public bool _pMoreThanOneFlowActive { get { return _popups.Count > 0; } }
 
@@ -63,6 +66,8 @@ public class ScreenFacade : MonoBehaviour
 		{
 			screen.OnNewScreensRegistered();
 		}
+
+		_pScreensRegistered = true;
 	}
 
 	void OnDestroy()
@@ -83,9 +88,15 @@ public class ScreenFacade : MonoBehaviour
 		return _popups.Count > 0 ? _popups[_popups.Count - 1]._screen == screen : _pCurrentScreen == screen;
 	}
 
+	/// <summary>The registered screen of that name, or null.</summary>
+	public ScreenBase GetScreen(string screenName)
+	{
+		return _screens.FirstOrDefault(s => s != null && s.name == screenName);
+	}
+
 	public void ShowScreen(string screenName, bool fadeToBlack = false, bool fromUpdate = false, Action onShown = null)
 	{
-		ScreenBase screen = _screens.FirstOrDefault(s => s != null && s.name == screenName);
+		ScreenBase screen = GetScreen(screenName);
 		if (screen == null)
 		{
 			Debug.LogError(LOG_TAG + "ShowScreen: no screen named " + screenName);

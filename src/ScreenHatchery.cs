@@ -916,7 +916,7 @@ public class ScreenHatchery : ScreenBaseProject
             return;
         }
 
-        AnalyticsManager.OnAdPopupClicked(ANALYTICS_AD_PLACEMENT_HATCH);
+        AnalyticsManager.OnAdPopupClicked(ANALYTICS_AD_PLACEMENT_HATCH, "watch_ad");
 
         if (PrinoLix.Ads.AdFacade._pInstance != null)
         {
@@ -1016,7 +1016,7 @@ public class ScreenHatchery : ScreenBaseProject
 
         if (_createFromAdd && _limitedAdPipsBuyEgg != null)
         {
-            AnalyticsManager.OnAdPopupClicked(ANALYTICS_AD_PLACEMENT_BUY);
+            AnalyticsManager.OnAdPopupClicked(ANALYTICS_AD_PLACEMENT_BUY, "watch_ad");
 
             if (PrinoLix.Ads.AdFacade._pInstance != null)
             {

@@ -826,7 +826,7 @@ public class ScreenInRoom : ScreenBaseProject
             _sendToNomDex = false;
         }
 
-        if(ControllerLocation._pInstance.RequestChangeToLocation(_sendToNomDex ? ControllerLocation.eLocation.NOMBALLS : ControllerLocation.eLocation.HATCHERY))
+        if(ControllerLocation._pInstance.RequestChangeToLocation(_sendToNomDex ? ControllerLocation.eLocation.NURSERY : ControllerLocation.eLocation.HATCHERY))
         {
             SoundFacade._pInstance.PlayOneShotSFX("GuiSelect");
 

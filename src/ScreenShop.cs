@@ -289,7 +289,7 @@ public class ScreenShop : ScreenBaseProject, ScrollingPooledListBase.IOwner
                         _finished = true;
                         ProjectAdFacade._pInstance?.ShowInterstitial(() => {
                             AnalyticsManager.OnInterstitialWatched("shop_exit", ANALYTICS_AD_LOCATION);
-                        });
+                        }, null);
                     }
                 }
             }

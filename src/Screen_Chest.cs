@@ -753,7 +753,7 @@ public class Screen_Chest : ScreenBaseProject
 
                     case GameDefines.eChestRewards.CRATES:
                         maxCoinsToSpawn = _largeReward ? 4 : 1;
-                        uiRewardType    = _largeReward ? ScreenInRoom.eUIRewardType.GIFT_IMPORTANT : ScreenInRoom.eUIRewardType.GIFT_UNIMPORTANT;
+                        uiRewardType    = _largeReward ? ScreenInRoom.eUIRewardType.GOLDGIFT : ScreenInRoom.eUIRewardType.REGULARGIFT;
                         uiMovement      = ScreenInRoom.eUIRewardMovement.GIFT;
                         break;
 

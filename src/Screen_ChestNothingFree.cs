@@ -429,7 +429,7 @@ public class Screen_ChestNothingFree : ScreenBaseProject
 		if( TreasureChestController._activeChest != null )
 		{
 			if( _btnGemsCanvasGroup != null )
-				_btnGemsCanvasGroup.gameObject.SetActive( TreasureChestController._currentReward != eChestRewards.NOTHING );
+				_btnGemsCanvasGroup.gameObject.SetActive( true ); // every eChestRewards value is a reward: there is no NOTHING
 			
 			if( _crateStarObj != null ) _crateStarObj.SetActive( TreasureChestController._currentReward == eChestRewards.CRATES );
 

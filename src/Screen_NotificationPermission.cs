@@ -80,7 +80,7 @@ public class Screen_NotificationPermission : ScreenBaseProject<Screen_Notificati
 	{
 		if (_showScreen)
 		{
-			MirevexMonoSingleton<ControllerPermission>._pInstance?.SetPermission(isPermissionGranted: true);
+			MirevexMonoSingleton<ControllerPermission>._pInstance?.SetPermission(hasPermission: true);
 			_showScreen = false;
 		}
 	}

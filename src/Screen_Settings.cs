@@ -426,7 +426,7 @@ public class Screen_Settings : ScreenBaseProject
 
   public void BtnMoreGames_OnClick()
   {
-    ProjectAdFacade._pInstance.ShowMoreGames();
+    ProjectAdFacade._pInstance.ShowMoreGames(null);
     PlayButtonAnimation(_moreGamesBtnAnim);
 
     if (SoundFacade._pExists)

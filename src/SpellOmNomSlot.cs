@@ -229,27 +229,27 @@ public class SpellOmNomSlot : MonoBehaviour
                 // _spell is set before the cast so the cooldown display follows the spell of the
                 // hat currently worn.
                 _spell = ControllerSpells.GetSpellInstance(ControllerSpells.eSpells.CATS_SPEED);
-                ControllerSpells.CastSpell(ControllerSpells.eSpells.CATS_SPEED, currentPos);
+                ControllerSpells.CastSpell(ControllerSpells.eSpells.CATS_SPEED, new object[] { currentPos });
                 break;
 
             case Hat.eHatType.CROWN:
                 _spell = ControllerSpells.GetSpellInstance(ControllerSpells.eSpells.KINGS_GIFT);
-                ControllerSpells.CastSpell(ControllerSpells.eSpells.KINGS_GIFT, currentPos);
+                ControllerSpells.CastSpell(ControllerSpells.eSpells.KINGS_GIFT, new object[] { currentPos });
                 break;
 
             case Hat.eHatType.FARMER:
                 _spell = ControllerSpells.GetSpellInstance(ControllerSpells.eSpells.HARVEST_TIME);
-                ControllerSpells.CastSpell(ControllerSpells.eSpells.HARVEST_TIME, currentPos);
+                ControllerSpells.CastSpell(ControllerSpells.eSpells.HARVEST_TIME, new object[] { currentPos });
                 break;
 
             case Hat.eHatType.FRUIT:
                 _spell = ControllerSpells.GetSpellInstance(ControllerSpells.eSpells.FRUIT_PARTY);
-                ControllerSpells.CastSpell(ControllerSpells.eSpells.FRUIT_PARTY, currentPos);
+                ControllerSpells.CastSpell(ControllerSpells.eSpells.FRUIT_PARTY, new object[] { currentPos });
                 break;
 
             case Hat.eHatType.MAGICIAN:
                 _spell = ControllerSpells.GetSpellInstance(ControllerSpells.eSpells.MAGICIAN);
-                ControllerSpells.CastSpell(ControllerSpells.eSpells.MAGICIAN, currentPos);
+                ControllerSpells.CastSpell(ControllerSpells.eSpells.MAGICIAN, new object[] { currentPos });
                 break;
         }
     }

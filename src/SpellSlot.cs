@@ -447,7 +447,7 @@ public class SpellSlot : MonoBehaviour
 
 		// The slide-out is scheduled by name, so renaming EndCastImageSlide stops the top image
 		// from sliding back after one second.
-		ControllerSpells.CastSpell( _spellType, position );
+		ControllerSpells.CastSpell( _spellType, new object[] { position } );
 		Invoke( "EndCastImageSlide", 1.0f );
 	}
 

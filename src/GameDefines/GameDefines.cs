@@ -111,14 +111,14 @@ namespace GameDefines
 	/// </summary>
 	public enum eTotemState
 	{
-		EMPTY = 0,
+		RESET = 0,
 		LEVEL_1,
 		LEVEL_2,
 		LEVEL_3,
 		LEVEL_4,
 
 		/// <summary>
-		/// Count of totem states, 5, with EMPTY included.
+		/// Count of totem states, 5, with RESET included.
 		/// </summary>
 		NUM_STATES,
 	}

@@ -1,0 +1,174 @@
+using UnityEngine;
+using TMPro;
+
+/// <summary>
+/// The nursery location's screen: the way back to the forest (the merge game) and to the hatchery, and the
+/// notice shown when a nomball of the nursery grows a level.
+/// </summary>
+public class ScreenNursery : ScreenBaseProject
+{
+	private const string DEBUG_LOG_PREFIX = "[ScreenNursery] ";
+
+	private static ScreenNursery _instance;
+
+	public static ScreenNursery _pInstance
+	{
+		get { return _instance; }
+	}
+
+	[SerializeField]
+	private CanvasGroup _canvasGroup = null;
+	[SerializeField]
+	private GameObject _upgradeNotice = null;
+	[SerializeField]
+	private TextMeshProUGUI _upgradeLevelText = null;
+	[SerializeField]
+	private Animation _upgradeNoticeAnim = null;
+	[SerializeField]
+	private Animation _animBtnForest = null;
+	[SerializeField]
+	private Animation _animBtnHatchery = null;
+
+	/// <summary>Seconds the level-up notice stays up.</summary>
+	[SerializeField]
+	private float _upgradeNoticeTime = 2.0f;
+
+	private float _screenAlpha;
+	private float _upgradeNoticeTimer;
+
+	protected override void Awake()
+	{
+		base.Awake();
+		_instance = this;
+	}
+
+	private void OnDestroy()
+	{
+		if (_instance == this)
+		{
+			_instance = null;
+		}
+	}
+
+	public override void OnNewScreensRegistered()
+	{
+		base.OnNewScreensRegistered();
+
+		AddLayer(ScreenLayerFtue2._pInstance);
+	}
+
+	protected override void OnShowScreen()
+	{
+		base.OnShowScreen();
+
+		_screenAlpha = 0.0f;
+		_upgradeNoticeTimer = 0.0f;
+		if (_canvasGroup != null)
+		{
+			_canvasGroup.alpha = 0.0f;
+		}
+		if (_upgradeNotice != null)
+		{
+			_upgradeNotice.SetActive(false);
+		}
+	}
+
+	protected override void Update()
+	{
+		base.Update();
+
+		_screenAlpha = Mathf.Clamp01(_screenAlpha + Time.deltaTime * 4.0f);
+		if (_canvasGroup != null)
+		{
+			_canvasGroup.alpha = _screenAlpha;
+		}
+
+		if (_upgradeNoticeTimer > 0.0f)
+		{
+			_upgradeNoticeTimer -= Time.deltaTime;
+			if (_upgradeNoticeTimer <= 0.0f && _upgradeNotice != null)
+			{
+				_upgradeNotice.SetActive(false);
+			}
+		}
+	}
+
+	/// <summary>The back button leads to the forest, as the forest button does.</summary>
+	protected override void OnDeviceBackButtonPressed(ref bool isHandled)
+	{
+		if (isHandled)
+		{
+			return;
+		}
+
+		OnBtnForest();
+		isHandled = true;
+	}
+
+	/// <summary>A nomball grew a level: the notice shows its new level.</summary>
+	public void OnNomBallUpgraded(int idActor)
+	{
+		ActorLogicNomball nomball = null;
+		if (!ActorDataNomball.FindActorLogicNomball(idActor, ref nomball) || nomball == null)
+		{
+			Debug.LogWarning(DEBUG_LOG_PREFIX + "OnNomBallUpgraded: no nomball " + idActor);
+			return;
+		}
+
+		Debug.Log(DEBUG_LOG_PREFIX + "Nomball " + idActor + " upgraded to level " + nomball._pLevel);
+
+		if (_upgradeLevelText != null)
+		{
+			_upgradeLevelText.text = nomball._pLevel.ToString();
+		}
+		if (_upgradeNotice != null)
+		{
+			_upgradeNotice.SetActive(true);
+		}
+		if (_upgradeNoticeAnim != null)
+		{
+			_upgradeNoticeAnim.Rewind();
+			_upgradeNoticeAnim.Play();
+		}
+		_upgradeNoticeTimer = _upgradeNoticeTime;
+	}
+
+	/// <summary>Back to the forest; during the nursery tutorial only once it lets the player leave.</summary>
+	public void OnBtnForest()
+	{
+		if (ControllerFtue._pFtueActive)
+		{
+			FtueModNursery mod = ControllerFtue._pInstance._pCurrentMod as FtueModNursery;
+			if (mod == null || !mod._pCanLeaveNursery)
+			{
+				return;
+			}
+		}
+
+		PlayButtonAnimation(_animBtnForest);
+		PlaySelectSound();
+
+		ControllerLocation._pInstance.RequestChangeToLocation(ControllerLocation.eLocation.MERGE_GAME, () => ControllerEarningsPerSecond.OnExitNursery());
+	}
+
+	public void OnBtnHatchery()
+	{
+		if (ControllerFtue._pFtueActive)
+		{
+			return;
+		}
+
+		PlayButtonAnimation(_animBtnHatchery);
+		PlaySelectSound();
+
+		ControllerLocation._pInstance.RequestChangeToLocation(ControllerLocation.eLocation.HATCHERY);
+	}
+
+	private void PlaySelectSound()
+	{
+		if (SoundFacade._pExists)
+		{
+			SoundFacade._pInstance.PlayOneShotSFX("GuiSelect");
+		}
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The fruits (and boss) in play.
+/// </summary>
+public class SquadEnemy : SquadBase<ActorLogicEnemy>
+{
+}

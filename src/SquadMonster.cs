@@ -1,0 +1,6 @@
+/// <summary>
+/// The creatures (and the hero) in play.
+/// </summary>
+public class SquadMonster : SquadBase<ActorLogicMonster>
+{
+}
