@@ -8,11 +8,6 @@ using UnityEngine;
 public class BrainOmNom : BrainBase
 {
 	/// <summary>
-	/// Flat distance from the hero within which a fruit can be eaten.
-	/// </summary>
-	private const float DIST_EAT = 0.5f;
-
-	/// <summary>
 	/// Priority of the player's orders, above the hero's own.
 	/// </summary>
 	private const int PRIORITY_PLAYER_ORDER = 2;
@@ -64,12 +59,12 @@ public class BrainOmNom : BrainBase
 		int moveBehaveId = GetCurrentBehaviourIdFromType(eBType.MOVE);
 		if (moveBehaveId != 0)
 		{
-			// The auto chase keeps after its fruit even once it is eaten; when the hero stands at
-			// its goal with no live fruit left to eat there, the chase is over and the next one
-			// picks a new fruit.
+			// The auto chase keeps after its fruit (its goal is the fruit's position) even once it is
+			// eaten; when the hero stands at the goal and no live fruit is there, the chase is over
+			// and the next one picks a new fruit.
 			if (moveBehaveId == (int)eOmNomBehaviourType.MOVE_AUTO_FRUIT && isEating == false && _pIsAtCurrentDestination)
 			{
-				if (GetLiveFruitWithin(_pOwnerActor._pPosition, DIST_EAT) == null)
+				if (GetLiveFruitWithin(_pDestinationPos, DIST_ARRIVED) == null)
 				{
 					GetCurrentBehaviour(eBType.MOVE).Finish();
 				}

@@ -76,6 +76,7 @@ namespace Game.Tests
         public void Dispose()
         {
             Console.SetError(_stderr);
+            Environment.SetEnvironmentVariable("REMOTE_FILES_SERVER_ROOT", null);
             Engine.Reset(SaveFolder);
             if (Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
         }

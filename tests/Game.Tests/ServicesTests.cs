@@ -28,7 +28,8 @@ namespace Game.Tests
             server.Files["streams.json"] = "{\"Streams\":[{\"StreamID\":\"LIVE\"}]}";
             server.Files["versions.json"] = "{\"Versions\":[{\"VersionID\":0,\"VersionName\":\"Zero\",\"AndroidMinVersion\":0}]}";
             server.Files["segments.json"] = "{\"Segments\":[{\"SegmentID\":\"DEFAULT\",\"Chance\":1}]}";
-            server.Files["balancing.json"] = "{\"APIVersion\":" + apiVersion + ",\"ConfigMajorVersion\":2,\"ConfigMinorVersion\":5}";
+            server.Files["balancing.json"] = "{\"APIVersion\":" + apiVersion + ",\"ConfigMajorVersion\":2,\"ConfigMinorVersion\":5," +
+                "\"Game Params\":[{\"Name of Element\":\"Adds Forced Timer\",\"Current Value\":42}]}";
             server.Files["localisation.txt"] = "{\"EN\":{\"ACHI_CLAIM\":\"Claim it now\"}}";
             return server;
         }
@@ -41,28 +42,78 @@ namespace Game.Tests
             {
                 root = server.Root;
                 System.Environment.SetEnvironmentVariable("REMOTE_FILES_SERVER_ROOT", server.Root);
-                try { StartToMain(); }
-                finally { System.Environment.SetEnvironmentVariable("REMOTE_FILES_SERVER_ROOT", null); }
+                StartToMain();
                 Assert.Equal("2.5", RemoteConfigFacade._pInstance._pConfigVersion);
+                Assert.Equal(42f, GameData._pInstance._pAddsForcedTimer);
                 Assert.Equal("Claim it now", LocalisationFacade.Instance.GetString("ACHI_CLAIM"));
                 Run("quit");
             }
 
             string output = RunProgram("wait 6\nquit\n", root);
             Assert.Contains("_configVersion: 2.5", output);
+            Assert.Contains("Change 'Adds Forced Timer': 180 --> 42", output);
             Assert.Contains("[Initialisation] all targets FINISHED", output);
         }
 
         [Fact]
-        public void Analytics_CustomEventsReachTheLogThroughEverySystem()
+        public void Analytics_SessionAggregatesReachTheLogThroughEverySystemWhenThePhonePauses()
         {
             StartToMain();
 
-            AnalyticsFacade._pInstance.CustomEvent("Test_Event", new Dictionary<string, object> { { "level", 3 } });
+            AnalyticsManager.OnNomMoved(eEventDirectionNomMove.FIELD);
+            Run("pause");
 
-            Assert.Contains("[Amplitude] logEvent Test_Event", Log);
-            Assert.Contains("[AppsFlyer] trackRichEvent Test_Event", Log);
-            Assert.Contains("[Analytics] Test_Event", Log);
+            Assert.Contains("[Amplitude] logEvent GAME_NOMMIE_MOVED", Log);
+            Assert.Contains("[AppsFlyer] trackRichEvent GAME_NOMMIE_MOVED", Log);
+            Assert.Contains("[Analytics] LAUNCH_SESSION_COMPLETED", Log);
+        }
+
+        [Fact]
+        public void Interstitial_IsPacedByItsTimersAndRunsToTheNoAdAnswer()
+        {
+            StartToMain();
+            Engine.RealTime = false;
+            bool continued = false;
+
+            Assert.False(ProjectAdFacade._pInstance.ShowInterstitial(null, () => continued = true));
+            Assert.True(continued);
+            Assert.Contains("Interstitial ads blocked by LOGIC", Log);
+
+            Engine.Run(GameData._pInstance._pAddsStartupForcedDelay + GameData._pInstance._pAddsForcedTimer + 1f);
+            continued = false;
+            Assert.False(ProjectAdFacade._pInstance.ShowInterstitial(null, () => continued = true));
+            Assert.Contains("Ad type 'INTERSTITIAL' is not supported", Log);
+
+            Assert.False(ProjectAdFacade._pInstance.ShowInterstitial(null, () => continued = true));
+            Assert.True(continued);
+        }
+
+        [Fact]
+        public void RewardVideo_WithNoAdIsRefusedAndDoesNotBlockTheNextRequest()
+        {
+            StartToMain();
+
+            ProjectAdFacade._pInstance.ShowRewardVideo(rewarded => Assert.False(rewarded), "test", "test");
+            ProjectAdFacade._pInstance.ShowRewardVideo(rewarded => Assert.False(rewarded), "test", "test");
+            Engine.Run(0.5f);
+
+            Assert.Contains("Ad type 'REWARD_VIDEO' is not supported", Log);
+            Assert.DoesNotContain("still being processed", Log);
+        }
+
+        [Fact]
+        public void ForcedUpdate_WhenTheServedApiVersionIsNewer_HoldsStartUpBehindThePopup()
+        {
+            using var server = ServeRemoteConfig(2);
+            System.Environment.SetEnvironmentVariable("REMOTE_FILES_SERVER_ROOT", server.Root);
+            Start();
+            RunUntil(() => ScreenFacade.Instance != null && ScreenFacade.Instance.IsScreenOnTop(Object.FindObjectOfType<Screen_ForcedUpdate>()), 15f);
+            Engine.Run(1f);
+
+            Assert.False(Object.FindObjectOfType<InitialisationProxy.Initialiser>()._pIsFinished);
+            Object.FindObjectOfType<Screen_ForcedUpdate>().OnUpdateBtnPressed();
+            Engine.Run(1f);
+            Assert.True(Engine.QuitRequested);
         }
 
         [Fact]
