@@ -130,6 +130,13 @@ namespace Play
             var sb = new StringBuilder();
             var roots = root != null ? new[] { root } : Engine.Objects.Where(g => g.transform.parent == null && g.activeInHierarchy).ToArray();
             sb.Append("== scene ").Append(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name).Append(" ==\n");
+            var facade = ScreenFacade.Instance;
+            if (facade != null && root == null)
+            {
+                sb.Append("screen: ").Append(facade._pCurrentScreen != null ? facade._pCurrentScreen.name : "(none)");
+                foreach (var popup in facade._pPopups) sb.Append(" > ").Append(popup.name);
+                sb.Append('\n');
+            }
             foreach (var r in roots) Show(r, 0, sb);
             if (root == null && MirevexDebugMenuManager._pRootMenus.Count > 0)
                 sb.Append("debug menus: ").Append(string.Join(", ", MirevexDebugMenuManager._pRootMenus.Select(m => m._pName + " (" + m._pButtons.Count + " buttons)"))).Append('\n');

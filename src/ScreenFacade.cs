@@ -22,6 +22,10 @@ public class ScreenFacade : MonoBehaviour
 	private readonly Stack<ScreenBase> _history = new Stack<ScreenBase>();
 	private Camera _mainUICamera;
 
+	/// <summary>The screen the scene opens with, if any.</summary>
+	[SerializeField]
+	private ScreenBase _firstScreen = null;
+
 	public static ScreenFacade Instance { get; private set; }
 
 	public ScreenBase _pCurrentScreen { get; private set; }
@@ -68,6 +72,11 @@ public class ScreenFacade : MonoBehaviour
 		}
 
 		_pScreensRegistered = true;
+
+		if (_firstScreen != null)
+		{
+			ShowScreen(_firstScreen);
+		}
 	}
 
 	void OnDestroy()

@@ -94,7 +94,8 @@ namespace UnityEngine
             foreach (var p in doc.RootElement.EnumerateObject())
             {
                 var v = p.Value.EnumerateObject().First();
-                values[p.Name] = v.Name == "int" ? v.Value.GetInt32() : v.Name == "float" ? v.Value.GetSingle() : (object)v.Value.GetString();
+                values[p.Name] = v.Name == "int" ? v.Value.GetInt32()
+                    : v.Name == "float" ? float.Parse(v.Value.GetString(), System.Globalization.CultureInfo.InvariantCulture) : (object)v.Value.GetString();
             }
             return values;
         }
@@ -104,7 +105,9 @@ namespace UnityEngine
         public static void Save()
         {
             Directory.CreateDirectory(Application.persistentDataPath);
-            var data = Values.ToDictionary(p => p.Key, p => new Dictionary<string, object> { { p.Value is int ? "int" : p.Value is float ? "float" : "string", p.Value } });
+            var data = Values.ToDictionary(p => p.Key, p => p.Value is float f
+                ? new Dictionary<string, object> { { "float", f.ToString("R", System.Globalization.CultureInfo.InvariantCulture) } }
+                : new Dictionary<string, object> { { p.Value is int ? "int" : "string", p.Value } });
             File.WriteAllText(FilePath, JsonSerializer.Serialize(data, new JsonSerializerOptions { WriteIndented = true }));
         }
 
