@@ -18,7 +18,8 @@ namespace Play
         /// <summary>Carries out one command line and returns what it prints.</summary>
         public static string Execute(string line)
         {
-            var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var words = System.Text.RegularExpressions.Regex.Matches(line.Trim(), "\"([^\"]*)\"|(\\S+)")
+                .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value).ToArray();
             if (words.Length == 0 || words[0].StartsWith("#")) return "";
             try
             {
