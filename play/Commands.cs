@@ -57,7 +57,8 @@ namespace Play
             var button = go.GetComponent<Button>();
             if (button == null) return go.name + " has no button\n";
             if (!button.interactable) return go.name + " is not interactable\n";
-            button.onClick.Invoke();
+            try { button.onClick.Invoke(); }
+            catch (Exception e) { Debug.LogException(e); }
             return "";
         }
 
@@ -67,10 +68,12 @@ namespace Play
             int calls = 0;
             foreach (var c in go.GetComponents<MonoBehaviour>())
             {
+                int given = arg == null ? 0 : 1;
                 var m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                    .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == (arg == null ? 0 : 1));
+                    .FirstOrDefault(x => x.Name == method && x.GetParameters().Length >= given && x.GetParameters().Skip(given).All(p => p.IsOptional));
                 if (m == null) continue;
-                var args = arg == null ? new object[0] : new[] { Convert(arg, m.GetParameters()[0].ParameterType) };
+                // Optional parameters after the argument take their defaults, as a scene's button calling the method would.
+                var args = m.GetParameters().Select((p, i) => i < given ? Convert(arg, p.ParameterType) : p.DefaultValue).ToArray();
                 try { m.Invoke(c, args); }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
                 calls++;
@@ -96,6 +99,8 @@ namespace Play
             Engine.Step();
             Deliver<IDragHandler>(from, h => h.OnDrag(data));
             Engine.Step();
+            // Released over TO: it hears the pointer-up too (the trash can listens for it), before the drop and the drag's end.
+            if (to != from) Deliver<IPointerUpHandler>(to, h => h.OnPointerUp(data));
             Deliver<IDropHandler>(to, h => h.OnDrop(data));
             Deliver<IEndDragHandler>(from, h => h.OnEndDrag(data));
             Deliver<IPointerUpHandler>(from, h => h.OnPointerUp(data));
@@ -113,14 +118,18 @@ namespace Play
             return "";
         }
 
-        /// <summary>Sends the event to the first object, from this one up through its parents, that handles it.</summary>
+        /// <summary>Sends the event to the first object, from this one up through its parents, that handles it; a handler's exception is logged, as the engine does.</summary>
         static void Deliver<T>(GameObject go, Action<T> send)
         {
             for (var t = go.transform; t != null; t = t.parent)
             {
                 var handlers = t.gameObject.GetComponents<T>();
                 if (handlers.Length == 0) continue;
-                foreach (var h in handlers) send(h);
+                foreach (var h in handlers)
+                {
+                    try { send(h); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
                 return;
             }
         }

@@ -25,7 +25,7 @@ public class ActorDataNomball : ActorDataNommie
 
 
 
-    protected float                             _accel;
+    [SerializeField] protected float            _accel;
 
     private eNomballFlags                       _flagsNomball;
 

@@ -11,9 +11,9 @@ public class ActorDataOmNom : ActorDataMonster
 
     
 
-    private int[] _entertainIds;
+    [SerializeField] private int[] _entertainIds;
 
-    private int[] _miscIds;
+    [SerializeField] private int[] _miscIds;
 
     #endregion
 

@@ -9,8 +9,6 @@ using UnityEngine;
 [RequireComponent(typeof(ActorDataEnemy))]
 public class ActorLogicEnemy : ActorLogicCharacter
 {
-	private const string DEBUG_LOG_PREFIX = "ActorLogicEnemy - ";
-
 	/// <summary>
 	/// Time from death to leaving the field, for the death effects.
 	/// </summary>

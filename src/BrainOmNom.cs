@@ -16,11 +16,6 @@ public class BrainOmNom : BrainBase
 	{
 	}
 
-	private ActorLogicOmNom _pOmNom
-	{
-		get { return _pOwnerActor as ActorLogicOmNom; }
-	}
-
 	private MovementSystemOmNom _pMoveSysOmNom
 	{
 		get { return _pOwnerActor != null ? _pOwnerActor._pMovementSystem as MovementSystemOmNom : null; }

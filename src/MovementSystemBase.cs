@@ -97,11 +97,6 @@ public class MovementSystemBase : MonoBehaviour
 		}
 	}
 
-	protected object[] _pMoveParams
-	{
-		get { return _moveParams; }
-	}
-
 	/// <summary>
 	/// Plays the move, ending any move still playing. While it plays it holds the character's
 	/// movement and/or orientation as asked; the parameters go to the move.
