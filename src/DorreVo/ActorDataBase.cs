@@ -205,6 +205,17 @@ namespace DorreVo
 				}
 			}
 
+			// The hero's idle and entertain animation ids: the moves BehaveInteractOmNom knows (0 to 3).
+			ActorDataOmNom omNom = prefab.GetComponent<ActorDataOmNom>();
+			if (omNom != null)
+			{
+				FieldInfo[] ids = { typeof(ActorDataOmNom).GetField("_entertainIds", BindingFlags.Instance | BindingFlags.NonPublic), typeof(ActorDataOmNom).GetField("_miscIds", BindingFlags.Instance | BindingFlags.NonPublic) };
+				foreach (FieldInfo f in ids)
+				{
+					f.SetValue(omNom, new[] { 0, 1, 2, 3 });
+				}
+			}
+
 			return true;
 		}
 

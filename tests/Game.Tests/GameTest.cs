@@ -41,6 +41,19 @@ namespace Game.Tests
             RunUntil(() => UnityEngine.Object.FindObjectOfType<InitialisationProxy.Initialiser>()?._pIsFinished == true, 20f);
         }
 
+        /// <summary>Starts a player who went through the consent screen before, and runs until the merge game's HUD is on top.</summary>
+        protected void StartToGame()
+        {
+            PlayerPrefs.SetInt("HAADS", 1);
+            PlayerPrefs.SetInt("HFAG", 20);
+            PlayerPrefs.Save();
+            Start();
+            RunUntil(() => ActiveScene == "Game" && ScreenFacade.Instance != null && ScreenFacade.Instance.IsScreenOnTop(ScreenInRoom._pInstance), 20f);
+        }
+
+        /// <summary>The screen on top and the popups over it, as `show` prints them.</summary>
+        protected static string Screens => Run("show").Split('\n')[1];
+
         /// <summary>Runs frames until the condition holds; fails after that many seconds.</summary>
         protected static void RunUntil(Func<bool> condition, float maxSeconds)
         {

@@ -1,0 +1,112 @@
+using PrinoLix.Ads;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class HudTests : GameTest
+    {
+        [Fact]
+        public void Settings_OpensOverTheHudAndClosesBackToIt()
+        {
+            StartToGame();
+
+            Run("send ScreenInRoom OnBtnSettingsPressed");
+            Assert.Equal("screen: ScreenInRoom > Screen_Settings", Screens);
+
+            Run("send Screen_Settings BtnOnClose");
+            Engine.Run(1f);
+            Assert.Equal("screen: ScreenInRoom", Screens);
+        }
+
+        [Fact]
+        public void BackButton_OnTheHudAsksToQuit_NoClosesIt_YesQuits()
+        {
+            StartToGame();
+
+            Run("send UI DeviceBackButton");
+            Assert.Equal("screen: ScreenInRoom > Screen_QuitGame", Screens);
+            Run("send Screen_QuitGame BtnNo");
+            Engine.Run(1f);
+            Assert.Equal("screen: ScreenInRoom", Screens);
+
+            Run("send UI DeviceBackButton");
+            Run("send Screen_QuitGame BtnYes");
+            Assert.True(Engine.QuitRequested);
+        }
+
+        [Fact]
+        public void PersonalisedAds_ConsentChangesFromSettings()
+        {
+            StartToGame();
+            Run("send ScreenInRoom OnBtnSettingsPressed");
+
+            Run("send Screen_Settings BtnPersonalisedAds");
+            Assert.Equal("screen: ScreenInRoom > Screen_Settings > Screen_PersonalisedAds", Screens);
+            Run("send Screen_PersonalisedAds BtnDenyAds");
+            Assert.False(AdFacade._pHasPersonalizedAdConsent);
+            Engine.Run(1f);
+            Assert.Equal("screen: ScreenInRoom > Screen_Settings", Screens);
+
+            Run("send Screen_Settings BtnPersonalisedAds");
+            Run("send Screen_PersonalisedAds BtnAcceptAds");
+            Assert.True(AdFacade._pHasPersonalizedAdConsent);
+        }
+
+        [Fact]
+        public void NotificationPermission_NoShowsTheSecondPageAndContinueCloses()
+        {
+            StartToGame();
+            var prompt = ScreenBaseProject<Screen_NotificationPermission>._pInstance;
+            ScreenFacade.Instance.ShowPopupOverlay(prompt);
+
+            Run("send Screen_NotificationPermission BtnOnNoPressed");
+            Assert.Contains("_buttonContinue", Run("show Screen_NotificationPermission"));
+            Run("send Screen_NotificationPermission BtnOnContinuePressed");
+            Engine.Run(1f);
+            Assert.Equal("screen: ScreenInRoom", Screens);
+        }
+
+        [Fact]
+        public void Settings_SlidersClampTheVolumeAndItIsKeptAfterARestart()
+        {
+            StartToGame();
+            Run("send ScreenInRoom OnBtnSettingsPressed");
+
+            Run("send _musicVolumeSlider set_value 5");
+            Run("send Screen_Settings OnChangeValueMusicSlider");
+            Run("send _sfxVolumeSlider set_value 0.25");
+            Run("send Screen_Settings OnChangeValueSFXSlider");
+            SoundVolumeHandler._pInstance.GetVolumeSliderValues(out float music, out float sfx);
+            Assert.Equal(SoundVolumeHandler._pInstance._pMusicMaxVolume, music);
+            Assert.Equal(0.25f, sfx);
+            Run("quit");
+
+            Engine.Reset(SaveFolder);
+            Play.Scenes.RegisterAll();
+            StartToMain();
+            SoundVolumeHandler._pInstance.GetVolumeSliderValues(out music, out sfx);
+            Assert.Equal(0.25f, sfx);
+        }
+
+        [Fact]
+        public void Settings_VibrateLanguageAboutLinksAndMoreGames()
+        {
+            StartToGame();
+            Run("send ScreenInRoom OnBtnSettingsPressed");
+            bool vibrate = HapticManager.IsActive;
+
+            Run("send Screen_Settings BtnOnVibrate");
+            Assert.NotEqual(vibrate, HapticManager.IsActive);
+            Run("send Screen_Settings BtnLanguage RU");
+            Assert.Equal("RU", LocalisationFacade.Instance.language);
+            Run("send Screen_Settings BtnAbout");
+            Assert.Contains("_panelAbout", Run("show Screen_Settings"));
+            Run("send Screen_Settings BtnAboutClose");
+            Run("send Screen_Settings BtnTermsOfService");
+            Assert.Contains("Application.OpenURL: ", Log);
+            Run("send Screen_Settings BtnMoreGames_OnClick");
+            Assert.Contains("ShowMoreGames: Not ready", Log);
+        }
+    }
+}
