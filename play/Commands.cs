@@ -1,5 +1,5 @@
 // The device's input, as the start reads it from standard input, one command a line:
-//   wait S | click NAME | send NAME Method [arg] | drag FROM TO | tap NAME | pause | resume | show [NAME] | quit
+//   wait S | click NAME | send NAME Method [arg] | drag FROM TO | tap NAME [X Y] | press NAME | release NAME | pause | resume | show [NAME] | quit
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,9 +27,11 @@ namespace Play
                 {
                     case "wait": Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture)); return "";
                     case "click": return Click(Find(words[1]));
-                    case "send": return Send(Find(words[1]), words[2], words.Length > 3 ? string.Join(" ", words.Skip(3)) : null);
+                    case "send": return Send(FindAny(words[1]), words[2], words.Length > 3 ? string.Join(" ", words.Skip(3)) : null);
                     case "drag": return Drag(Find(words[1]), Find(words[2]));
-                    case "tap": return Tap(Find(words[1]));
+                    case "tap": return Tap(Find(words[1]), words.Length > 3 ? new Vector2(float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)) : Vector2.zero);
+                    case "press": Deliver<IPointerDownHandler>(Find(words[1]), h => h.OnPointerDown(new PointerEventData(null))); return "";
+                    case "release": Deliver<IPointerUpHandler>(Find(words[1]), h => h.OnPointerUp(new PointerEventData(null))); return "";
                     case "pause": Engine.SendApplicationPause(true); return "";
                     case "resume": Engine.SendApplicationPause(false); return "";
                     case "show": return Show(words.Length > 1 ? Find(words[1]) : null);
@@ -48,6 +50,13 @@ namespace Play
         public static GameObject Find(string name) =>
             GameObject.Find(name) ?? Engine.Objects.Where(g => g.transform.parent == null).SelectMany(Tree).FirstOrDefault(g => g.name == name)
             ?? throw new ObjectNotFound(name);
+
+        /// <summary>The active object of that name, else an inactive one: a scene's button may name a hidden popup.</summary>
+        static GameObject FindAny(string name)
+        {
+            try { return Find(name); }
+            catch (ObjectNotFound) { return Engine.Objects.FirstOrDefault(g => g && g.name == name) ?? throw new ObjectNotFound(name); }
+        }
 
         static IEnumerable<GameObject> Tree(GameObject g) =>
             g.activeInHierarchy ? new[] { g }.Concat(g.transform.Cast<Transform>().SelectMany(t => Tree(t.gameObject))) : Enumerable.Empty<GameObject>();
@@ -87,7 +96,7 @@ namespace Play
             if (type.IsEnum) return Enum.Parse(type, arg, true);
             if (type == typeof(bool)) return bool.Parse(arg);
             if (type.IsPrimitive || type == typeof(decimal)) return System.Convert.ChangeType(double.Parse(arg, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
-            var go = Find(arg);
+            var go = FindAny(arg);
             return type == typeof(GameObject) ? go : (object)go.GetComponent(type);
         }
 
@@ -107,9 +116,10 @@ namespace Play
             return "";
         }
 
-        static string Tap(GameObject go)
+        /// <summary>A tap on NAME, at that point of the screen (pixels from the bottom left; the corner when not given).</summary>
+        static string Tap(GameObject go, Vector2 point)
         {
-            var data = new PointerEventData(null);
+            var data = new PointerEventData(null) { position = point, pressPosition = point };
             Deliver<IPointerDownHandler>(go, h => h.OnPointerDown(data));
             foreach (var mb in go.GetComponents<MonoBehaviour>()) Engine.SendMessage(mb, "OnMouseDown");
             Deliver<IPointerUpHandler>(go, h => h.OnPointerUp(data));
@@ -143,7 +153,7 @@ namespace Play
             var facade = ScreenFacade.Instance;
             if (facade != null && root == null)
             {
-                sb.Append("screen: ").Append(facade._pCurrentScreen != null ? facade._pCurrentScreen.name : "(none)");
+                sb.Append("screen: ").Append(facade._pBaseScreen != null ? facade._pBaseScreen.name : "(none)");
                 foreach (var popup in facade._pPopups) sb.Append(" > ").Append(popup.name);
                 sb.Append('\n');
             }

@@ -2,6 +2,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Play
@@ -38,7 +39,7 @@ namespace Play
                 Screen<ScreenBaseProject>(ui, ScreenHelper.LOADING_SCREEN_NAME);
                 var hatchery = BuildScreenHatchery(ui);
                 BuildScreenEggMaker(ui);
-                Screen<ScreenLayerFtue2>(ui, "ScreenLayerFtue2");
+                TutorialLayer(ui);
                 BuildPurchasePopups(ui);
                 if (openAtEggMaker) Set(ui.GetComponent<ScreenFacade>(), "_firstScreen", hatchery);
             }
@@ -151,11 +152,28 @@ namespace Play
                 var t = screen.transform;
                 Set(screen, "_canvasGroup", screen.gameObject.AddComponent<CanvasGroup>());
                 Part<TextMeshProUGUI>(screen, "_txtDust", t);
-                foreach (var (ingredient, cost) in new[] { ("Love", "L"), ("Happiness", "H"), ("Silliness", "S") })
+                // Held down, each button adds one ingredient a play of its pulse animation; its trigger tells the screen of the press and the release.
+                var handlers = new (UnityAction<BaseEventData> down, UnityAction<BaseEventData> up)[]
                 {
+                    (screen.onPointerDownLove, screen.onPointerUpLove), (screen.onPointerDownHappiness, screen.onPointerUpHappiness),
+                    (screen.onPointerDownSilliness, screen.onPointerUpSilliness),
+                };
+                var ingredients = new[] { ("Love", "L"), ("Happiness", "H"), ("Silliness", "S") };
+                for (int i = 0; i < ingredients.Length; i++)
+                {
+                    var (ingredient, cost) = ingredients[i];
                     var button = Part<Button>(screen, "_btn" + ingredient, t);
-                    Set(screen, "_animBtn" + ingredient, button.gameObject.AddComponent<Animation>());
+                    var pulse = button.gameObject.AddComponent<Animation>();
+                    pulse.clip = new AnimationClip { name = "EggMakerIngredientPulse", length = 0.15f };
+                    Set(screen, "_animBtn" + ingredient, pulse);
                     Part<TextMeshProUGUI>(screen, "_txtCost" + cost, button.transform);
+                    var trigger = button.gameObject.AddComponent<EventTrigger>();
+                    var down = new EventTrigger.Entry { eventID = EventTriggerType.PointerDown };
+                    down.callback.AddListener(handlers[i].down);
+                    var up = new EventTrigger.Entry { eventID = EventTriggerType.PointerUp };
+                    up.callback.AddListener(handlers[i].up);
+                    trigger.triggers.Add(down);
+                    trigger.triggers.Add(up);
                 }
                 var craft = Btn(screen, "_btnCraft", t, screen.OnBtnCraft, "_animBtnCraft");
                 craft.interactable = false;
@@ -241,7 +259,7 @@ namespace Play
                 Part<TextMeshProUGUI>(screen, "_upgradeLevelText", notice.transform);
                 Btn(screen, "BtnForest", screen.transform, screen.OnBtnForest, "_animBtnForest");
                 Btn(screen, "BtnHatchery", screen.transform, screen.OnBtnHatchery, "_animBtnHatchery");
-                Screen<ScreenLayerFtue2>(ui, "ScreenLayerFtue2");
+                TutorialLayer(ui);
             }
 
             /// <summary>

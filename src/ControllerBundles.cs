@@ -608,8 +608,8 @@ public class ControllerBundles : InitialisationObject
         {
             return ZERO_TIME_STRING;
         }
-        // If the bundle is not queued, index stays 0 and the head bundle's timestamp is used. An
-        // empty queue throws here.
+        // If the bundle is not queued, index stays 0 and the head bundle's timestamp is used. With
+        // an empty queue there is no timestamp, so the timer is empty.
         int index = 0;
         for (int i = 0; i < _pInstance._queuedLevelBundles.Count; i++)
         {
@@ -620,7 +620,7 @@ public class ControllerBundles : InitialisationObject
             }
         }
 
-        if (_pInstance._queuedLevelBundlesTimeStamps[index] == null)
+        if (index >= _pInstance._queuedLevelBundlesTimeStamps.Count || _pInstance._queuedLevelBundlesTimeStamps[index] == null)
         {
             return string.Empty;
         }

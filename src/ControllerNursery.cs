@@ -5,7 +5,8 @@ using UnityEngine;
 /// The nursery scene's controller: puts the player's nomballs (ControllerNomballs) in the scene, walks
 /// the ones not yet seen in along the ArrivalData path, and runs the evolve parade, one nomball at a
 /// time, for every nomball ready to evolve: to the queue spot, to the evolve spot by the dark crystal
-/// (the others gather to witness), the zap that upgrades it, a show-off, and back to wandering.
+/// (the others gather to witness, the camera on its evolve mod), the zap that upgrades it, a show-off,
+/// and back to wandering.
 /// </summary>
 public class ControllerNursery : MonoBehaviour
 {
@@ -539,6 +540,7 @@ public class ControllerNursery : MonoBehaviour
             _evolving._actorNomball._pIsEvolving = true;
             _evolveWalker = PushWalker(_evolving._actorNomball);
             SwitchEvolveState(eEvolveState.TO_QUEUE);
+            ControllerCamera.SwitchToMod(eCameraMods.NURSERY_EVOLVE);
             return;
         }
     }
@@ -609,6 +611,7 @@ public class ControllerNursery : MonoBehaviour
         _evolveWalker = null;
         _evolveState = eEvolveState.NONE;
         _timerSinceLastEvolve = 0f;
+        ControllerCamera.SwitchToMod(eCameraMods.NURSERY_AVERAGE_POS);
     }
 
     #endregion

@@ -12,6 +12,14 @@ public class ControllerPermission : MirevexMonoSingleton<ControllerPermission>
 	private const string SAVE_PREFS_SHOWN_POPUP = "CP_SPSP";
 	private const int NOMMIE_LEVEL_TRIGGER = 10;
 
+	// The rate prompt (every platform): asked once, when the HUD is on top, after the player reaches
+	// NOMMIE_LEVEL_TRIGGER; having fun leads to the rate question, rating opens the store page and the
+	// thanks pay RATE_THANKS_GEMS.
+	private const string SAVE_PREFS_RATE_ASKED = "CP_SPRA";
+	private const string URL_STORE_ANDROID = "https://play.google.com/store/apps/details?id={0}";
+	private const ulong RATE_THANKS_GEMS = 5;
+	private ScreenRateApp.eContent? _rateContentToShow;
+
 
 	public bool _pIsIOS
 	{
@@ -36,6 +44,9 @@ public class ControllerPermission : MirevexMonoSingleton<ControllerPermission>
 	{
 		base.Awake();
 
+		ScreenRateApp._OnHavingFunAnswered += OnRateHavingFunAnswered;
+		ScreenRateApp._OnRateAnswered += OnRateAnswered;
+		ScreenRateApp._OnAcceptedThanks += OnRateAcceptedThanks;
 
 		if (_pIsIOS == false)
 			return;
@@ -50,6 +61,8 @@ public class ControllerPermission : MirevexMonoSingleton<ControllerPermission>
 
 	private void Update()
 	{
+		UpdateRatePrompt();
+
 		if (_pIsIOS == false)
 			return;
 
@@ -85,6 +98,43 @@ public class ControllerPermission : MirevexMonoSingleton<ControllerPermission>
 				}
 			}
 		}
+	}
+
+	private void UpdateRatePrompt()
+	{
+		if (PlayerPrefs.GetInt(SAVE_PREFS_RATE_ASKED, 0) == 0 && ControllerLevel._pInstance != null && (ControllerLevel._pHighestMonsterIndexSeen + 1) >= NOMMIE_LEVEL_TRIGGER)
+		{
+			PlayerPrefs.SetInt(SAVE_PREFS_RATE_ASKED, 1);
+			_rateContentToShow = ScreenRateApp.eContent.HAVING_FUN;
+		}
+
+		// The next question waits until the last one has closed and the HUD is back on top.
+		if (_rateContentToShow != null && ScreenInRoom._pInstance != null && Facades<ScreenFacade>.Instance.IsScreenOnTop(ScreenInRoom._pInstance))
+		{
+			ScreenRateApp.Show(_rateContentToShow.Value);
+			_rateContentToShow = null;
+		}
+	}
+
+	private void OnRateHavingFunAnswered(bool aHavingFun)
+	{
+		if (aHavingFun)
+			_rateContentToShow = ScreenRateApp.eContent.RATE;
+	}
+
+	private void OnRateAnswered(bool aRate)
+	{
+		if (aRate == false)
+			return;
+
+		Application.OpenURL(URL_STORE_ANDROID.Replace("{0}", LocalisationFacade.Instance?.GetString("ANDROID_RATE_APP_BUNDLE_ID")));
+		_rateContentToShow = ScreenRateApp.eContent.THANK;
+	}
+
+	private void OnRateAcceptedThanks()
+	{
+		ControllerCurrency.GemsAdd(RATE_THANKS_GEMS, eEventReasonCurrencyHardGain.REWARD, eEventCurrencyType.FREE);
+		ScreenRateApp._instance?.CreateUIRewards(ScreenInRoom.eUIRewardType.GEMS, (int)RATE_THANKS_GEMS, false);
 	}
 
 	private void OnHavingFunAnswered(bool aHavingFun)
@@ -123,6 +173,9 @@ public class ControllerPermission : MirevexMonoSingleton<ControllerPermission>
 	{
 		base.OnDestroy();
 
+		ScreenRateApp._OnHavingFunAnswered -= OnRateHavingFunAnswered;
+		ScreenRateApp._OnRateAnswered -= OnRateAnswered;
+		ScreenRateApp._OnAcceptedThanks -= OnRateAcceptedThanks;
 
 		if (_pIsIOS == false)
 			return;

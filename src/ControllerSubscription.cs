@@ -11,6 +11,8 @@ public class ControllerSubscription : MonoBehaviour
 {
     // Constants: Private
     private const string DEBUG_LOG_PREFIX = "[ControllerSubscription] ";
+    // The merge board's full grid (MergeManager); its last two slots are the members' slots.
+    private const int FULL_BOARD_SLOTS = 15;
 
     // Variables: Private
     private static ControllerSubscription _instance;
@@ -84,6 +86,15 @@ public class ControllerSubscription : MonoBehaviour
 
         // Refreshed only when every check above passes. Otherwise the last value stays.
         _isPurchased = PrinoLix.Purchasing.PurchaseFacade._pInstance.IsPurchased(_productId);
+
+        // Without the membership the last two slots of the full board are membership slots (MergeSlot opens them for
+        // members); when a membership ends they are taken back, their creatures banked as gifts.
+        MergeManager mergeManager = MergeManager._pInstance;
+        if (!_isPurchased && mergeManager != null && mergeManager._pSetUp && mergeManager._pMergeSlotCount >= FULL_BOARD_SLOTS
+            && mergeManager._pMergeSlots[mergeManager._pMergeSlotCount - 1]._state != MergeSlot.eMergeSlotState.SUBSCRIPTION)
+        {
+            mergeManager.ResetSubscriptionSlots();
+        }
 
         if (_isPurchased)
         {

@@ -104,6 +104,7 @@ public class ControllerTimedChest : MonoBehaviour
             _instance = this;
 
         TimedChestHandler._OnClaimedChest +=OnClaimedPrize;
+        ScreenTimedChest._OnAccepted += OnAcceptedFirstShow;
     }
     /// <summary>
     /// The chest delay is read here, after Awake; if game data is missing it stays zero and a
@@ -204,6 +205,7 @@ public class ControllerTimedChest : MonoBehaviour
             _instance = null;
 
         TimedChestHandler._OnClaimedChest -=OnClaimedPrize;
+        ScreenTimedChest._OnAccepted -= OnAcceptedFirstShow;
     }
 
     /// <summary>
@@ -266,6 +268,16 @@ public class ControllerTimedChest : MonoBehaviour
         if(MergeManager._pInstance!=null )
             MergeManager._pInstance.GiveTimedChestCrates(numberToGive, eEventReasonNomCreate.FREE);
         SwitchToState(eState.COLLECTION_DELAY_BEFORE_NEXT);
+    }
+
+    /// <summary>
+    /// The first show's OK: the countdown the popup shows runs from now, is saved and its reminder scheduled.
+    /// </summary>
+    private void OnAcceptedFirstShow()
+    {
+        SwitchToState(eState.COUNTING_DOWN);
+        PrepareForSessionEnd();
+        PlayerPrefs.Save();
     }
 
     private void HandleSessionStart()

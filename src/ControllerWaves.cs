@@ -243,14 +243,19 @@ public class ControllerWaves : MonoBehaviour
 			return;
 		}
 
+		// The spawn rate spell shortens the interval; a fruit party brings several fruits a spawn.
 		int alive = ActorDataEnemy._pNumEnemiesAlive;
-		if (alive >= _fruitsAliveMax || _kills + alive >= _killsNeeded)
+		int perSpawn = Mathf.Max(1, Mathf.RoundToInt(SpellFruitParty._pSpawnCountMultiplier));
+		if (alive >= _fruitsAliveMax * perSpawn || _kills + alive >= _killsNeeded)
 		{
 			return;
 		}
 
-		_timerSpawn = _timeSpawnInterval;
-		SpawnFruit();
+		_timerSpawn = _timeSpawnInterval / SpellSpawnRate._pSpawnRateMultiplier;
+		for (int i = 0; i < perSpawn; i++)
+		{
+			SpawnFruit();
+		}
 	}
 
 	private void SpawnFruit()
@@ -275,7 +280,8 @@ public class ControllerWaves : MonoBehaviour
 		ActorVisualEnemy visual = fruit.GetComponent<ActorVisualEnemy>();
 		if (visual != null)
 		{
-			visual.StartSpawnProcedure();
+			// While the magician spell runs, the fruits are conjured (the spell's spawn move).
+			visual.StartSpawnProcedure(null, SpellMagician._pSpawnsByMagic);
 		}
 	}
 

@@ -111,12 +111,14 @@ public class MergeManager : MonoBehaviour
     private const string SAVE_KEY_BANKED_GIFTS = "MM_BG";
     // The length of time (in seconds) we should wait before calculating offline gifts after foregrounding
     private const float OFFLINE_GIFT_DELAY_CHECK = 1;
+    private const float OFFLINE_EARNINGS_BASE_HOURS = 1;
     // The current quick purchase nom level
     private int _currentQuickPurchaseLevel = 0;
     // Should we calculate the offline free gifts after backgragounding the application?
     private bool _calculateOfflineFreeGiftsAfterBackgrounding = false;
     // A timer for delaying the free gift calculation on foregrounding
     private float _calculateOfflineGiftsTimer;
+    private double _offlineEarnings;
     // Are we pausing for a full screen ad?
     private bool _isPausingForAd;
     // The number of premium slots
@@ -446,6 +448,12 @@ public class MergeManager : MonoBehaviour
         RestoreNomPurchaseCountDictionary();
         RestoreNomMergeCountDictionary();
         _mergeReminder = new ControllerMergeReminder(this);
+        ScreenOfflineEarnings._OnRewardsClaimed += OnOfflineEarningsClaimed;
+    }
+
+    void OnDestroy()
+    {
+        ScreenOfflineEarnings._OnRewardsClaimed -= OnOfflineEarningsClaimed;
     }
 
     void Update()
@@ -526,11 +534,11 @@ public class MergeManager : MonoBehaviour
 		{
 			if(_mergeSlots[i] != null)
 			{
-				if(_mergeSlots[i]._state != MergeSlot.eMergeSlotState.EMPTY)
+				if(_mergeSlots[i]._pHasCreature || _mergeSlots[i]._state == MergeSlot.eMergeSlotState.GIFT)
 				{
-					// Any occupied subscription slot has its contents banked as a FREE gift before
-					// the slot is turned back into a subscription slot. The first gift type stored
-					// is FREE whatever the original was.
+					// A slot holding a creature or a gift has it banked as a FREE gift before the
+					// slot is turned into a subscription slot (an empty, locked or subscription
+					// slot holds none). The gift type stored is FREE whatever the original was.
 					BankGift(MergeSlot.eGiftType.FREE, _mergeSlots[i]._monsterIndex, eEventReasonNomCreate.NULL, eEventPlacementNewNom.NULL);
 				}
 				
@@ -2069,6 +2077,7 @@ public class MergeManager : MonoBehaviour
         // current culture, so a culture change between sessions can make this throw.
         DateTime _session = Convert.ToDateTime(_sessionString);
         TimeSpan _timeDif = _now - _session;
+        ShowOfflineEarnings(_timeDif);
         // The number of whole gift intervals that passed while away. For example, 600 seconds
         // offline with a 40 second draw gives 15.0, which is then capped by the free slots.
         float _interval = ((float)_timeDif.TotalSeconds / _randomTimedGiftTime);
@@ -2088,6 +2097,30 @@ public class MergeManager : MonoBehaviour
                 BankGift(MergeSlot.eGiftType.FREE, ControllerLevel._pMonsterLevelGiftRegular, eEventReasonNomCreate.FREE, eEventPlacementNewNom.AUTO);
             }
         }
+    }
+
+    // The coins the creatures in play earned while the player was away, for no longer than the idle storage hours
+    // (OFFLINE_EARNINGS_BASE_HOURS without that upgrade), added to any not yet claimed and shown on the offline
+    // earnings popup.
+    private void ShowOfflineEarnings(TimeSpan away)
+    {
+        float hours = Mathf.Max(OFFLINE_EARNINGS_BASE_HOURS, _gameData.GetUpgradeAmount(Upgrade.eUpgradeType.IDLE_STORAGE, ControllerUpgrades._pIdleStoragelevel));
+        _offlineEarnings += GetTotalOfflineEarningsPerSecond() * Math.Min(Math.Max(away.TotalSeconds, 0.0), hours * 3600.0);
+        if (_offlineEarnings >= 1 && ScreenOfflineEarnings._pInstance != null)
+        {
+            ScreenOfflineEarnings._pInstance.SetOfflineEarnings(_offlineEarnings);
+            if (!ScreenOfflineEarnings._pInstance._pIsShowing)
+            {
+                Facades<ScreenFacade>.Instance.ShowPopupOverlay(ScreenOfflineEarnings._pInstance);
+            }
+        }
+    }
+
+    // The popup's claim: the multiple chosen there (1, or the gems or video multiple) of the earnings, in coins.
+    private void OnOfflineEarningsClaimed(float multiplier, eEventCurrencyType paymentMethod)
+    {
+        ControllerCurrency.CoinsAdd(_offlineEarnings * multiplier, eEventReasonCurrencySoftGain.GAMEPLAY, paymentMethod);
+        _offlineEarnings = 0;
     }
 
     // Convert an index into a premium slot index or -1 if not a premium slot

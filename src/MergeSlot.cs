@@ -154,6 +154,7 @@ public class MergeSlot : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
         if (_state == eMergeSlotState.SUBSCRIPTION && ControllerSubscription._pInstance != null && ControllerSubscription._pInstance._pIsPurchased)
         {
             _state = eMergeSlotState.EMPTY;
+            _monsterIndex = -1;
             Store();
         }
 

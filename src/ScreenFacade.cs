@@ -21,6 +21,7 @@ public class ScreenFacade : MonoBehaviour
 	private readonly List<Popup> _popups = new List<Popup>();
 	private readonly Stack<ScreenBase> _history = new Stack<ScreenBase>();
 	private Camera _mainUICamera;
+	private ScreenBase _screen;
 
 	/// <summary>The screen the scene opens with, if any.</summary>
 	[SerializeField]
@@ -28,7 +29,11 @@ public class ScreenFacade : MonoBehaviour
 
 	public static ScreenFacade Instance { get; private set; }
 
-	public ScreenBase _pCurrentScreen { get; private set; }
+	/// <summary>The screen on top: the last popup opened, else the screen under the popups.</summary>
+	public ScreenBase _pCurrentScreen { get { return _popups.Count > 0 ? _popups[_popups.Count - 1]._screen : _screen; } }
+
+	/// <summary>The screen shown under the popups.</summary>
+	public ScreenBase _pBaseScreen { get { return _screen; } }
 
 	/// <summary>True once Start has registered the scene's screens (a freshly loaded scene's facade is not yet ready).</summary>
 	public bool _pScreensRegistered { get; private set; }
@@ -94,7 +99,7 @@ public class ScreenFacade : MonoBehaviour
 			return false;
 		}
 
-		return _popups.Count > 0 ? _popups[_popups.Count - 1]._screen == screen : _pCurrentScreen == screen;
+		return _popups.Count > 0 ? _popups[_popups.Count - 1]._screen == screen : _screen == screen;
 	}
 
 	/// <summary>The registered screen of that name, or null.</summary>
@@ -123,9 +128,9 @@ public class ScreenFacade : MonoBehaviour
 			return;
 		}
 
-		if (_pCurrentScreen != null && _pCurrentScreen != screen)
+		if (_screen != null && _screen != screen)
 		{
-			_history.Push(_pCurrentScreen);
+			_history.Push(_screen);
 		}
 
 		SwitchTo(screen, onShown);
@@ -153,12 +158,12 @@ public class ScreenFacade : MonoBehaviour
 			ClosePopup(_popups[_popups.Count - 1]);
 		}
 
-		if (_pCurrentScreen != null && _pCurrentScreen._pIsShowing && _pCurrentScreen != screen)
+		if (_screen != null && _screen._pIsShowing && _screen != screen)
 		{
-			_pCurrentScreen.Hide();
+			_screen.Hide();
 		}
 
-		_pCurrentScreen = screen;
+		_screen = screen;
 		if (!screen._pIsShowing)
 		{
 			screen.Show();
@@ -201,9 +206,9 @@ public class ScreenFacade : MonoBehaviour
 		}
 
 		screen.Hide();
-		if (_pCurrentScreen == screen)
+		if (_screen == screen)
 		{
-			_pCurrentScreen = null;
+			_screen = null;
 		}
 	}
 
@@ -227,9 +232,9 @@ public class ScreenFacade : MonoBehaviour
 			_popups[i]._screen.DeviceBackButtonPressed(ref isHandled);
 		}
 
-		if (!isHandled && _pCurrentScreen != null)
+		if (!isHandled && _screen != null)
 		{
-			_pCurrentScreen.DeviceBackButtonPressed(ref isHandled);
+			_screen.DeviceBackButtonPressed(ref isHandled);
 		}
 	}
 }

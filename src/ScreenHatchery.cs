@@ -627,10 +627,11 @@ public class ScreenHatchery : ScreenBaseProject
 
             if (_limitedAdPipsHatchEgg != null)
             {
-                // With ad pips present, nurture is shown only when no hatch ad is available, so
-                // the two options replace each other.
+                // With ad pips present, nurture is shown only when no hatch ad is offered, so
+                // the two options replace each other; the hatch ad button is kept hidden below, so
+                // nurture then shows.
                 _btnNurture.gameObject.SetActive(egg._pState != Egg.eState.READY_TO_HATCH
-                                            && !_limitedAdPipsHatchEgg._pCanWatchAd);
+                                            && !(_limitedAdPipsHatchEgg._pCanWatchAd && _btnHatchFromAd != null && _btnHatchFromAd.gameObject.activeSelf));
             }
             else
             {

@@ -16,15 +16,17 @@ public static class ScreenHelper
 	public const string LOADING_SCREEN_NAME = "ScreenLoading";
 
 	/// <summary>
-	/// True while the HUD (ScreenInRoom) is the screen on top: no popup over it and no other screen shown in
-	/// its place.
+	/// True while the location's HUD is the screen on top: no popup over it and no other screen shown in its
+	/// place. In the forest that is ScreenInRoom; in the nursery, where the nursery and Nature's Gift tutorial
+	/// steps wait for it, ScreenNursery.
 	/// </summary>
 	public static bool _pHudOnTop
 	{
 		get
 		{
 			ScreenFacade screenFacade = Facades<ScreenFacade>.Instance;
-			return ScreenInRoom._pInstance != null && screenFacade != null && screenFacade.IsScreenOnTop(ScreenInRoom._pInstance);
+			ScreenBase hud = ScreenInRoom._pInstance != null ? (ScreenBase)ScreenInRoom._pInstance : ScreenNursery._pInstance;
+			return hud != null && screenFacade != null && screenFacade.IsScreenOnTop(hud);
 		}
 	}
 

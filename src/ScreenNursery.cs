@@ -136,10 +136,11 @@ public class ScreenNursery : ScreenBaseProject
 	/// <summary>Back to the forest; during the nursery tutorial only once it lets the player leave.</summary>
 	public void OnBtnForest()
 	{
+		// Nature's Gift's step, which starts here, is followed on the forest's HUD.
 		if (ControllerFtue._pFtueActive)
 		{
 			FtueModNursery mod = ControllerFtue._pInstance._pCurrentMod as FtueModNursery;
-			if (mod == null || !mod._pCanLeaveNursery)
+			if (mod != null && !mod._pCanLeaveNursery)
 			{
 				return;
 			}

@@ -211,10 +211,13 @@ public class Screen_NommieOffer : ScreenBaseProject
 		}
 		this._awarded = true;
 		this._showScreen = false;
-		// Passes false where the collect screen passes true for the same call, so the offer and
-		// the later Collect press take different reward paths.
-		MergeManager._pInstance.ShopRewardNom(this._nommieLevel, false);
-		if (Screen_NommieCollect._pInstance != null)
+		// The collect screen grants the creature when it is collected; only without that screen
+		// is it granted here, so it is given once.
+		if (Screen_NommieCollect._pInstance == null)
+		{
+			MergeManager._pInstance.ShopRewardNom(this._nommieLevel, false);
+		}
+		else
 		{
 			Screen_NommieCollect._cameFromTimedGift = false;
 			Screen_NommieCollect._pInstance.SetLevel(this._nommieLevel);

@@ -49,11 +49,13 @@ public class SpellScaleEnemies : SpellTimed
 
         if (!_pIsActive) { return; }
 
-        // Fruit spawned while the spell runs grow too.
+        // Fruit spawned while the spell runs grow too, once their spawn move (which sets their
+        // scale as it grows them in) has finished.
         ActorVisualEnemy[] enemies = Object.FindObjectsOfType<ActorVisualEnemy>();
         for (int i = 0; i < enemies.Length; ++i)
         {
             if (_scalesBefore.ContainsKey(enemies[i])) { continue; }
+            if (enemies[i]._pMovementSystemEnemy != null && enemies[i]._pMovementSystemEnemy._pIsSpawning) { continue; }
 
             Transform trans = enemies[i].transform;
             _scalesBefore.Add(enemies[i], trans.localScale);

@@ -260,6 +260,9 @@ public class TreasureChestController : MonoBehaviour
 		_reward = reward;
 		_rewardPending = true;
 
+		// The wait for the next chest starts over: it counts down again once this one has flown off.
+		ResetTimer(false);
+
 		Vector3 hover = new Vector3(
 			UnityEngine.Random.Range(-HOVER_HALF_WIDTH, HOVER_HALF_WIDTH),
 			HOVER_HEIGHT,

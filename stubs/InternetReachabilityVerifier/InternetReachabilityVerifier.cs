@@ -1,4 +1,5 @@
-// Plain stand-in for the Internet Reachability Verifier plugin: this machine has no internet, so the status is always Offline.
+// Plain stand-in for the Internet Reachability Verifier plugin: this machine has no internet, so the status is Offline,
+// unless a test's own call sets it (NetVerified: a phone whose connection the plugin has verified).
 using UnityEngine;
 
 public class InternetReachabilityVerifier : MonoBehaviour
@@ -7,7 +8,7 @@ public class InternetReachabilityVerifier : MonoBehaviour
 
     public static InternetReachabilityVerifier Instance { get; private set; }
 
-    public Status status => Status.Offline;
+    public Status status { get; set; } = Status.Offline;
 
     void Awake()
     {

@@ -82,6 +82,7 @@ namespace UnityEngine
         readonly Dictionary<int, float> _layerWeights = new Dictionary<int, float>();
 
         public void SetTrigger(string name) => _triggers.Add(name);
+        public void ResetTrigger(string name) => _triggers.Remove(name);
         public void SetInteger(string name, int value) => _ints[name] = value;
         public void SetFloat(string name, float value) => _floats[name] = value;
         public void SetBool(string name, bool value) => _bools[name] = value;
@@ -89,7 +90,8 @@ namespace UnityEngine
 
         public int GetInteger(string name) => _ints.TryGetValue(name, out var v) ? v : 0;
         public float GetFloat(string name) => _floats.TryGetValue(name, out var v) ? v : 0f;
-        public bool GetBool(string name) => _bools.TryGetValue(name, out var v) && v;
+        // A trigger reads as a bool that is set until the animator (or ResetTrigger) consumes it, as in the engine.
+        public bool GetBool(string name) => _bools.TryGetValue(name, out var v) ? v : _triggers.Contains(name);
         public float GetLayerWeight(int layerIndex) => _layerWeights.TryGetValue(layerIndex, out var v) ? v : (layerIndex == 0 ? 1f : 0f);
     }
 

@@ -96,7 +96,9 @@ namespace UnityEngine
         /// <summary>A fresh engine: every object destroyed (OnDestroy sent), no scene, time at zero, prefs read again from this save folder.</summary>
         public static void Reset(string persistentDataPath)
         {
-            foreach (var root in SceneObjects().Where(g => g.transform._parent == null).ToList()) DestroyNow(root);
+            // An OnDestroy may make a new object (a lazy singleton asked for while tearing down): it goes too.
+            for (int pass = 0; pass < 3 && SceneObjects().Any(); pass++)
+                foreach (var root in SceneObjects().Where(g => g.transform._parent == null).ToList()) DestroyNow(root);
             _objects.Clear(); _coroutines.Clear(); _invokes.Clear(); _destroyQueue.Clear(); _sceneBuilders.Clear();
             _loadingComponents = null; _pendingScene = null; _inFrame = false; QuitRequested = false; ExceptionCount = 0; RealTime = true;
             Time.Reset();
