@@ -259,12 +259,13 @@ public class ControllerIAP : MonoBehaviour
 
     public void RestorePurchases()
     {
-        // Only opens the screen. Restored products arrive through the restore event handled in
-        // ProcessProductRestore.
+        // Opens the screen and asks the store to restore; restored products arrive through the
+        // restore event handled in ProcessProductRestore.
         if ( Screen_RestorePurchases._pInstance != null )
         {
             Facades<ScreenFacade>.Instance.ShowPopupOverlay( Screen_RestorePurchases._pInstance );
         }
+        PrinoLix.Purchasing.PurchaseFacade._pInstance?.RestorePurchases();
     }
 
     private void OnDestroy()
