@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
-using PrinoLix.Ads;
 
 /// <summary>
 /// One slot of the merge board: empty, a gift box, a creature (FULL), a creature sent to the field
@@ -45,8 +44,6 @@ public class MergeSlot : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
     private const string DEBUG_LOG_PREFIX = "MergeSlot - ";
     // The actor prefab a creature in play is created from.
     private const string MONSTER_PREFAB = "Monster";
-    private const string ANALYTICS_AD_PLACEMENT = "ad_gift";
-    private const string ANALYTICS_AD_LOCATION = "main_screen";
     // Half the size of the square around the field centre where a creature put into play without a
     // drop point appears.
     private const float FIELD_SPAWN_RADIUS = 3.0f;
@@ -76,7 +73,7 @@ public class MergeSlot : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 
     #region Private Variables
     private eGiftType _giftType = eGiftType.FREE;
-    // A red gift from the ad timer opens only after a rewarded video.
+    // A red gift from the ad timer is the ad present, opened through its popup.
     private bool _adGiftSealed;
     private ActorLogicBase _gameActor;
     private GameObject _gameMonster;
@@ -343,7 +340,7 @@ public class MergeSlot : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
         }
         if (_giftType == eGiftType.AD && _adGiftSealed)
         {
-            RequestAdGiftVideo();
+            OpenAdPresent();
             return;
         }
 
@@ -361,43 +358,21 @@ public class MergeSlot : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
         Store();
     }
 
-    // The red gift is opened by a rewarded video, through the project's ad facade.
-    private void RequestAdGiftVideo()
+    // The red gift is the ad present: it opens into Screen_NommieChoice, which gives a small
+    // creature free or a large one for a video or gems, and the present is gone from the board.
+    private void OpenAdPresent()
     {
-        if (AdFacade._pInstance == null || ProjectAdFacade._pInstance == null)
+        Screen_NommieChoice choice = Screen_NommieChoice._pInstance;
+        if (choice == null || choice._pIsShowing)
         {
             PlaySound("GuiDecline");
             return;
         }
 
-        // No video to show (or the no-ad procedure forced): the no-advert popup, and the gift stays.
-        if (!AdFacade._pInstance._pRewardVideoReady || (GameData._pInstance != null && GameData._pInstance._forceNoAdFoundProcedure))
-        {
-            if (Screen_NoAdvert._pInstance != null && !Screen_NoAdvert._pInstance._pIsShowing)
-            {
-                Facades<ScreenFacade>.Instance.ShowPopupOverlay(Screen_NoAdvert._pInstance);
-            }
-            PlaySound("GuiSelect");
-            return;
-        }
-
-        PlaySound("GuiSelect");
-        ProjectAdFacade._pInstance.ShowRewardVideo(OnAdGiftVideoFinished, ANALYTICS_AD_PLACEMENT, ANALYTICS_AD_LOCATION);
-    }
-
-    private void OnAdGiftVideoFinished(bool rewarded)
-    {
-        // The slot may have gone, or changed, while the video played.
-        if (this == null || !rewarded)
-        {
-            return;
-        }
-        if (_state != eMergeSlotState.GIFT || _giftType != eGiftType.AD)
-        {
-            return;
-        }
-        _adGiftSealed = false;
-        OpenGift();
+        PlaySound("GameChestOpen");
+        Empty();
+        Store();
+        Facades<ScreenFacade>.Instance.ShowPopupOverlay(choice);
     }
 
     private void ReturnNommieFromPlay()

@@ -15,16 +15,24 @@ public static class MirevexDebugMenuManager
     }
 
     /// <summary>
-    /// Adds the menu (a menu already registered is not added again). A caller that rebuilds its
-    /// menu unregisters the old one by name first.
+    /// Adds the menu. A menu of the same name takes the place of the one registered before, as a
+    /// scene's object registers its menu again each time the scene loads.
     /// </summary>
     public static void RegisterRootDebugMenu(MirevexDebugMenu menu)
     {
-        if (menu == null || _rootMenus.Contains(menu))
+        if (menu == null)
         {
             return;
         }
-        _rootMenus.Add(menu);
+        int index = _rootMenus.FindIndex(registered => registered._pName == menu._pName);
+        if (index < 0)
+        {
+            _rootMenus.Add(menu);
+        }
+        else
+        {
+            _rootMenus[index] = menu;
+        }
     }
 
     /// <summary>

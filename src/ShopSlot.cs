@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using PrinoLix;
-using PrinoLix.Ads;
 
 /// <summary>
 /// A row of the creature shop, for the creature level given by _pIndex (ScreenShop's pooled list
@@ -38,6 +37,10 @@ public class ShopSlot : MonoBehaviour
 
     // The row of FTUE_SLOT_INDEX while it is in the list.
     public static ShopSlot _slotUsedInFtue;
+
+    // The row whose creature Screen_NommieOffer is offering, and its level.
+    private static ShopSlot _offeringSlot;
+    private static int _offeringLevel;
 
     [SerializeField] private Image _iconImage;
     [SerializeField] private Image _levelLabel;
@@ -225,43 +228,41 @@ public class ShopSlot : MonoBehaviour
         }
     }
 
-    // A rewarded video through the project's ad facade gives the creature.
+    // The video row offers its creature in Screen_NommieOffer (a video, or the chest gem cost); the
+    // creature counts as the row's purchase once the collect popup has given it.
     private void BuyWithVideo(int level)
     {
-        if (AdFacade._pInstance == null || ProjectAdFacade._pInstance == null)
+        Screen_NommieOffer offer = Screen_NommieOffer._pInstance;
+        if (offer == null || offer._pIsShowing)
         {
             PlaySound("GuiDecline");
             return;
         }
-        if (!AdFacade._pInstance._pRewardVideoReady || GameData._pInstance._forceNoAdFoundProcedure)
-        {
-            if (Screen_NoAdvert._pInstance != null && !Screen_NoAdvert._pInstance._pIsShowing)
-            {
-                Facades<ScreenFacade>.Instance.ShowPopupOverlay(Screen_NoAdvert._pInstance);
-            }
-            PlaySound("GuiSelect");
-            return;
-        }
 
         PlaySound("GuiSelect");
-        // The level is kept with the request: the pooled row may show another level by the end.
-        ProjectAdFacade._pInstance.ShowRewardVideo((rewarded) => OnVideoFinished(level, rewarded), ScreenShop.ANALYTICS_AD_PLACEMENT, ScreenShop.ANALYTICS_AD_LOCATION);
+        _offeringSlot = this;
+        _offeringLevel = level;
+        Screen_NommieCollect._OnRewardGiven -= OnOfferCollected;
+        Screen_NommieCollect._OnRewardGiven += OnOfferCollected;
+        offer.SetLevel(level);
+        Facades<ScreenFacade>.Instance.ShowPopupOverlay(offer);
     }
 
-    private void OnVideoFinished(int level, bool rewarded)
+    private static void OnOfferCollected()
     {
-        if (!rewarded || MergeManager._pInstance == null)
+        Screen_NommieCollect._OnRewardGiven -= OnOfferCollected;
+        if (Screen_NommieCollect._cameFromTimedGift)
         {
             return;
         }
-        if (MergeManager._pInstance.ShopRewardNom(level))
+        // Starts the wait before the shop offers a video again.
+        if (GameBoard._pInstance != null)
         {
-            // Starts the wait before the shop offers a video again.
-            if (GameBoard._pInstance != null)
-            {
-                GameBoard._pInstance.UpdateShopVideoTime();
-            }
-            OnPurchased(level, _OnNomShopPurchaseVideo);
+            GameBoard._pInstance.UpdateShopVideoTime();
+        }
+        if (_offeringSlot != null)
+        {
+            _offeringSlot.OnPurchased(_offeringLevel, _OnNomShopPurchaseVideo);
         }
     }
 

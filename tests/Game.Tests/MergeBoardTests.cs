@@ -104,7 +104,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AdGift_A3_ARedGiftAboveTheBestLevelDrops_AndWithNoVideoItStaysShut()
+        public void AdGift_A3_ARedGiftAboveTheBestLevelDrops_ATapOpensItIntoTheAdPresent()
         {
             GameFeaturePermissions.SetPermission(eFeature.AD_GIFTS, true);
             PlayerPrefs.SetInt("HM", 6);
@@ -119,8 +119,8 @@ namespace Game.Tests
 
             Run("tap \"" + gift.name + "\"");
 
-            Assert.Equal("screen: ScreenInRoom > Screen_NoAdvert", Screens);
-            Assert.Equal(State.GIFT, gift._state);
+            Assert.Equal("screen: ScreenInRoom > Screen_NommieChoice", Screens);
+            Assert.Equal(State.EMPTY, gift._state);
         }
 
         [Fact]

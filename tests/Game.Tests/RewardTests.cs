@@ -362,18 +362,21 @@ namespace Game.Tests
         {
             PlayerPrefs.SetInt("HM", 5);
             PlayerPrefs.SetInt("FWA_AD_PRESENT", 1);
+            GameFeaturePermissions.SetPermission(eFeature.AD_GIFTS, true);
             StartGame();
             ControllerCurrency.GemsAdd(10, eEventReasonCurrencyHardGain.REWARD, eEventCurrencyType.FREE);
             ulong gems = ControllerCurrency._pGems;
 
-            Run("send UI ShowPopupOverlay Screen_NommieChoice");
-            Engine.Run(1f);
-            Run("send Screen_NommieChoice OnSmallRewardPressed");
-            Engine.Run(1f);
-            Run("send UI ShowPopupOverlay Screen_NommieChoice");
-            Engine.Run(1f);
-            Run("send Screen_NommieChoice OnGemsPressed");
-            Engine.Run(1f);
+            foreach (string choice in new[] { "OnSmallRewardPressed", "OnGemsPressed" })
+            {
+                // The red gift the ad timer drops is the present.
+                MergeManager._pInstance._pGiftAdCounter = 0f;
+                Engine.Step();
+                Run("tap \"" + Assert.Single(GiftsOf(MergeSlot.eGiftType.AD)).name + "\"");
+                Engine.Run(1f);
+                Run("send Screen_NommieChoice " + choice);
+                Engine.Run(1f);
+            }
 
             Assert.Equal("screen: ScreenInRoom", Screens);
             Assert.Equal(new[] { 2, 4 }, GiftsOf(MergeSlot.eGiftType.PURCHASED).Select(s => s._monsterIndex).OrderBy(l => l));
@@ -381,24 +384,31 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CreatureOffer_N26_PaidWithGems_TheCollectGivesTheCreatureOnce()
+        public void CreatureOffer_N26_TheShopsVideoRowOffersItsCreature_PaidWithGems_TheCollectGivesItOnce()
         {
+            foreach (var feature in new[] { eFeature.SHOP_OPEN, eFeature.SHOP_NOM_TAB, eFeature.SHOP_PURCHASE, eFeature.SHOP_CLOSE })
+                GameFeaturePermissions.SetPermission(feature, true);
+            PlayerPrefs.SetInt("HM", 6);
+            PlayerPrefs.SetInt("FMSH2", 7); // the shop tutorial done
             StartGame();
             ControllerCurrency.GemsAdd(10, eEventReasonCurrencyHardGain.REWARD, eEventCurrencyType.FREE);
             ulong gems = ControllerCurrency._pGems;
+            Run("click ShopButton");
+            Engine.Run(1f);
 
-            Run("send Screen_NommieOffer SetLevel 3");
-            Run("send UI ShowPopupOverlay Screen_NommieOffer");
+            Run("send ShopSlot_4 BtnOnPurchase"); // the best level seen less two: the video row
             Engine.Run(1f);
             Run("send Screen_NommieOffer OnPayWithGemsPressed");
             Engine.Run(1f);
-            Assert.Equal("screen: ScreenInRoom > Screen_NommieCollect", Screens);
+            Assert.Equal("screen: ScreenInRoom > ScreenShop > Screen_NommieCollect", Screens);
             Run("send Screen_NommieCollect OnCollectPressed");
             Engine.Run(1f);
+            Assert.NotEmpty(GameBoard._pInstance.GetShopVideoTime()); // the row waits before it offers a video again
+            Run("click ShopCloseButton");
+            Engine.Run(1f);
 
-            Assert.Equal("screen: ScreenInRoom", Screens);
             Assert.Equal(gems - 5, ControllerCurrency._pGems);
-            var given = MergeManager._pInstance._pMergeSlots.Where(s => s._state == MergeSlot.eMergeSlotState.GIFT && s._monsterIndex == 3).ToArray();
+            var given = MergeManager._pInstance._pMergeSlots.Where(s => s._state == MergeSlot.eMergeSlotState.GIFT && s._monsterIndex == 4).ToArray();
             Assert.Single(given);
             Assert.Equal(MergeSlot.eGiftType.MEGA, given[0]._pGiftType);
         }
