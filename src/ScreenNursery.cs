@@ -133,19 +133,12 @@ public class ScreenNursery : ScreenBaseProject
 		_upgradeNoticeTimer = _upgradeNoticeTime;
 	}
 
-	/// <summary>Back to the forest; during the nursery tutorial only once it lets the player leave.</summary>
+	/// <summary>
+	/// Back to the forest. The nursery tutorial points here once it prompts the player to leave; a step that
+	/// started in the nursery waits for the forest's nursery button, so leaving is never held back.
+	/// </summary>
 	public void OnBtnForest()
 	{
-		// Nature's Gift's step, which starts here, is followed on the forest's HUD.
-		if (ControllerFtue._pFtueActive)
-		{
-			FtueModNursery mod = ControllerFtue._pInstance._pCurrentMod as FtueModNursery;
-			if (mod != null && !mod._pCanLeaveNursery)
-			{
-				return;
-			}
-		}
-
 		PlayButtonAnimation(_animBtnForest);
 		PlaySelectSound();
 

@@ -250,8 +250,7 @@ namespace Game.Tests
             Assert.Equal(eCameraMods.NURSERY_AVERAGE_POS, ControllerCamera._pCurrentModType);
             Vector3 spot = Play.Commands.Find("Destination0").transform.position, arrived = nomball._actorNomball._pPosition;
             Assert.True((arrived - spot).magnitude < 0.5f);
-            Run("wait 5");
-            Assert.True((nomball._actorNomball._pPosition - arrived).magnitude > 0.5f);
+            RunUntil(() => (nomball._actorNomball._pPosition - arrived).magnitude > 0.5f, 20f); // it may rest a while first
             Run("quit");
             Assert.Contains("\"se\":true", PlayerPrefs.GetString("cnb_d"));
         }

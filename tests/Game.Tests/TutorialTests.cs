@@ -91,6 +91,38 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Tutorial_A40_TheHatcheryStepCraftsHatchesAndSendsAnEgg_TheNurseryStepFollowsAndLetsThePlayerLeave()
+        {
+            foreach (var (key, done) in new[] { ("FMSH2", 7), ("FMSHP2", 5), ("FMDP2", 2), ("FMFC2", 6), ("FMC", 2), ("FMDAN", 2) })
+                PlayerPrefs.SetInt(key, done);
+            GameFeaturePermissions.SetPermission(eFeature.NURSERY, true); // the dust step's grant
+            StartToGame();
+            Engine.RealTime = false;
+            Engine.Run(2f);
+            Assert.Equal(ControllerFtue.eFtueStage.HATCHERY, ControllerFtue._pFtueStage);
+
+            Run("click NurseryButton"); // during this step it leads to the hatchery
+            RunUntil(() => ActiveScene == "EggHatchery" && Showing<ScreenHatchery>(), 10f);
+            Engine.Run(2f);
+            Run("click BtnHatch");
+            Assert.Null(ControllerHatchery._pInstance.GetNest(0)._pEgg); // only the highlighted button goes through
+            Run("click BtnCreateEgg");
+            Engine.Run(1f);
+            Assert.NotNull(ControllerHatchery._pInstance.GetNest(0)._pEgg);
+            Run("click BtnHatch");
+            Engine.Run(6f);
+            Run("click BtnSendToNursery");
+            Engine.Run(1f);
+            Run("click BtnNursery");
+            RunUntil(() => ActiveScene == "Nursery" && Showing<ScreenNursery>(), 10f);
+            Engine.Run(1f);
+
+            Assert.Equal(ControllerFtue.eFtueStage.NURSERY, ControllerFtue._pFtueStage);
+            Run("click BtnForest");
+            RunUntil(() => ActiveScene == "Game" && Showing<ScreenInRoom>(), 10f);
+        }
+
+        [Fact]
         public void FtueWatchAds_A40_TheFirstVideoPressInARewardPopupIsFree()
         {
             StartToGame();
