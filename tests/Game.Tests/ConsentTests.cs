@@ -29,6 +29,8 @@ namespace Game.Tests
         {
             WalkConsent(20, true);
             RunUntil(() => ActiveScene == "Loading" || ActiveScene == "Game", 5f);
+            RunUntil(() => ActiveScene == "Game" && ScreenInRoom._pInstance != null && ScreenInRoom._pInstance._pIsShowing, 20f);
+            Assert.Equal("screen: ScreenInRoom", Screens); // the merge game's HUD; its tutorial waits for creature level 4
 
             Assert.Equal(1, PlayerPrefs.GetInt("HATOS"));
             Assert.Equal(20, PlayerPrefs.GetInt("HFAG"));
