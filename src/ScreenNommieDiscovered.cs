@@ -7,7 +7,7 @@ using TMPro;
 /// board sets _pLevel and _pAllowTap before showing it. With taps allowed a tap closes it once it has faded in;
 /// otherwise it closes by itself after a short while.
 /// </summary>
-public class ScreenNommieDiscovered : ScreenBaseProject
+public class ScreenNommieDiscovered : ScreenFadingPopup
 {
 	/// <summary>Seconds the popup stays up when it may not be tapped away.</summary>
 	private const float AUTO_CLOSE_TIME = 2.5f;
@@ -19,8 +19,6 @@ public class ScreenNommieDiscovered : ScreenBaseProject
 		get { return _instance; }
 	}
 
-	[SerializeField]
-	private CanvasGroup _canvasGroup = null;
 	[SerializeField]
 	private Image _nommieImage = null;
 	[SerializeField]
@@ -35,10 +33,7 @@ public class ScreenNommieDiscovered : ScreenBaseProject
 	private Animation _animation = null;
 
 	private float _rotateSpeed = 50.0f;
-	private float _screenAlpha;
 	private float _timeShown;
-	private bool _exit;
-	private bool _finished;
 
 	/// <summary>The discovered level (zero-based, as the board counts it).</summary>
 	public int _pLevel { get; set; }
@@ -64,14 +59,7 @@ public class ScreenNommieDiscovered : ScreenBaseProject
 	{
 		base.OnShowScreen();
 
-		_screenAlpha = 0.0f;
 		_timeShown = 0.0f;
-		_exit = false;
-		_finished = false;
-		if (_canvasGroup != null)
-		{
-			_canvasGroup.alpha = 0.0f;
-		}
 
 		if (_nommieLevelText != null)
 		{
@@ -116,29 +104,9 @@ public class ScreenNommieDiscovered : ScreenBaseProject
 		}
 
 		_timeShown += Time.deltaTime;
-		if (!_pAllowTap && !_exit && _timeShown >= AUTO_CLOSE_TIME)
+		if (!_pAllowTap && !_pIsExiting && _timeShown >= AUTO_CLOSE_TIME)
 		{
-			_exit = true;
-		}
-
-		if (!_exit)
-		{
-			// Fades at four alpha per second, a quarter of a second for a full fade.
-			_screenAlpha = Mathf.Clamp01(_screenAlpha + Time.deltaTime * 4.0f);
-		}
-		else
-		{
-			_screenAlpha = Mathf.Clamp01(_screenAlpha - Time.deltaTime * 4.0f);
-			if (_screenAlpha == 0.0f && !_finished)
-			{
-				_finished = true;
-				EndFlow();
-			}
-		}
-
-		if (_canvasGroup != null)
-		{
-			_canvasGroup.alpha = _screenAlpha;
+			Exit();
 		}
 	}
 
@@ -156,12 +124,12 @@ public class ScreenNommieDiscovered : ScreenBaseProject
 	/// <summary>The full-screen tap; ignored until the popup has faded in, or when taps are not allowed.</summary>
 	public void BtnTapToContinue()
 	{
-		if (_exit || !_pAllowTap || _screenAlpha < 1.0f)
+		if (_pIsExiting || !_pAllowTap || !_pIsFadedIn)
 		{
 			return;
 		}
 
-		_exit = true;
+		Exit();
 		if (SoundFacade._pExists)
 		{
 			SoundFacade._pInstance.PlayOneShotSFX("GuiSelect");

@@ -5,7 +5,7 @@ using UnityEngine;
 /// as ControllerBundles sets _pBundleToShow before opening it. The bundle's slot shows it and runs its purchase;
 /// the popup closes from its close button, or by itself once the bundle has been bought.
 /// </summary>
-public class Screen_BundleOffer : ScreenBaseProject
+public class Screen_BundleOffer : ScreenFadingPopup
 {
 	public enum eBundleTypeToShow
 	{
@@ -27,17 +27,11 @@ public class Screen_BundleOffer : ScreenBaseProject
 	}
 
 	[SerializeField]
-	private CanvasGroup _canvasGroup = null;
-	[SerializeField]
 	private LevelBundleSlot _bundleSlot = null;
 	[SerializeField]
 	private Animation _btnCloseAnim = null;
 
 	private Bundle _bundle;
-	private float _screenAlpha;
-	private float _fadeDelay;
-	private bool _exit;
-	private bool _finished;
 
 	public eBundleTypeToShow _pBundleToShow { get; set; }
 
@@ -59,15 +53,6 @@ public class Screen_BundleOffer : ScreenBaseProject
 	{
 		base.OnShowScreen();
 
-		_screenAlpha = 0.0f;
-		_fadeDelay = 0.0f;
-		_exit = false;
-		_finished = false;
-		if (_canvasGroup != null)
-		{
-			_canvasGroup.alpha = 0.0f;
-		}
-
 		_bundle = GetBundleToShow();
 		if (_bundleSlot == null)
 		{
@@ -78,7 +63,7 @@ public class Screen_BundleOffer : ScreenBaseProject
 		{
 			// Nothing to offer: the popup closes again at once.
 			Debug.LogWarning(DEBUG_LOG_PREFIX + "No " + _pBundleToShow + " to show");
-			_exit = true;
+			Exit();
 			return;
 		}
 
@@ -109,33 +94,9 @@ public class Screen_BundleOffer : ScreenBaseProject
 	{
 		base.Update();
 
-		if (!_exit && _bundle != null && ControllerBundles.HasPurchased(_bundle._pProductId))
+		if (!_pIsExiting && _bundle != null && ControllerBundles.HasPurchased(_bundle._pProductId))
 		{
-			_exit = true;
-			_fadeDelay = PURCHASED_CLOSE_DELAY;
-		}
-
-		if (!_exit)
-		{
-			_screenAlpha = Mathf.Clamp01(_screenAlpha + Time.deltaTime * 4.0f);
-		}
-		else
-		{
-			_fadeDelay = Mathf.Max(_fadeDelay - Time.deltaTime, 0.0f);
-			if (_fadeDelay == 0.0f)
-			{
-				_screenAlpha = Mathf.Clamp01(_screenAlpha - Time.deltaTime * 4.0f);
-				if (_screenAlpha == 0.0f && !_finished)
-				{
-					_finished = true;
-					EndFlow();
-				}
-			}
-		}
-
-		if (_canvasGroup != null)
-		{
-			_canvasGroup.alpha = _screenAlpha;
+			Exit(PURCHASED_CLOSE_DELAY);
 		}
 	}
 
@@ -152,13 +113,12 @@ public class Screen_BundleOffer : ScreenBaseProject
 
 	public void BtnClose()
 	{
-		if (_exit)
+		if (_pIsExiting)
 		{
 			return;
 		}
 
-		_exit = true;
-		_fadeDelay = PlayButtonAnimation(_btnCloseAnim);
+		Exit(PlayButtonAnimation(_btnCloseAnim));
 		if (SoundFacade._pExists)
 		{
 			SoundFacade._pInstance.PlayOneShotSFX("GuiBack");

@@ -8,7 +8,7 @@ using PrinoLix.Purchasing;
 /// bundle that covers them (the largest when none does). Buying it raises _OnMissingGemBundlePurchased and
 /// closes the popup; the spend itself is left to the player to try again.
 /// </summary>
-public class Screen_GemPurchasePopup : ScreenBaseProject
+public class Screen_GemPurchasePopup : ScreenFadingPopup
 {
 	private const string DEBUG_LOG_PREFIX = "[Screen_GemPurchasePopup] ";
 
@@ -22,8 +22,6 @@ public class Screen_GemPurchasePopup : ScreenBaseProject
 		get { return _instance; }
 	}
 
-	[SerializeField]
-	private CanvasGroup _canvasGroup = null;
 	[SerializeField]
 	private TextMeshProUGUI _missingGemsText = null;
 	[SerializeField]
@@ -40,10 +38,6 @@ public class Screen_GemPurchasePopup : ScreenBaseProject
 	private ulong _missingGems;
 	private GemShopItem _offeredItem;
 	private bool _isPurchasing;
-	private float _screenAlpha;
-	private float _fadeDelay;
-	private bool _exit;
-	private bool _finished;
 
 	/// <summary>
 	/// True when the player has the gems for the spend. Otherwise the popup opens with a bundle that covers the
@@ -86,15 +80,7 @@ public class Screen_GemPurchasePopup : ScreenBaseProject
 	{
 		base.OnShowScreen();
 
-		_screenAlpha = 0.0f;
-		_fadeDelay = 0.0f;
-		_exit = false;
-		_finished = false;
 		_isPurchasing = false;
-		if (_canvasGroup != null)
-		{
-			_canvasGroup.alpha = 0.0f;
-		}
 		if (_loadingSpinner != null)
 		{
 			_loadingSpinner.SetActive(false);
@@ -148,34 +134,6 @@ public class Screen_GemPurchasePopup : ScreenBaseProject
 		return best ?? largest;
 	}
 
-	protected override void Update()
-	{
-		base.Update();
-
-		if (!_exit)
-		{
-			_screenAlpha = Mathf.Clamp01(_screenAlpha + Time.deltaTime * 4.0f);
-		}
-		else
-		{
-			_fadeDelay = Mathf.Max(_fadeDelay - Time.deltaTime, 0.0f);
-			if (_fadeDelay == 0.0f)
-			{
-				_screenAlpha = Mathf.Clamp01(_screenAlpha - Time.deltaTime * 4.0f);
-				if (_screenAlpha == 0.0f && !_finished)
-				{
-					_finished = true;
-					EndFlow();
-				}
-			}
-		}
-
-		if (_canvasGroup != null)
-		{
-			_canvasGroup.alpha = _screenAlpha;
-		}
-	}
-
 	protected override void OnDeviceBackButtonPressed(ref bool isHandled)
 	{
 		if (isHandled)
@@ -189,7 +147,7 @@ public class Screen_GemPurchasePopup : ScreenBaseProject
 
 	public void BtnBuy()
 	{
-		if (_exit || _isPurchasing || _offeredItem == null)
+		if (_pIsExiting || _isPurchasing || _offeredItem == null)
 		{
 			return;
 		}
@@ -231,19 +189,18 @@ public class Screen_GemPurchasePopup : ScreenBaseProject
 
 			AnalyticsManager.OnPremiumShopPurchaseAdded(_offeredItem._pProductId);
 			_OnMissingGemBundlePurchased?.Invoke();
-			_exit = true;
+			Exit();
 		});
 	}
 
 	public void BtnClose()
 	{
-		if (_exit || _isPurchasing)
+		if (_pIsExiting || _isPurchasing)
 		{
 			return;
 		}
 
-		_exit = true;
-		_fadeDelay = PlayButtonAnimation(_btnCloseAnim);
+		Exit(PlayButtonAnimation(_btnCloseAnim));
 		if (SoundFacade._pExists)
 		{
 			SoundFacade._pInstance.PlayOneShotSFX("GuiBack");

@@ -7,7 +7,7 @@ using TMPro;
 /// transition waits while it is up (OmNomController holds it when the boss falls); closing it lets the transition
 /// go on.
 /// </summary>
-public class Screen_HatUnlocked : ScreenBaseProject
+public class Screen_HatUnlocked : ScreenFadingPopup
 {
 	private static Screen_HatUnlocked _instance;
 
@@ -16,8 +16,6 @@ public class Screen_HatUnlocked : ScreenBaseProject
 		get { return _instance; }
 	}
 
-	[SerializeField]
-	private CanvasGroup _canvasGroup = null;
 	[SerializeField]
 	private TextMeshProUGUI _bossNameText = null;
 	[SerializeField]
@@ -29,11 +27,6 @@ public class Screen_HatUnlocked : ScreenBaseProject
 	private Animation _animation = null;
 	[SerializeField]
 	private Animation _btnContinueAnim = null;
-
-	private float _screenAlpha;
-	private float _fadeDelay;
-	private bool _exit;
-	private bool _finished;
 
 	protected override void Awake()
 	{
@@ -69,15 +62,6 @@ public class Screen_HatUnlocked : ScreenBaseProject
 	{
 		base.OnShowScreen();
 
-		_screenAlpha = 0.0f;
-		_fadeDelay = 0.0f;
-		_exit = false;
-		_finished = false;
-		if (_canvasGroup != null)
-		{
-			_canvasGroup.alpha = 0.0f;
-		}
-
 		if (_animation != null)
 		{
 			_animation.Rewind();
@@ -98,34 +82,6 @@ public class Screen_HatUnlocked : ScreenBaseProject
 		ControllerEnviroMill._pIsPausingLevelTransition = false;
 	}
 
-	protected override void Update()
-	{
-		base.Update();
-
-		if (!_exit)
-		{
-			_screenAlpha = Mathf.Clamp01(_screenAlpha + Time.deltaTime * 4.0f);
-		}
-		else
-		{
-			_fadeDelay = Mathf.Max(_fadeDelay - Time.deltaTime, 0.0f);
-			if (_fadeDelay == 0.0f)
-			{
-				_screenAlpha = Mathf.Clamp01(_screenAlpha - Time.deltaTime * 4.0f);
-				if (_screenAlpha == 0.0f && !_finished)
-				{
-					_finished = true;
-					EndFlow();
-				}
-			}
-		}
-
-		if (_canvasGroup != null)
-		{
-			_canvasGroup.alpha = _screenAlpha;
-		}
-	}
-
 	protected override void OnDeviceBackButtonPressed(ref bool isHandled)
 	{
 		if (isHandled)
@@ -139,13 +95,12 @@ public class Screen_HatUnlocked : ScreenBaseProject
 
 	public void BtnContinue()
 	{
-		if (_exit)
+		if (_pIsExiting)
 		{
 			return;
 		}
 
-		_exit = true;
-		_fadeDelay = PlayButtonAnimation(_btnContinueAnim);
+		Exit(PlayButtonAnimation(_btnContinueAnim));
 		if (SoundFacade._pExists)
 		{
 			SoundFacade._pInstance.PlayOneShotSFX("GuiSelect");

@@ -7,7 +7,7 @@ using TMPro;
 /// every level gives). ControllerPlayerLevel hands it the level's display request before opening it; the reward
 /// rows ask it for each reward's icon and name.
 /// </summary>
-public class Screen_LevelUp : ScreenBaseProject
+public class Screen_LevelUp : ScreenFadingPopup
 {
 	/// <summary>Key of a reward's name is this prefix and the reward (e.g. "LEVEL_UP_REWARD_GEMS").</summary>
 	private const string REWARD_NAME_NODE_PREFIX = "LEVEL_UP_REWARD_";
@@ -19,8 +19,6 @@ public class Screen_LevelUp : ScreenBaseProject
 		get { return _instance; }
 	}
 
-	[SerializeField]
-	private CanvasGroup _canvasGroup = null;
 	[SerializeField]
 	private TextMeshProUGUI _levelText = null;
 	/// <summary>One row per reward slot of the level.</summary>
@@ -36,11 +34,6 @@ public class Screen_LevelUp : ScreenBaseProject
 	private Animation _animation = null;
 	[SerializeField]
 	private Animation _btnContinueAnim = null;
-
-	private float _screenAlpha;
-	private float _fadeDelay;
-	private bool _exit;
-	private bool _finished;
 
 	/// <summary>The level to show next time the popup opens.</summary>
 	public LevelUpDisplayRequest _pNextDisplayData { get; set; }
@@ -73,15 +66,6 @@ public class Screen_LevelUp : ScreenBaseProject
 	protected override void OnShowScreen()
 	{
 		base.OnShowScreen();
-
-		_screenAlpha = 0.0f;
-		_fadeDelay = 0.0f;
-		_exit = false;
-		_finished = false;
-		if (_canvasGroup != null)
-		{
-			_canvasGroup.alpha = 0.0f;
-		}
 
 		ShowLevel(_pNextDisplayData);
 
@@ -148,34 +132,6 @@ public class Screen_LevelUp : ScreenBaseProject
 		}
 	}
 
-	protected override void Update()
-	{
-		base.Update();
-
-		if (!_exit)
-		{
-			_screenAlpha = Mathf.Clamp01(_screenAlpha + Time.deltaTime * 4.0f);
-		}
-		else
-		{
-			_fadeDelay = Mathf.Max(_fadeDelay - Time.deltaTime, 0.0f);
-			if (_fadeDelay == 0.0f)
-			{
-				_screenAlpha = Mathf.Clamp01(_screenAlpha - Time.deltaTime * 4.0f);
-				if (_screenAlpha == 0.0f && !_finished)
-				{
-					_finished = true;
-					EndFlow();
-				}
-			}
-		}
-
-		if (_canvasGroup != null)
-		{
-			_canvasGroup.alpha = _screenAlpha;
-		}
-	}
-
 	protected override void OnDeviceBackButtonPressed(ref bool isHandled)
 	{
 		if (isHandled)
@@ -189,13 +145,12 @@ public class Screen_LevelUp : ScreenBaseProject
 
 	public void BtnContinue()
 	{
-		if (_exit)
+		if (_pIsExiting)
 		{
 			return;
 		}
 
-		_exit = true;
-		_fadeDelay = PlayButtonAnimation(_btnContinueAnim);
+		Exit(PlayButtonAnimation(_btnContinueAnim));
 		if (SoundFacade._pExists)
 		{
 			SoundFacade._pInstance.PlayOneShotSFX("GuiSelect");
