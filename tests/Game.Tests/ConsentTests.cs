@@ -25,7 +25,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FirstLaunch_WalksTermsAgeAndAds_StoresTheAnswersAndContinuesLoading_ASecondStartSkipsIt()
+        public void FirstLaunch_N1_WalksTermsAgeAndAds_StoresTheAnswersAndContinuesLoading_ASecondStartSkipsIt()
         {
             WalkConsent(20, true);
             RunUntil(() => ActiveScene == "Loading" || ActiveScene == "Game", 5f);

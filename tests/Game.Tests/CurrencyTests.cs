@@ -14,7 +14,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Currencies_AreAddedSpentSavedAndBackAfterARestart_FirstTimeGoldOnce()
+        public void Currencies_A12_AreAddedSpentSavedAndBackAfterARestart_FirstTimeGoldOnce()
         {
             StartToMain();
             double firstGold = GameData._pInstance._pFirstTimeUserGold;

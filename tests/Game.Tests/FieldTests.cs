@@ -14,7 +14,7 @@ namespace Game.Tests
         static int FruitsEaten => GameBoard._pInstance._pFruitsEaten;
 
         [Fact]
-        public void CreaturesInPlay_AndTheHero_EatTheFruit()
+        public void CreaturesInPlay_A39_AndTheHero_EatTheFruit()
         {
             PlayerPrefs.SetString("MS0", (int)MergeSlot.eMergeSlotState.FULL + "~3~0~-1");
             StartToGame();

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Hatchery;
 using UnityEngine;
 using Xunit;
@@ -131,7 +132,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Hatch_A34_N43_NurtureThenHatchForGems_TheNewNomballGoesToTheNursery()
+        public void Hatch_A34_N41_N43_AnEggCraftedFromDust_NurtureThenHatchForGems_TheNewNomballGoesToTheNursery()
         {
             StartAt("HATCHERY", "ScreenHatchery");
             ControllerCurrency.GemsAdd(100, eEventReasonCurrencyHardGain.REWARD, eEventCurrencyType.FREE);
@@ -234,6 +235,28 @@ namespace Game.Tests
             Run("click BtnCollectShards");
             Run("wait 1");
             Assert.Null(Nest(0)._pEgg);
+        }
+
+        [Fact]
+        public void NurseryTime_A14_BackInTheForestTheMinutesSpentInTheNurseryArePaidAtTheIdleRate()
+        {
+            PlayerPrefs.SetString("MS0", (int)MergeSlot.eMergeSlotState.INPLAY + "~5~0~-1");
+            GameFeaturePermissions.SetPermission(eFeature.NURSERY, true);
+            StartInGame();
+            Run("click NurseryButton");
+            RunUntil(() => OnTop == "ScreenNursery", 10f);
+            Run("wait 1");
+            // Ten minutes in the nursery.
+            var entered = typeof(ControllerEarningsPerSecond).GetField("_dateTimeEnterNursery", BindingFlags.Static | BindingFlags.NonPublic);
+            entered.SetValue(null, ((DateTime)entered.GetValue(null)).AddMinutes(-10));
+            double coins = ControllerCurrency._pCoins;
+
+            Run("click BtnForest");
+            RunUntil(() => OnTop == "ScreenInRoom", 10f);
+            Run("wait 1");
+            double pay = ControllerEarningsPerSecond._pInstance.GetGoldFromTotalMinutes(10, true);
+            Assert.True(pay > 0);
+            Assert.InRange(ControllerCurrency._pCoins - coins, pay, pay * 1.01);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Linq;
 using PrinoLix.Ads;
 using UnityEngine;
 using Xunit;
@@ -20,7 +21,19 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BackButton_OnTheHudAsksToQuit_NoClosesIt_YesQuits()
+        public void Progress_N5_TheLevelStripCentresOnTheLevel_TheBossLevelShowsItsIcon()
+        {
+            PlayerPrefs.SetInt("ZN", 8);
+            StartToGame();
+
+            var hud = ScreenInRoom._pInstance;
+            Assert.Equal(new[] { "6", "7", "8", "9", "" }, new[] { hud._level1Text, hud._level2Text, hud._level3Text, hud._level4Text, hud._level5Text }.Select(t => t.text));
+            Assert.True(hud._level5Image.gameObject.activeSelf); // level 10 is the boss's
+            Assert.False(hud._level4Image.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void BackButton_N8_OnTheHudAsksToQuit_NoClosesIt_YesQuits()
         {
             StartToGame();
 
@@ -36,7 +49,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PersonalisedAds_ConsentChangesFromSettings()
+        public void PersonalisedAds_N2_ConsentChangesFromSettings()
         {
             StartToGame();
             Run("send ScreenInRoom OnBtnSettingsPressed");
@@ -54,7 +67,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NotificationPermission_NoShowsTheSecondPageAndContinueCloses()
+        public void NotificationPermission_A42_N3_NoShowsTheSecondPageAndContinueCloses()
         {
             StartToGame();
             var prompt = ScreenBaseProject<Screen_NotificationPermission>._pInstance;
@@ -68,7 +81,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Settings_SlidersClampTheVolumeAndItIsKeptAfterARestart()
+        public void Settings_N46_SlidersClampTheVolumeAndItIsKeptAfterARestart()
         {
             StartToGame();
             Run("send ScreenInRoom OnBtnSettingsPressed");
@@ -90,7 +103,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Settings_VibrateLanguageAboutLinksAndMoreGames()
+        public void Settings_N47_VibrateLanguageAboutLinksAndMoreGames()
         {
             StartToGame();
             Run("send ScreenInRoom OnBtnSettingsPressed");

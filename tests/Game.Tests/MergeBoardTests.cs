@@ -124,7 +124,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FastGifts_A4_TheFirstOnesAreATutorialGift_TheGiftTimerThenRunsFaster()
+        public void FastGifts_A4_N21_TheFirstOnesAreATutorialGift_TheGiftTimerThenRunsFaster()
         {
             StartFast();
             ulong gems = ControllerCurrency._pGems;
@@ -370,9 +370,9 @@ namespace Game.Tests
 
             Engine.Run(20f);
 
-            // What the field gathered is paid out each time a fruit falls; the rest waits for the next one.
+            // What the field gathered (with what it held already) is paid out each time a fruit falls; the rest waits for the next one.
             double paid = ControllerCurrency._pCoins - coins, gathered = rate * (Time.time - start);
-            Assert.InRange(paid, gathered / 2, gathered);
+            Assert.InRange(paid, gathered / 2, gathered + stored);
             Assert.InRange(paid + earnings._pStoredGold - stored, gathered - 0.01, gathered + 0.01);
             Assert.Contains(">" + GameData._pInstance.GetMonsterGoldPerSecond(0) + "</color>/sec", Run("show GoldPerSecondShadow"));
         }

@@ -10,7 +10,7 @@ namespace Game.Tests
     public class ServicesTests : GameTest
     {
         [Fact]
-        public void StartUp_RunsEveryInitialisationTargetToFinished()
+        public void StartUp_A44_RunsEveryInitialisationTargetToFinished_TheBackendSignsNothingIn()
         {
             StartToMain();
 
@@ -20,6 +20,24 @@ namespace Game.Tests
             Assert.All(targets.OfType<InitialisationObject>(), t => Assert.Equal(InitialisationState.FINISHED, t._pInitialisationState));
             Assert.True(Log.IndexOf("RemoteConfigFacade FINISHED") < Log.IndexOf("AnalyticsFacade started"));
             Assert.True(Log.IndexOf("MelsaliaAnalyticsGlobals FINISHED") < Log.IndexOf("all targets FINISHED"));
+            Assert.DoesNotContain("Authenticate", Log); // the backend reports finished without its sign-in
+        }
+
+        [Fact]
+        public void LaunchBanner_A41_IsAskedForFromTheThirdLaunch_WithNoBannerTheGameGoesOn()
+        {
+            PlayerPrefs.SetInt("PBM_LC", 1);
+            StartToMain();
+            Engine.Run(1f);
+            Assert.Equal(2, PlayerPrefs.GetInt("PBM_LC"));
+            Assert.DoesNotContain("CheckShowInterstitialRoulette: Not ready", Log);
+
+            Run("quit");
+            Engine.Reset(SaveFolder);
+            Play.Scenes.RegisterAll();
+            StartToGame();
+            Assert.Equal(3, PlayerPrefs.GetInt("PBM_LC"));
+            Assert.Contains("CheckShowInterstitialRoulette: Not ready", Log); // the banner SDK has none to show
         }
 
         static TestServer ServeRemoteConfig(int apiVersion)
@@ -35,7 +53,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RemoteConfig_DownloadsAndApplies_ThenALaterStartWithoutServerUsesTheCache()
+        public void RemoteConfig_N51_DownloadsAndApplies_ThenALaterStartWithoutServerUsesTheCache()
         {
             string root;
             using (var server = ServeRemoteConfig(1))
@@ -56,7 +74,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Analytics_SessionAggregatesReachTheLogThroughEverySystemWhenThePhonePauses()
+        public void Analytics_A43_N50_SessionAggregatesReachTheLogThroughEverySystemWhenThePhonePauses()
         {
             StartToMain();
 
@@ -69,7 +87,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Interstitial_IsPacedByItsTimersAndRunsToTheNoAdAnswer()
+        public void Interstitial_N48_IsPacedByItsTimersAndRunsToTheNoAdAnswer()
         {
             StartToMain();
             Engine.RealTime = false;
@@ -89,7 +107,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RewardVideo_WithNoAdIsRefusedAndDoesNotBlockTheNextRequest()
+        public void RewardVideo_N49_WithNoAdIsRefusedAndDoesNotBlockTheNextRequest()
         {
             StartToMain();
 
@@ -102,7 +120,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ForcedUpdate_WhenTheServedApiVersionIsNewer_HoldsStartUpBehindThePopup()
+        public void ForcedUpdate_N4_WhenTheServedApiVersionIsNewer_HoldsStartUpBehindThePopup()
         {
             using var server = ServeRemoteConfig(2);
             System.Environment.SetEnvironmentVariable("REMOTE_FILES_SERVER_ROOT", server.Root);
@@ -117,7 +135,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DebugMenus_RegisterAtStart()
+        public void DebugMenus_N52_RegisterAtStart()
         {
             string output = RunProgram("wait 4\nshow\nquit\n");
 
