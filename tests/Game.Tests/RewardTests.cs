@@ -148,7 +148,7 @@ namespace Game.Tests
         {
             StartGame();
             WheelGivesOnly(DailyRewardManager.eRewardType.GEMS);
-            Run("send UI ShowPopupOverlay Screen_DailyReward");
+            Run("click DailyRewardButton");
             Engine.Run(2f);
             ulong gems = ControllerCurrency._pGems;
 
@@ -173,7 +173,7 @@ namespace Game.Tests
             StartGame();
             ControllerCurrency.GemsAdd(30, eEventReasonCurrencyHardGain.REWARD, eEventCurrencyType.FREE);
             PlayerPrefs.SetInt("FWA_DAILY_REWARDS", 1);
-            Run("send UI ShowPopupOverlay Screen_DailyReward");
+            Run("click DailyRewardButton");
             Engine.Run(1f);
             var wheel = DailyRewardManager._pInstance;
 
