@@ -55,11 +55,12 @@ public class BrainOmNom : BrainBase
 		if (moveBehaveId != 0)
 		{
 			// The auto chase keeps after its fruit (its goal is the fruit's position) even once it is
-			// eaten; when the hero stands at the goal and no live fruit is there, the chase is over
-			// and the next one picks a new fruit.
+			// eaten; when the hero stands at the goal and no live fruit it is after (marked) is there,
+			// the chase is over and the next one picks a new fruit.
 			if (moveBehaveId == (int)eOmNomBehaviourType.MOVE_AUTO_FRUIT && isEating == false && _pIsAtCurrentDestination)
 			{
-				if (GetLiveFruitWithin(_pDestinationPos, DIST_ARRIVED) == null)
+				ActorLogicEnemy fruitAtGoal = GetLiveFruitWithin(_pDestinationPos, DIST_ARRIVED);
+				if (fruitAtGoal == null || fruitAtGoal._pIsMarkedForOmNom == false)
 				{
 					GetCurrentBehaviour(eBType.MOVE).Finish();
 				}
