@@ -20,7 +20,8 @@ namespace Game.Tests
             StartToGame();
             Engine.RealTime = false;
             var killers = new List<int>();
-            System.Action<ActorLogicEnemy, int> onKilled = (fruit, killer) => killers.Add(killer);
+            bool heroAte = false; // the hero comes back with each level as a new actor
+            System.Action<ActorLogicEnemy, int> onKilled = (fruit, killer) => { killers.Add(killer); heroAte |= killer == OmNomController._pInstance._pActorOmNom._pIdActor; };
             ActorLogicEnemy._OnEnemyKilled += onKilled;
             double coins = ControllerCurrency._pCoins;
 
@@ -28,8 +29,7 @@ namespace Game.Tests
             var slot = MergeManager._pInstance._pMergeSlots[0];
             Assert.Equal(MergeSlot.eMergeSlotState.INPLAY, slot._state);
             int creature = slot._pGameMonster.GetComponent<ActorLogicBase>()._pIdActor;
-            int hero = OmNomController._pInstance._pActorOmNom._pIdActor;
-            RunUntil(() => killers.Contains(creature) && killers.Contains(hero), 30f);
+            RunUntil(() => killers.Contains(creature) && heroAte, 30f);
             ActorLogicEnemy._OnEnemyKilled -= onKilled;
 
             Assert.Equal(killers.Count, FruitsEaten);
