@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A popup whose canvas group fades in when it shows. Once Exit is called it waits out the delay (its button's
-/// animation), fades out at the same speed and ends its flow.
+/// A popup (or screen) whose canvas group fades in when it shows. Once Exit is called it waits out the delay (its
+/// button's animation), fades out at the same speed and ends its flow (OnFadedOut).
 /// </summary>
 public abstract class ScreenFadingPopup : ScreenBaseProject
 {
@@ -49,6 +49,12 @@ public abstract class ScreenFadingPopup : ScreenBaseProject
 		_fadeDelay = delay;
 	}
 
+	/// <summary>Faded out after Exit: the popup's flow ends.</summary>
+	protected virtual void OnFadedOut()
+	{
+		EndFlow();
+	}
+
 	protected override void Update()
 	{
 		base.Update();
@@ -66,7 +72,7 @@ public abstract class ScreenFadingPopup : ScreenBaseProject
 				if (_screenAlpha == 0.0f && !_finished)
 				{
 					_finished = true;
-					EndFlow();
+					OnFadedOut();
 				}
 			}
 		}

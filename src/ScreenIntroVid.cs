@@ -5,7 +5,7 @@ using UnityEngine;
 /// the video and then leads to the forest (the merge game). The video can be skipped when it was asked for from
 /// the settings (_playingByRequest) or once it has been watched to the end before.
 /// </summary>
-public class ScreenIntroVid : ScreenBaseProject
+public class ScreenIntroVid : ScreenFadingPopup
 {
 	private const string DEBUG_LOG_PREFIX = "[ScreenIntroVid] ";
 
@@ -22,8 +22,6 @@ public class ScreenIntroVid : ScreenBaseProject
 	}
 
 	[SerializeField]
-	private CanvasGroup _canvasGroup = null;
-	[SerializeField]
 	private GameObject _btnSkip = null;
 	[SerializeField]
 	private Animation _animBtnSkip = null;
@@ -32,10 +30,6 @@ public class ScreenIntroVid : ScreenBaseProject
 	private float _videoLength = 30.0f;
 
 	private float _videoTime;
-	private float _screenAlpha;
-	private float _fadeDelay;
-	private bool _exit;
-	private bool _finished;
 
 	private bool _pCanSkip
 	{
@@ -74,14 +68,6 @@ public class ScreenIntroVid : ScreenBaseProject
 		Debug.Log(DEBUG_LOG_PREFIX + "Playing the intro" + (_playingByRequest ? " (asked for from the settings)" : ""));
 
 		_videoTime = 0.0f;
-		_screenAlpha = 0.0f;
-		_fadeDelay = 0.0f;
-		_exit = false;
-		_finished = false;
-		if (_canvasGroup != null)
-		{
-			_canvasGroup.alpha = 0.0f;
-		}
 		if (_btnSkip != null)
 		{
 			_btnSkip.SetActive(_pCanSkip);
@@ -92,7 +78,7 @@ public class ScreenIntroVid : ScreenBaseProject
 	{
 		base.Update();
 
-		if (!_exit)
+		if (!_pIsExiting)
 		{
 			_videoTime += Time.deltaTime;
 			if (_videoTime >= _videoLength)
@@ -100,30 +86,15 @@ public class ScreenIntroVid : ScreenBaseProject
 				// Watched to the end: from now on it may be skipped.
 				PlayerPrefs.SetInt(PREFS_KEY_SEEN, 1);
 				PlayerPrefs.Save();
-				_exit = true;
-			}
-
-			_screenAlpha = Mathf.Clamp01(_screenAlpha + Time.deltaTime * 4.0f);
-		}
-		else
-		{
-			_fadeDelay = Mathf.Max(_fadeDelay - Time.deltaTime, 0.0f);
-			if (_fadeDelay == 0.0f)
-			{
-				_screenAlpha = Mathf.Clamp01(_screenAlpha - Time.deltaTime * 4.0f);
-				if (_screenAlpha == 0.0f && !_finished)
-				{
-					_finished = true;
-					_playingByRequest = false;
-					ControllerLocation._pInstance.RequestChangeToLocation(ControllerLocation.eLocation.MERGE_GAME);
-				}
+				Exit();
 			}
 		}
+	}
 
-		if (_canvasGroup != null)
-		{
-			_canvasGroup.alpha = _screenAlpha;
-		}
+	protected override void OnFadedOut()
+	{
+		_playingByRequest = false;
+		ControllerLocation._pInstance.RequestChangeToLocation(ControllerLocation.eLocation.MERGE_GAME);
 	}
 
 	protected override void OnDeviceBackButtonPressed(ref bool isHandled)
@@ -140,13 +111,12 @@ public class ScreenIntroVid : ScreenBaseProject
 
 	public void BtnSkip()
 	{
-		if (_exit || !_pCanSkip)
+		if (_pIsExiting || !_pCanSkip)
 		{
 			return;
 		}
 
-		_exit = true;
-		_fadeDelay = PlayButtonAnimation(_animBtnSkip);
+		Exit(PlayButtonAnimation(_animBtnSkip));
 		if (SoundFacade._pExists)
 		{
 			SoundFacade._pInstance.PlayOneShotSFX("GuiSelect");
