@@ -50,11 +50,6 @@ public class ActorLogicCharacter : ActorLogicBase
 		get { return _actorVisualCharacter != null ? _actorVisualCharacter._pMovementSystem : null; }
 	}
 
-	public bool _pIsMonster
-	{
-		get { return _isMonster; }
-	}
-
 	public virtual bool _pIsEnemy
 	{
 		get { return false; }

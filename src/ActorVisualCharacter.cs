@@ -33,11 +33,6 @@ public class ActorVisualCharacter : MonoBehaviour
 		get { return _isInCameraViewPart; }
 	}
 
-	public bool _pIsInCameraViewFull
-	{
-		get { return _isInCameraViewFull; }
-	}
-
 	/// <summary>
 	/// The point others aim at, where hit effects and sounds play.
 	/// </summary>

@@ -11,14 +11,6 @@ public class ActorVisualOmNom : ActorVisualMonster
 
 	private int _hatIndex = -1;
 
-	/// <summary>
-	/// The hat worn, -1 for none.
-	/// </summary>
-	public int _pHatIndex
-	{
-		get { return _hatIndex; }
-	}
-
 	public void SetHat(int index)
 	{
 		_hatIndex = index;

@@ -46,11 +46,6 @@ public class BehaveBase
 		get { return _isFinished; }
 	}
 
-	public bool _pIsPaused
-	{
-		get { return _isPaused; }
-	}
-
 	/// <summary>
 	/// Called once when the brain starts the behaviour, after it has its owner.
 	/// </summary>

@@ -75,11 +75,6 @@ public class BrainBase
 		get { return _destinationPos; }
 	}
 
-	public int _pMovePriority
-	{
-		get { return _movePriority; }
-	}
-
 	public bool _pIsAtCurrentDestination
 	{
 		get

@@ -10,22 +10,9 @@ public class CamModBase
 
 	protected ControllerCamera _controller;
 
-	private bool _inUse;
-	private float _timeInUse;
-
 	public CamModBase(ControllerCamera controller)
 	{
 		_controller = controller;
-	}
-
-	public bool _pInUse
-	{
-		get { return _inUse; }
-	}
-
-	public float _pTimeInUse
-	{
-		get { return _timeInUse; }
 	}
 
 	/// <summary>
@@ -75,17 +62,13 @@ public class CamModBase
 
 	public virtual void StartUse(object[] startingData = null)
 	{
-		_inUse = true;
-		_timeInUse = 0.0f;
 	}
 
 	public virtual void Update()
 	{
-		_timeInUse += Time.deltaTime;
 	}
 
 	public virtual void FinishUse()
 	{
-		_inUse = false;
 	}
 }

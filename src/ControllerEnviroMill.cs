@@ -74,11 +74,6 @@ public class ControllerEnviroMill : MonoBehaviour
 		get { return _instance != null && _instance._state != eState.IDLE; }
 	}
 
-	public static eEnviroTheme _pCurrentTheme
-	{
-		get { return _currentTheme; }
-	}
-
 	/// <summary>
 	/// The theme of a level: one per set of ten levels, round the themes in turn.
 	/// </summary>

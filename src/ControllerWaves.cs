@@ -73,24 +73,6 @@ public class ControllerWaves : MonoBehaviour
 		get { return _killsNeeded > 0 ? Mathf.Clamp01((float)_kills / (float)_killsNeeded) : 0.0f; }
 	}
 
-	public int _pKills
-	{
-		get { return _kills; }
-	}
-
-	public int _pKillsNeeded
-	{
-		get { return _killsNeeded; }
-	}
-
-	/// <summary>
-	/// A fruit wave is being played on a boss level, after the boss got away.
-	/// </summary>
-	public bool _pIsBossRetryWave
-	{
-		get { return _isBossRetryWave; }
-	}
-
 	private void Awake()
 	{
 		if (_instance == null)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 
 /// <summary>
 /// A developer menu: a name, its buttons in the order added, and info texts shown above them.
@@ -11,7 +10,6 @@ public class MirevexDebugMenu
     {
         public Func<string> _function;
         public bool _refreshEachTime;
-        public string _cachedText;
     }
 
     private readonly string _name;
@@ -56,27 +54,5 @@ public class MirevexDebugMenu
         {
             _infoTexts.Add(new InfoText { _function = infoTextFunction, _refreshEachTime = refreshEachTime });
         }
-    }
-
-    /// <summary>
-    /// The info texts, one after another on separate lines.
-    /// </summary>
-    public string GetInfoText()
-    {
-        StringBuilder sb = new StringBuilder();
-        foreach (InfoText infoText in _infoTexts)
-        {
-            if (infoText._refreshEachTime || infoText._cachedText == null)
-            {
-                infoText._cachedText = infoText._function() ?? string.Empty;
-            }
-
-            if (sb.Length > 0)
-            {
-                sb.Append('\n');
-            }
-            sb.Append(infoText._cachedText);
-        }
-        return sb.ToString();
     }
 }

@@ -32,16 +32,6 @@ public class MirevexDebugMenuButton
         _submenu = submenu;
     }
 
-    public MirevexDebugMenu _pMenu
-    {
-        get { return _menu; }
-    }
-
-    public MirevexDebugMenu _pSubmenu
-    {
-        get { return _submenu; }
-    }
-
     public string _pLabel
     {
         get

@@ -21,11 +21,6 @@ public class MoveChestSpawn : MonoBehaviour
 	private bool _isMoving;
 	private Action _onArrived;
 
-	public bool _pIsMoving
-	{
-		get { return _isMoving; }
-	}
-
 	/// <summary>
 	/// Flies the chest from where it is to the point; onArrived runs on arrival, before the
 	/// announcement.

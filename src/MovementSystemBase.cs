@@ -62,16 +62,6 @@ public class MovementSystemBase : MonoBehaviour
 		get { return _animatorOwner != null && _animatorOwner.isActiveAndEnabled; }
 	}
 
-	public bool _pIsPlayingAnyMove
-	{
-		get { return _isPlaying; }
-	}
-
-	public uint _pMoveCurrent
-	{
-		get { return _moveCurrent; }
-	}
-
 	public bool _pMoveControllingMovement
 	{
 		get { return _isPlaying && _controlsMovement; }

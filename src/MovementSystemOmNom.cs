@@ -21,11 +21,6 @@ public class MovementSystemOmNom : MovementSystemBase
 		get { return IsPlayingMove(MOVE_ID_OMNOM_EAT); }
 	}
 
-	public ActorLogicEnemy _pFruitEating
-	{
-		get { return _pIsEatingFruit ? _fruitEating : null; }
-	}
-
 	protected override void OnMoveStarted(uint idMove, object[] moveParams)
 	{
 		if (idMove != MOVE_ID_OMNOM_EAT)

@@ -374,6 +374,11 @@ public class ProjectAdFacade : MonoBehaviour, InitialisationProxy.ITarget
 		{
 			// Show refused, so nothing is pending and later requests are not rejected.
 			_isWaitingForOnContinue = false;
+			// The caller is still answered: no reward.
+			if (onContinue != null)
+			{
+				onContinue(false);
+			}
 		}
 	}
 	private void CheckHandleMissingOnContinue()

@@ -25,18 +25,6 @@ public class SpellScaleEnemies : SpellTimed
 
     protected override string _pSaveKey { get { return SAVE_KEY; } }
 
-    /// <summary>
-    /// The fruit size multiplier while the spell runs, 1 otherwise.
-    /// </summary>
-    public static float _pScaleMultiplier
-    {
-        get
-        {
-            if (_instance == null || !_instance._pIsActive) { return 1f; }
-            return _instance._multiplierScale;
-        }
-    }
-
     public SpellScaleEnemies()
     {
         // The spell ControllerSpells made last is the one in play.

@@ -50,11 +50,6 @@ public class SquadBase<T> : MonoBehaviour where T : ActorLogicCharacter
 		}
 	}
 
-	public void RemoveMember(T member)
-	{
-		_members.Remove(member);
-	}
-
 	/// <summary>
 	/// Empties the squad; with returnToPool its members also leave play.
 	/// </summary>

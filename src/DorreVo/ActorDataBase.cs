@@ -27,11 +27,6 @@ namespace DorreVo
 
 		private string _prefabName;
 
-		public string _pPrefabName
-		{
-			get { return _prefabName; }
-		}
-
 		/// <summary>
 		/// Creates (or reuses) an actor of this prefab at the position, active and initialised.
 		/// Returns null when the prefab cannot make an actor.

@@ -111,11 +111,6 @@ namespace Hatchery
             set { SetClicks(eCraftingIngredient.SILLINESS, ref _clicksSilliness, value); }
         }
 
-        public int _pClicksTotal
-        {
-            get { return _clicksLove + _clicksHappiness + _clicksSilliness; }
-        }
-
         /// <summary>
         /// NONE until crafting ends.
         /// </summary>

@@ -53,14 +53,9 @@ namespace Billing
                 { "BR", ("BRL", 5m, "R$", false) },
             };
 
-        // The store console: tier price (in USD) per product id. A product the console does not list is priced by its kind.
-        static readonly Dictionary<string, decimal> s_consolePrices = new Dictionary<string, decimal>();
         static readonly Dictionary<string, ProductKind> s_registered = new Dictionary<string, ProductKind>();
         static readonly HashSet<string> s_ownedNonConsumables = new HashSet<string>();
         static readonly Dictionary<string, DateTime> s_subscriptionEnds = new Dictionary<string, DateTime>();
-
-        /// <summary>Sets a product's tier price (USD) as the store console lists it.</summary>
-        public static void SetPrice(string productId, decimal tierPrice) => s_consolePrices[productId] = tierPrice;
 
         /// <summary>The app registers its products; the store answers with what it shows for each in the account's storefront.</summary>
         public static StoreProduct[] Connect(IEnumerable<KeyValuePair<string, ProductKind>> products)
@@ -78,10 +73,8 @@ namespace Billing
         {
             if (productId == null || storefront == null || !s_registered.TryGetValue(productId, out var kind)) return null;
             if (!s_storefronts.TryGetValue(storefront.ToUpperInvariant(), out var front)) return null;
-            if (!s_consolePrices.TryGetValue(productId, out decimal tier))
-            {
-                tier = kind == ProductKind.Consumable ? 0.99m : kind == ProductKind.Subscription ? 2.99m : 4.99m;
-            }
+            // The tier price (in USD) of the product's kind.
+            decimal tier = kind == ProductKind.Consumable ? 0.99m : kind == ProductKind.Subscription ? 2.99m : 4.99m;
             // Local prices end in .99 as stores' price tiers do: 0.99 USD is 9.99 SEK.
             decimal price = front.factor == 1m ? tier : Math.Round(tier * front.factor + 0.01m) - 0.01m;
             string amount = price.ToString("0.00", CultureInfo.InvariantCulture);
@@ -132,14 +125,13 @@ namespace Billing
             sheet.Open(productId, AnswerDelaySeconds, onAnswer);
         }
 
-        /// <summary>Forgets the account's products, prices and settings (a fresh store account).</summary>
+        /// <summary>Forgets the account's products and settings (a fresh store account).</summary>
         public static void Reset()
         {
             NextPurchaseSucceeds = false;
             Storefront = "GB";
             AnswerDelaySeconds = 1f;
             SubscriptionPeriod = TimeSpan.FromDays(7);
-            s_consolePrices.Clear();
             s_registered.Clear();
             s_ownedNonConsumables.Clear();
             s_subscriptionEnds.Clear();

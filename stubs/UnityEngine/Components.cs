@@ -78,21 +78,17 @@ namespace UnityEngine
         readonly HashSet<string> _triggers = new HashSet<string>();
         readonly Dictionary<string, int> _ints = new Dictionary<string, int>();
         readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
-        readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
         readonly Dictionary<int, float> _layerWeights = new Dictionary<int, float>();
 
         public void SetTrigger(string name) => _triggers.Add(name);
         public void ResetTrigger(string name) => _triggers.Remove(name);
         public void SetInteger(string name, int value) => _ints[name] = value;
         public void SetFloat(string name, float value) => _floats[name] = value;
-        public void SetBool(string name, bool value) => _bools[name] = value;
         public void SetLayerWeight(int layerIndex, float weight) => _layerWeights[layerIndex] = weight;
 
-        public int GetInteger(string name) => _ints.TryGetValue(name, out var v) ? v : 0;
         public float GetFloat(string name) => _floats.TryGetValue(name, out var v) ? v : 0f;
         // A trigger reads as a bool that is set until the animator (or ResetTrigger) consumes it, as in the engine.
-        public bool GetBool(string name) => _bools.TryGetValue(name, out var v) ? v : _triggers.Contains(name);
-        public float GetLayerWeight(int layerIndex) => _layerWeights.TryGetValue(layerIndex, out var v) ? v : (layerIndex == 0 ? 1f : 0f);
+        public bool GetBool(string name) => _triggers.Contains(name);
     }
 
     // Remembers what was asked of it (no sound is played): the clip's name, loop, volume, and whether Play was called since the last Stop.
@@ -196,7 +192,6 @@ namespace UnityEngine
         float _alpha = 1f;
         public float alpha { get => _alpha; set => _alpha = Mathf.Clamp01(value); }
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public class Material : Object

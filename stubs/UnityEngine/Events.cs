@@ -11,14 +11,11 @@ namespace UnityEngine.Events
     {
         List<Delegate> _calls;
         internal List<Delegate> Calls => _calls ?? (_calls = new List<Delegate>());
-
-        public void RemoveAllListeners() => Calls.Clear();
     }
 
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Calls.Add(call);
-        public void RemoveListener(UnityAction call) => Calls.RemoveAll(d => d.Equals(call));
         public void Invoke()
         {
             foreach (UnityAction call in Calls.ToArray()) call();
@@ -28,7 +25,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Calls.RemoveAll(d => d.Equals(call));
         public void Invoke(T0 arg0)
         {
             foreach (UnityAction<T0> call in Calls.ToArray()) call(arg0);

@@ -18,7 +18,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(this, c => c == routine);
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, c => c._root == routine);
         public void StopCoroutine(string methodName) => Engine.StopCoroutines(this, c => c._methodName == methodName);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this, c => true);
 
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
@@ -26,7 +25,5 @@ namespace UnityEngine
         public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
         public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
         public bool IsInvoking() => Engine.IsInvoking(this, null);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -72,13 +72,13 @@ namespace UnityEngine.UI
 
         public RectTransform viewport { get => _viewport != null ? _viewport : transform as RectTransform; set => _viewport = value; }
         public Vector2 velocity { get; set; }
-        public float horizontalNormalizedPosition { get; set; }
         public float verticalNormalizedPosition { get; set; }
 
+        // The game's lists scroll vertically only.
         public Vector2 normalizedPosition
         {
-            get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
-            set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; }
+            get => new Vector2(0f, verticalNormalizedPosition);
+            set => verticalNormalizedPosition = value.y;
         }
 
         public void StopMovement() => velocity = Vector2.zero;

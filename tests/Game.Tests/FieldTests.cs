@@ -13,6 +13,9 @@ namespace Game.Tests
 
         static int FruitsEaten => GameBoard._pInstance._pFruitsEaten;
 
+        /// <summary>The fruits to eat that the game last announced, as the HUD's kill bar counts them.</summary>
+        int FruitsToEat => int.Parse(System.Text.RegularExpressions.Regex.Matches(Log, @"(\d+) fruits (to eat|before the next try)").Last().Groups[1].Value);
+
         [Fact]
         public void CreaturesInPlay_A39_AndTheHero_EatTheFruit()
         {
@@ -42,7 +45,7 @@ namespace Game.Tests
             SavedLevel(9);
             StartToGame();
             Engine.RealTime = false;
-            int needed = ControllerWaves._pInstance._pKillsNeeded;
+            int needed = FruitsToEat;
 
             RunUntil(() => ControllerLevel._pLevelCurrent == 10, 90f);
             Assert.Equal(needed, FruitsEaten);
@@ -103,7 +106,7 @@ namespace Game.Tests
             double coins = ControllerCurrency._pCoins;
 
             // The player keeps sending the hero to the front corner of the field, away from the boss.
-            for (float t = 0; !ControllerWaves._pInstance._pIsBossRetryWave; t += 1.2f)
+            for (float t = 0; !Log.Contains("boss got away"); t += 1.2f)
             {
                 Assert.True(t < 60f, "the boss did not leave");
                 Run("tap GameSlot");
@@ -118,7 +121,7 @@ namespace Game.Tests
 
             // Once the hero has eaten a wave of fruit the boss comes again.
             RunUntil(() => ControllerBoss._pIsBossActive, 120f);
-            Assert.Equal(ControllerWaves._pInstance._pKillsNeeded, FruitsEaten);
+            Assert.Equal(FruitsToEat, FruitsEaten);
             Assert.Equal(10, ControllerLevel._pLevelCurrent);
         }
 

@@ -122,7 +122,6 @@ namespace Game.Tests
             Run("release BtnSilliness");
 
             Assert.True(egg._pClicksLove > 0 && egg._pClicksHappiness > 0 && egg._pClicksSilliness > 0);
-            Assert.Equal(25, egg._pClicksTotal);
             Assert.Equal(dust - 250, ControllerCurrency._pDusts);
             Assert.Equal(egg._pClicksSilliness, UnityEngine.Object.FindObjectOfType<DustEggBehaviour>()._pClicksS);
             Run("click BtnCraft");

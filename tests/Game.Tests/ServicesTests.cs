@@ -111,9 +111,12 @@ namespace Game.Tests
         {
             StartToMain();
 
-            ProjectAdFacade._pInstance.ShowRewardVideo(rewarded => Assert.False(rewarded), "test", "test");
-            ProjectAdFacade._pInstance.ShowRewardVideo(rewarded => Assert.False(rewarded), "test", "test");
+            var answers = new List<bool>();
+            ProjectAdFacade._pInstance.ShowRewardVideo(answers.Add, "test", "test");
+            ProjectAdFacade._pInstance.ShowRewardVideo(answers.Add, "test", "test");
             Engine.Run(0.5f);
+
+            Assert.Equal(new[] { false, false }, answers);
 
             Assert.Contains("Ad type 'REWARD_VIDEO' is not supported", Log);
             Assert.DoesNotContain("still being processed", Log);

@@ -76,13 +76,13 @@ namespace Game.Tests
             Run("tap SpellSlotWHIRL_WIND");
             RunUntil(() => LivingFruit.Any(f => !f._pIsMarkedForOmNom), 20f);
             var fruit = LivingFruit.Where(f => !f._pIsMarkedForOmNom).ToArray(); // not the one OmNom is off to eat
-            int kills = ControllerWaves._pInstance._pKills;
+            int eaten = GameBoard._pInstance._pFruitsEaten;
 
             Run("tap SpellSlotWHIRL_WIND");
             var whirlwind = Spell(ControllerSpells.eSpells.WHIRL_WIND);
             Engine.Run(0.2f);
             Assert.All(fruit, f => Assert.False(f._pIsAlive));
-            Assert.True(ControllerWaves._pInstance._pKills >= kills + fruit.Length);
+            Assert.True(GameBoard._pInstance._pFruitsEaten >= eaten + fruit.Length);
             Engine.Run(whirlwind._pTimeActive - 0.3f);
             Assert.True(whirlwind._pIsActive);
             Engine.Run(0.2f);
@@ -116,7 +116,7 @@ namespace Game.Tests
             Run("send SpellOmNomSlot BtnOnPressed");
             Assert.Empty(LivingFruit);
 
-            int Spawned() => LivingFruit.Length + ControllerWaves._pInstance._pKills;
+            int Spawned() => LivingFruit.Length + GameBoard._pInstance._pFruitsEaten;
             RunUntil(() => Spawned() > 0, 5f);
             Assert.Equal(2, Spawned());
             Engine.Run(1.5f); // two more spawns at half the usual 1.2 s
