@@ -67,9 +67,6 @@ public class Screen_UpgradeCollect : ScreenBaseProject
         get { return _instance; }
     }
 
-    /// <summary>The index in ControllerUpgrades._pSortedUpgradeList that Initialise shows.</summary>
-    public int _pUpgradeId { get; private set; }
-
     //##################################################
     // PUBLIC EVENTS
 
@@ -101,7 +98,6 @@ public class Screen_UpgradeCollect : ScreenBaseProject
     /// </summary>
     public void Initialise(int id)
     {
-        _pUpgradeId = id;
         // Hidden on every call and shown again only for DISCOUNT, so text from an earlier discount
         // does not remain.
         _upgradeDiscountAmountText.gameObject.SetActive(false);

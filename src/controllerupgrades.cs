@@ -87,25 +87,7 @@ public class ControllerUpgrades:MonoBehaviour {
 		// This already calls SetupUpgrades, so upgrade lists exist before Start runs SetupUpgrades
 		// again.
 		CheckPrevSessionData();
-		Screen_UpgradeCollect._OnCollectPressed += OnUpgradeCollected;
     }
-
-	void OnDestroy() {
-		if (instance == this) {
-			Screen_UpgradeCollect._OnCollectPressed -= OnUpgradeCollected;
-		}
-	}
-
-	/// <summary>
-	/// The upgrade shown on the collect popup becomes owned; a double gold pack runs its hours.
-	/// </summary>
-	void OnUpgradeCollected() {
-		Upgrade upgrade = _upgradeSortedList[Screen_UpgradeCollect._pInstance._pUpgradeId];
-		SetUpgradeOwned(upgrade, upgrade._pUpgradeLevel);
-		if (upgrade._pUpgradeType == Upgrade.eUpgradeType.DOUBLE_GOLD) {
-			ActivateTimer(upgrade._pUpgradeLevelAmount);
-		}
-	}
 
 	void Start() {
 		SetupUpgrades();

@@ -413,26 +413,47 @@ namespace Game.Tests
             Assert.Equal(MergeSlot.eGiftType.MEGA, given[0]._pGiftType);
         }
 
-        /// <summary>Opens the upgrade collect popup on that upgrade (its index in the upgrade list) and collects it.</summary>
-        static void CollectUpgrade(Upgrade.eUpgradeType type, int level)
+        /// <summary>A player with that many coins, in the creature shop's upgrades tab.</summary>
+        void StartInTheUpgradesTab(double coins)
         {
-            int id = ControllerUpgrades._pSortedUpgradeList.FindIndex(u => u._pUpgradeType == type && u._pUpgradeLevel == level);
-            Run("send Screen_UpgradeCollect Initialise " + id);
-            Run("send UI ShowPopupOverlay Screen_UpgradeCollect");
+            foreach (var feature in new[] { eFeature.SHOP_OPEN, eFeature.SHOP_NOM_TAB, eFeature.SHOP_CLOSE })
+                GameFeaturePermissions.SetPermission(feature, true);
+            PlayerPrefs.SetInt("CC_INFTU", 1); // past the first-time gold
+            PlayerPrefs.SetString("CN", coins.ToString());
+            StartGame();
+            Run("click ShopButton");
+            Engine.Run(1f);
+            Run("send ScreenShop SwitchTab_OnClick false");
+            Engine.Run(0.5f);
+        }
+
+        /// <summary>Presses buy on the tab's row that shows that upgrade level.</summary>
+        static void BuyUpgrade(Upgrade.eUpgradeType type, int level) =>
+            Run("send UpgradeSlot_" + ControllerUpgrades._pSortedUpgradeList.FindIndex(u => u._pUpgradeType == type && u._pUpgradeLevel == level) + " BtnOnPurchase");
+
+        [Fact]
+        public void Upgrades_A20_N11_BoughtInTheShopsUpgradesTab_OwnedOnce_DoubleGoldRunsItsHoursAlsoWhileAway()
+        {
+            StartInTheUpgradesTab(700000);
+            Assert.Contains("_priceText \"<color=#FFD21F>250k</color>\"", Run("show UpgradeSlot_0"));
+
+            double coins = ControllerCurrency._pCoins;
+            BuyUpgrade(Upgrade.eUpgradeType.TASTY, 0);
+            Assert.Equal(coins - 250000, ControllerCurrency._pCoins);
+            Engine.Run(0.5f);
+            Assert.Equal("screen: ScreenInRoom > ScreenShop > Screen_UpgradeCollect", Screens);
+            Assert.Contains("_upgradeText \"Nommies earn 10% more gold\"", Run("show Screen_UpgradeCollect"));
+            Run("send Screen_UpgradeCollect OnCollectPressed");
+            Engine.Run(1f);
+
+            coins = ControllerCurrency._pCoins;
+            BuyUpgrade(Upgrade.eUpgradeType.DOUBLE_GOLD, 1);
+            Assert.Equal(coins - 350000, ControllerCurrency._pCoins);
             Engine.Run(0.5f);
             Run("send Screen_UpgradeCollect OnCollectPressed");
             Engine.Run(1f);
-        }
 
-        [Fact]
-        public void Upgrades_A20_N11_ACollectedUpgradeIsOwned_DoubleGoldRunsItsHoursAlsoWhileAway()
-        {
-            StartGame();
-
-            CollectUpgrade(Upgrade.eUpgradeType.TASTY, 0);
-            CollectUpgrade(Upgrade.eUpgradeType.DOUBLE_GOLD, 1);
-
-            Assert.Equal("screen: ScreenInRoom", Screens);
+            Assert.Equal("screen: ScreenInRoom > ScreenShop", Screens);
             Assert.Equal(1, PlayerPrefs.GetInt("TASTYLVL"));
             var tasty = ControllerUpgrades._pSortedUpgradeList.Where(u => u._pUpgradeType == Upgrade.eUpgradeType.TASTY).ToList();
             Assert.Equal(Upgrade.eUpgradeStatus.OWNED, tasty.Single(u => u._pUpgradeLevel == 0)._pUpgradeStatus);
@@ -442,6 +463,37 @@ namespace Game.Tests
             RestartAfter(TimeSpan.FromHours(1));
             Assert.InRange(ControllerUpgrades._pDoubleGoldDuration, 3 * 3600 - 10, 3 * 3600);
             Assert.Equal(1, ControllerUpgrades._pTastyLevel);
+        }
+
+        [Fact]
+        public void Upgrades_WithTooFewCoins_NothingIsBought()
+        {
+            StartInTheUpgradesTab(300000);
+
+            double coins = ControllerCurrency._pCoins;
+            BuyUpgrade(Upgrade.eUpgradeType.DISCOUNT, 0); // 400k
+            Assert.Equal(coins, ControllerCurrency._pCoins);
+            Engine.Run(0.5f);
+
+            Assert.Contains("[AnalyticsManager] OnCoinsLacking: 400000, UPGRADES", Log);
+            Assert.Equal("screen: ScreenInRoom > ScreenShop", Screens);
+            Assert.False(PlayerPrefs.HasKey("DISCOUNTLVL"));
+        }
+
+        [Fact]
+        public void Upgrades_ALockedLevel_IsNotBoughtThoughTheCoinsWouldDo()
+        {
+            StartInTheUpgradesTab(1200000);
+            string row = "UpgradeSlot_" + ControllerUpgrades._pSortedUpgradeList.FindIndex(u => u._pUpgradeType == Upgrade.eUpgradeType.TASTY && u._pUpgradeLevel == 1);
+            Assert.Contains("_statusText \"Reach level 10 to unlock upgrades!\"", Run("show " + row));
+
+            double coins = ControllerCurrency._pCoins;
+            BuyUpgrade(Upgrade.eUpgradeType.TASTY, 1); // 1M, while level 0 is not owned
+            Assert.Equal(coins, ControllerCurrency._pCoins);
+            Engine.Run(0.5f);
+
+            Assert.Equal("screen: ScreenInRoom > ScreenShop", Screens);
+            Assert.False(PlayerPrefs.HasKey("TASTYLVL"));
         }
 
         /// <summary>Serves remote config whose balancing sets these game params (name, JSON value).</summary>
