@@ -120,10 +120,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ForcedUpdate_N4_WhenTheServedApiVersionIsNewer_HoldsStartUpBehindThePopup()
+        public void ForcedUpdate_N4_WhenTheServedApiVersionIsNewer_HoldsAReturningPlayersStartUpBehindThePopup()
         {
             using var server = ServeRemoteConfig(2);
             System.Environment.SetEnvironmentVariable("REMOTE_FILES_SERVER_ROOT", server.Root);
+            PlayerPrefs.SetInt("HAADS", 1); // past the consent screen: start-up goes on in the Loading scene
+            PlayerPrefs.SetInt("HFAG", 20);
             Start();
             RunUntil(() => ScreenFacade.Instance != null && ScreenFacade.Instance.IsScreenOnTop(Object.FindObjectOfType<Screen_ForcedUpdate>()), 15f);
             Engine.Run(1f);
