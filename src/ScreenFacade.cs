@@ -223,13 +223,20 @@ public class ScreenFacade : MonoBehaviour
 		popup._onClosed?.Invoke();
 	}
 
-	/// <summary>The device back button: the top popup gets it first, then those under it, then the current screen.</summary>
+	/// <summary>
+	/// The device back button goes to the top popup, else the current screen; the darkening overlay hands it on to
+	/// the popup under it, which opened it.
+	/// </summary>
 	public void DeviceBackButton()
 	{
 		bool isHandled = false;
 		for (int i = _popups.Count - 1; i >= 0 && !isHandled; i--)
 		{
 			_popups[i]._screen.DeviceBackButtonPressed(ref isHandled);
+			if (!(_popups[i]._screen is ScreenLayer_Darken))
+			{
+				return;
+			}
 		}
 
 		if (!isHandled && _screen != null)

@@ -33,9 +33,19 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BackButton_N8_OnTheHudAsksToQuit_NoClosesIt_YesQuits()
+        public void BackButton_N8_GoesToTheTopPopup_OnTheHudAsksToQuit_NoClosesIt_YesQuits()
         {
             StartToGame();
+            Run("send ScreenInRoom OnBtnSettingsPressed");
+            Run("send Screen_Settings BtnPersonalisedAds");
+            Run("send UI DeviceBackButton"); // the consent prompt takes no back press, and the settings under it stay
+            Engine.Run(1f);
+            Assert.Equal("screen: ScreenInRoom > Screen_Settings > Screen_PersonalisedAds", Screens);
+            Run("send Screen_PersonalisedAds BtnDenyAds");
+            Engine.Run(1f);
+            Run("send UI DeviceBackButton");
+            Engine.Run(1f);
+            Assert.Equal("screen: ScreenInRoom", Screens);
 
             Run("send UI DeviceBackButton");
             Assert.Equal("screen: ScreenInRoom > Screen_QuitGame", Screens);
