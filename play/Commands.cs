@@ -1,5 +1,6 @@
 // The device's input, as the start reads it from standard input, one command a line:
-//   wait S | click NAME | send NAME Method [arg] | drag FROM TO | tap NAME [X Y] | press NAME | release NAME | pause | resume | show [NAME] | quit
+//   wait S | click NAME | send NAME Method [arg] | drag FROM TO | tap NAME [X Y] | press NAME | release NAME | pause | resume | show [NAME]
+//   | debug MENU [LABEL ...] | quit
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -35,6 +36,7 @@ namespace Play
                     case "pause": Engine.SendApplicationPause(true); return "";
                     case "resume": Engine.SendApplicationPause(false); return "";
                     case "show": return Show(words.Length > 1 ? Find(words[1]) : null);
+                    case "debug": return PressDebugButtons(words[1], words.Skip(2));
                     case "quit": Engine.Quit(); return "";
                     default: return "unknown command: " + words[0] + "\n";
                 }
@@ -142,6 +144,25 @@ namespace Play
                 }
                 return;
             }
+        }
+
+        /// <summary>
+        /// Presses registered debug buttons as the framework's debug overlay does on a development build: opens the root
+        /// menu, presses each labelled button in turn (a submenu's button opens it); with no label, lists the menu's buttons.
+        /// </summary>
+        static string PressDebugButtons(string menuName, IEnumerable<string> labels)
+        {
+            var menu = MirevexDebugMenuManager._pRootMenus.FirstOrDefault(m => m._pName == menuName);
+            if (menu == null) return "no debug menu " + menuName + "\n";
+            if (!labels.Any()) return menu._pName + ": " + string.Join(", ", menu._pButtons.Select(b => "\"" + b._pLabel + "\"")) + "\n";
+            foreach (var label in labels)
+            {
+                var button = menu._pButtons.FirstOrDefault(b => b._pLabel == label);
+                if (button == null) return menu._pName + " has no button " + label + "\n";
+                try { menu = button.Press(); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+            return "";
         }
 
         /// <summary>The active objects (under NAME, or the whole scene) with the text of each text element: the screen's replacement.</summary>

@@ -17,8 +17,8 @@ namespace Game.Tests
         /// <summary>A board slot as MergeManager saves it (MS&lt;i&gt; = state~level~cost~premium index), read at the start.</summary>
         static void Preset(int index, State state, int level) => PlayerPrefs.SetString("MS" + index, (int)state + "~" + level + "~0~-1");
 
-        static void PressDebugButton(string menu, string button) =>
-            MirevexDebugMenuManager._pRootMenus.Last(m => m._pName == menu)._pButtons.First(b => b._pLabel == button).Press();
+        /// <summary>Presses a registered debug button through the start's command, as the debug overlay does.</summary>
+        static void PressDebugButton(string menu, string button) => Assert.Equal("", Run("debug \"" + menu + "\" \"" + button + "\""));
 
         static void GrantShop()
         {
