@@ -1,6 +1,6 @@
 // The device's input, as the start reads it from standard input, one command a line:
 //   wait S | click NAME | send NAME Method [arg] | drag FROM TO | tap NAME [X Y] | press NAME | release NAME | pause | resume | show [NAME]
-//   | debug MENU [LABEL ...] | quit
+//   | debug MENU [LABEL ...] | quit        (NAME#N: the N-th active object of that name)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -48,10 +48,14 @@ namespace Play
 
         class ObjectNotFound : Exception { public ObjectNotFound(string name) : base(name) { } }
 
-        /// <summary>The active object of that name (or path), in the order of the scene.</summary>
-        public static GameObject Find(string name) =>
-            GameObject.Find(name) ?? Engine.Objects.Where(g => g.transform.parent == null).SelectMany(Tree).FirstOrDefault(g => g.name == name)
-            ?? throw new ObjectNotFound(name);
+        /// <summary>The active object of that name (or path), in the order of the scene; NAME#N is the N-th active object of that name.</summary>
+        public static GameObject Find(string name)
+        {
+            var nth = System.Text.RegularExpressions.Regex.Match(name, "^(.+)#([0-9]+)$");
+            var active = Engine.Objects.Where(g => g.transform.parent == null).SelectMany(Tree);
+            return (nth.Success ? active.Where(g => g.name == nth.Groups[1].Value).ElementAtOrDefault(int.Parse(nth.Groups[2].Value) - 1)
+                : GameObject.Find(name) ?? active.FirstOrDefault(g => g.name == name)) ?? throw new ObjectNotFound(name);
+        }
 
         /// <summary>The active object of that name, else an inactive one: a scene's button may name a hidden popup.</summary>
         static GameObject FindAny(string name)

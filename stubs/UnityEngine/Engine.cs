@@ -442,7 +442,7 @@ namespace UnityEngine
             foreach (var f in AllFields(source.GetType()))
             {
                 var value = f.GetValue(source);
-                if (value is Events.UnityEventBase) value = Activator.CreateInstance(value.GetType());
+                if (value is Events.UnityEventBase ev) value = ev.Copy(map);
                 f.SetValue(copy, value);
             }
             return copy;
@@ -454,6 +454,7 @@ namespace UnityEngine
             {
                 var value = f.GetValue(target);
                 if (value is Object o && map.TryGetValue(o, out var mapped)) f.SetValue(target, mapped);
+                else if (value is Events.UnityEventBase ev) f.SetValue(target, ev.Copy(map)); // the calls aimed at objects copied after it
                 else if (value is Array array && typeof(Object).IsAssignableFrom(array.GetType().GetElementType()))
                 {
                     var copy = (Array)array.Clone();

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using Hatchery;
 using UnityEngine;
@@ -305,11 +306,11 @@ namespace Game.Tests
             OmNomController._pInstance.UnlockHat(Hat.eHatType.CAT);
             Run("wait 0.1");
 
-            Run("send MenuSlotCustomise OnBtnPressed");
+            Assert.Equal("", Run("click MenuSlotCustomise"));
             Assert.Equal("screen: ScreenInRoom > Screen_Customise", Screens);
-            HatSlot("HatCAT").OnPressed();
+            Assert.Equal("", Run("click \"CustomSlot(Clone)#" + HatSlot("HatCAT") + "\""));
             Assert.Equal(Hat.eHatType.CAT, OmNomController._pInstance.GetCurrentHat()._pType);
-            HatSlot("HatCROWN").OnPressed();
+            Assert.Equal("", Run("click \"CustomSlot(Clone)#" + HatSlot("HatCROWN") + "\""));
             Assert.Equal(Hat.eHatType.CAT, OmNomController._pInstance.GetCurrentHat()._pType);
             Assert.True(Shown("_lockIcon"));
 
@@ -320,9 +321,13 @@ namespace Game.Tests
             Assert.Equal(Hat.eHatType.CAT, OmNomController._pInstance.GetCurrentHat()._pType);
         }
 
-        /// <summary>The customise screen's slot showing that hat icon (the slots are copies of one prefab, so they share a name).</summary>
-        static CustomSlot HatSlot(string icon) => Array.Find(UnityEngine.Object.FindObjectsOfType<CustomSlot>(),
-            slot => Array.Exists(slot.GetComponentsInChildren<UnityEngine.UI.Image>(), i => i.sprite != null && i.sprite.name == icon));
+        /// <summary>Which of the customise screen's slots (copies of one prefab, so they share a name) shows that hat icon, counted from 1.</summary>
+        static int HatSlot(string icon)
+        {
+            var slot = Array.Find(UnityEngine.Object.FindObjectsOfType<CustomSlot>(),
+                s => Array.Exists(s.GetComponentsInChildren<UnityEngine.UI.Image>(), i => i.sprite != null && i.sprite.name == icon));
+            return 1 + slot.transform.parent.Cast<Transform>().ToList().IndexOf(slot.transform);
+        }
 
         [Fact]
         public void ThoughtBubble_N36_OmNomRemindsOfThePresentsAndATapOpensThem()
