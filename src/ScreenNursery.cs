@@ -105,7 +105,7 @@ public class ScreenNursery : ScreenBaseProject
 		isHandled = true;
 	}
 
-	/// <summary>A nomball grew a level: the notice shows its new level.</summary>
+	/// <summary>A nomball's level was set: when it is evolving, the notice shows its new level.</summary>
 	public void OnNomBallUpgraded(int idActor)
 	{
 		ActorLogicNomball nomball = null;
@@ -114,8 +114,12 @@ public class ScreenNursery : ScreenBaseProject
 			Debug.LogWarning(DEBUG_LOG_PREFIX + "OnNomBallUpgraded: no nomball " + idActor);
 			return;
 		}
+		if (!nomball._pIsEvolving)
+		{
+			return;
+		}
 
-		Debug.Log(DEBUG_LOG_PREFIX + "Nomball " + idActor + " upgraded to level " + nomball._pLevel);
+		Debug.Log(DEBUG_LOG_PREFIX + "Nomball " + nomball._pIndexNomball + " upgraded to level " + nomball._pLevel);
 
 		if (_upgradeLevelText != null)
 		{

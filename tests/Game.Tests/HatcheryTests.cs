@@ -279,6 +279,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Nursery_A36_NomballsWalkingInShowNoLevelUpNotice()
+        {
+            StartInGame();
+            ControllerNomballs._pInstance.AddNomball(0);
+            ControllerNomballs._pInstance.AddNomball(2);
+
+            GoTo("NURSERY", "ScreenNursery");
+            RunUntil(() => ControllerNomballs._pInstance.GetNomballInventroyInstance(2)._actorNomball != null, 5f); // the second walks in after the screen shows
+
+            Assert.DoesNotContain("UpgradeLevelText", Run("show ScreenNursery"));
+        }
+
+        [Fact]
         public void Evolve_A35_ABallOlderThanItsTimeAsBallEvolvesInTheParade()
         {
             StartInGame();
