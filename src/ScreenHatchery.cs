@@ -389,8 +389,9 @@ public class ScreenHatchery : ScreenBaseProject
             {
                 _currentState = HatcheryUIState.CREATE_EGG;
             }
-            else if (_currentNest._pEgg._pState == Egg.eState.UNDEFINED)
+            else if (_currentNest._pEgg._pState == Egg.eState.UNDEFINED || _currentNest._pEgg._pState == Egg.eState.CRAFTING)
             {
+                // A half-made egg from the egg maker: creating the egg finishes it (Nest.CreateEggInstantly).
                 _currentState = HatcheryUIState.CREATE_EGG;
             }
             else if (_currentNest._pEgg._pState == Egg.eState.HATCHED)

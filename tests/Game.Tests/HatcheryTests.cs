@@ -132,6 +132,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EggMaker_A33_AHalfMadeEggLeftThereIsFinishedByCreatingTheEggInTheHatchery()
+        {
+            StartInGame();
+            ControllerCurrency.DustsAdd(500, eEventReasonCurrencySoftGain.GAMEPLAY, eEventCurrencyType.FREE);
+            GoTo("EGG_MAKER", "ScreenEggMaker");
+            Egg egg = Nest(0)._pEgg;
+            Run("press BtnLove");
+            Run("wait 1.5");
+            Run("release BtnLove");
+
+            Run("click ScreenEggMaker/BtnHatchery");
+            RunUntil(() => OnTop == "ScreenHatchery", 10f);
+            Run("wait 1");
+            Assert.True(Shown("PanelCreateEgg")); // not a "Ready!" egg on the growing panel
+            Run("click BtnCreateEgg");
+            Run("wait 1");
+
+            Assert.Same(egg, Nest(0)._pEgg);
+            Assert.Equal(Egg.eState.BROODING, egg._pState);
+            Assert.True(Shown("BtnHatch"));
+        }
+
+        [Fact]
         public void Hatch_A34_N41_N43_AnEggCraftedFromDust_NurtureThenHatchForGems_TheNewNomballGoesToTheNursery()
         {
             StartAt("HATCHERY", "ScreenHatchery");
