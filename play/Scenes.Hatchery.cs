@@ -214,7 +214,7 @@ namespace Play
 
             /// <summary>
             /// The nursery: its controller with the nomball prefab, the arrival path and the spots of the evolve parade,
-            /// the camera points its camera mods use, the main camera they drive, and the nursery screen.
+            /// the camera points its camera mods use, the main camera they drive, and the nursery screen with the popups of a gem spend.
             /// </summary>
             internal static void BuildNursery()
             {
@@ -259,6 +259,9 @@ namespace Play
                 Part<TextMeshProUGUI>(screen, "_upgradeLevelText", notice.transform);
                 Btn(screen, "BtnForest", screen.transform, screen.OnBtnForest, "_animBtnForest");
                 Btn(screen, "BtnHatchery", screen.transform, screen.OnBtnHatchery, "_animBtnHatchery");
+                var finish = Btn(screen, "_btnFinishEvolution", screen.transform, screen.OnBtnFinishEvolution);
+                Part<TextMeshProUGUI>(screen, "_txtFinishEvolutionCost", finish.transform);
+                BuildPurchasePopups(ui);
                 TutorialLayer(ui);
             }
 

@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 using TMPro;
 
 /// <summary>
-/// The nursery location's screen: the way back to the forest (the merge game) and to the hatchery, and the
-/// notice shown when a nomball of the nursery grows a level.
+/// The nursery location's screen: the way back to the forest (the merge game) and to the hatchery, the
+/// notice shown when a nomball of the nursery grows a level, and gems to finish a nomball's evolution.
 /// </summary>
 public class ScreenNursery : ScreenBaseProject
 {
@@ -28,6 +30,11 @@ public class ScreenNursery : ScreenBaseProject
 	private Animation _animBtnForest = null;
 	[SerializeField]
 	private Animation _animBtnHatchery = null;
+	/// <summary>Shown while a nomball of the nursery is not ready to evolve; its text is the gem price.</summary>
+	[SerializeField]
+	private Button _btnFinishEvolution = null;
+	[SerializeField]
+	private TextMeshProUGUI _txtFinishEvolutionCost = null;
 
 	/// <summary>Seconds the level-up notice stays up.</summary>
 	[SerializeField]
@@ -35,6 +42,7 @@ public class ScreenNursery : ScreenBaseProject
 
 	private float _screenAlpha;
 	private float _upgradeNoticeTimer;
+	private List<NomballInventory> _nomballs = new List<NomballInventory>();
 
 	protected override void Awake()
 	{
@@ -89,6 +97,22 @@ public class ScreenNursery : ScreenBaseProject
 			if (_upgradeNoticeTimer <= 0.0f && _upgradeNotice != null)
 			{
 				_upgradeNotice.SetActive(false);
+			}
+		}
+
+		NomballInventory toFinish = GetNomballToFinish();
+		if (_btnFinishEvolution != null && _btnFinishEvolution.gameObject.activeSelf != (toFinish != null))
+		{
+			_btnFinishEvolution.gameObject.SetActive(toFinish != null);
+		}
+		if (toFinish != null)
+		{
+			ulong cost = (ulong)toFinish.CalculateCostToFinishUpgradeProgress();
+			_txtFinishEvolutionCost?.SetText(cost.ToString("N0"));
+			// Short of gems the button leads to the gem offer only where the premium shop is open, as the hatchery's does.
+			if (_btnFinishEvolution != null)
+			{
+				_btnFinishEvolution.interactable = ControllerCurrency._pGems >= cost || GameFeaturePermissions.CheckPermission(eFeature.SHOP_PREMIUM);
 			}
 		}
 	}
@@ -160,6 +184,45 @@ public class ScreenNursery : ScreenBaseProject
 		PlaySelectSound();
 
 		ControllerLocation._pInstance.RequestChangeToLocation(ControllerLocation.eLocation.HATCHERY);
+	}
+
+	/// <summary>Gems finish the evolution of the nomball nearest to it, which then evolves in the parade.</summary>
+	public void OnBtnFinishEvolution()
+	{
+		NomballInventory nomball = GetNomballToFinish();
+		if (ControllerFtue._pFtueActive || nomball == null)
+		{
+			return;
+		}
+
+		ulong cost = (ulong)nomball.CalculateCostToFinishUpgradeProgress();
+		if (!Screen_GemPurchasePopup.CheckIfCanAffordGemPurchase(cost))
+		{
+			AnalyticsManager.OnGemsLacking((int)cost, eEventReasonCurrencyHardSpend.NOMBALL_EVOLVE_SPEEDUP);
+			return;
+		}
+
+		ControllerCurrency.GemsRemove(cost, eEventReasonCurrencyHardSpend.NOMBALL_EVOLVE_SPEEDUP);
+		nomball.FinishUpgradeProgress();
+		PlaySelectSound();
+	}
+
+	/// <summary>Of the nomballs in the nursery not ready to evolve, the one nearest to it; null when there is none.</summary>
+	private NomballInventory GetNomballToFinish()
+	{
+		_nomballs.Clear();
+		ControllerNomballs._pInstance?.GetInstantiationList(ref _nomballs);
+
+		NomballInventory nearest = null;
+		foreach (NomballInventory nomball in _nomballs)
+		{
+			if (nomball._actorNomball != null && nomball._data != null && !nomball._pReadyForUpgrade
+				&& (nearest == null || nomball._pUpgradeProgressNormalised > nearest._pUpgradeProgressNormalised))
+			{
+				nearest = nomball;
+			}
+		}
+		return nearest;
 	}
 
 	private void PlaySelectSound()

@@ -334,6 +334,43 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EvolveForGems_A35_N44_TheShownGemPriceFinishesABallsTimeAndItEvolvesInTheParade()
+        {
+            StartInGame();
+            ControllerNomballs._pInstance.AddNomball(1);
+            NomballInventory nomball = ControllerNomballs._pInstance.GetNomballInventroyInstance(1);
+            nomball._seenInNursery = true;
+            ControllerCurrency.GemsAdd(20, eEventReasonCurrencyHardGain.REWARD, eEventCurrencyType.FREE);
+            ulong gems = ControllerCurrency._pGems;
+            GoTo("NURSERY", "ScreenNursery");
+
+            ulong cost = ulong.Parse(System.Text.RegularExpressions.Regex.Match(Run("show BtnFinishEvolution"), "TxtFinishEvolutionCost \"(\\d+)\"").Groups[1].Value);
+            Assert.True(cost > 0);
+            Run("click BtnFinishEvolution");
+
+            Assert.Equal(gems - cost, ControllerCurrency._pGems);
+            RunUntil(() => nomball._level == 1, 30f);
+            Assert.Contains("UpgradeLevelText \"1\"", Run("show ScreenNursery"));
+        }
+
+        [Fact]
+        public void EvolveForGems_A35_WithTooFewGems_OffersGemsAndTheBallKeepsWaiting()
+        {
+            StartInGame();
+            GameFeaturePermissions.SetPermission(eFeature.SHOP_PREMIUM, true);
+            ControllerCurrency.GemsRemove(ControllerCurrency._pGems, eEventReasonCurrencyHardSpend.UPGRADES);
+            ControllerNomballs._pInstance.AddNomball(1);
+            NomballInventory nomball = ControllerNomballs._pInstance.GetNomballInventroyInstance(1);
+            nomball._seenInNursery = true;
+            GoTo("NURSERY", "ScreenNursery");
+
+            Run("click BtnFinishEvolution");
+
+            Assert.Equal("screen: ScreenNursery > Screen_GemPurchasePopup", Screens);
+            Assert.False(nomball._pReadyForUpgrade);
+        }
+
+        [Fact]
         public void Hat_A38_N34_AnOwnedHatIsWornALockedOnePreviewsOnly_KeptAfterARestart()
         {
             StartInGame();
