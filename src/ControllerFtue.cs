@@ -192,13 +192,14 @@ public class ControllerFtue : MonoBehaviour
 	/// <summary>
 	/// The hook's element in the screens now shown, or null when it is not there.
 	/// </summary>
-	public RectTransform LookUpHook(eScreenHook hook)
+	public RectTransform LookUpHook(eScreenHook hook, bool warnIfMissing = true)
 	{
 		ScreenHook screenHook = Array.Find(_screenHooks, h => h != null && h._hook == hook);
 		GameObject element = screenHook != null && !string.IsNullOrEmpty(screenHook._objectPath) ? GameObject.Find(screenHook._objectPath) : null;
 		if (element == null)
 		{
-			Debug.LogWarning(DEBUG_LOG_PREFIX + "No UI element shown for hook " + hook);
+			if (warnIfMissing)
+				Debug.LogWarning(DEBUG_LOG_PREFIX + "No UI element shown for hook " + hook);
 			return null;
 		}
 		return element.GetComponent<RectTransform>();

@@ -82,8 +82,8 @@ public abstract class FtueModBase : MonoBehaviour
 	/// <summary>
 	/// The UI element a hook names in the current screens (null when it is not there).
 	/// </summary>
-	protected RectTransform LookUpHook(ControllerFtue.eScreenHook hook)
+	protected RectTransform LookUpHook(ControllerFtue.eScreenHook hook, bool warnIfMissing = true)
 	{
-		return ControllerFtue._pInstance != null ? ControllerFtue._pInstance.LookUpHook(hook) : null;
+		return ControllerFtue._pInstance != null ? ControllerFtue._pInstance.LookUpHook(hook, warnIfMissing) : null;
 	}
 }

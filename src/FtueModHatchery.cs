@@ -27,6 +27,10 @@ public class FtueModHatchery : FtueModBase
 	private eState _stateCurrent;
 	private eState _stateToStart;
 	private bool _continueWhenPoss;
+	/// <summary>
+	/// The hook the current state points at, while its element is not shown yet.
+	/// </summary>
+	private ControllerFtue.eScreenHook? _hookToShow;
 
 	//
 	// ACCESSORS
@@ -142,6 +146,12 @@ public class FtueModHatchery : FtueModBase
 
 		base.Update();
 
+		// A state's element may show only after the state begins (the HUD's button, the hatchery's panels after their fades).
+		if (_hookToShow.HasValue)
+		{
+			Highlight(_hookToShow.Value);
+		}
+
 		// The hatchery screen shows once the location change is through.
 		if (_stateCurrent == eState.HIGHLIGHT_NURSERY_BUTTON
 			&& ControllerLocation._pLocationCurrent == ControllerLocation.eLocation.HATCHERY
@@ -160,6 +170,7 @@ public class FtueModHatchery : FtueModBase
 			ScreenLayerFtue2.ClickHide();
 			ScreenLayerFtue2.MessageHide();
 		}
+		_hookToShow = null;
 		ScreenHatchery._OnBtnCreateEggPressed -= OnEggCrafted;
 		ScreenHatchery._OnBtnHatchEggPressed -= OnEggHatched;
 		ScreenHatchery._OnBtnSendEggPressed -= OnEggSent;
@@ -207,9 +218,13 @@ public class FtueModHatchery : FtueModBase
 		SaveProgress(true);
 	}
 
+	/// <summary>
+	/// Points at the hook's element, or, while it is not shown, looks for it again each frame (without a warning each time).
+	/// </summary>
 	private void Highlight(ControllerFtue.eScreenHook hook)
 	{
-		RectTransform element = LookUpHook(hook);
+		RectTransform element = LookUpHook(hook, false);
+		_hookToShow = element == null ? hook : (ControllerFtue.eScreenHook?)null;
 		if (element != null)
 		{
 			ScreenLayerFtue2.TargetCentreAndShow(element, false);

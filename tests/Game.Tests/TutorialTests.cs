@@ -91,7 +91,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Tutorial_A40_TheHatcheryStepCraftsHatchesAndSendsAnEgg_TheNurseryStepFollowsAndLetsThePlayerLeave()
+        public void Tutorial_A40_TheHatcheryStepPointsAtEachButtonOnceItShows_TheNurseryStepFollowsAndLetsThePlayerLeave()
         {
             foreach (var (key, done) in new[] { ("FMSH2", 7), ("FMSHP2", 5), ("FMDP2", 2), ("FMFC2", 6), ("FMC", 2), ("FMDAN", 2) })
                 PlayerPrefs.SetInt(key, done);
@@ -100,6 +100,7 @@ namespace Game.Tests
             Engine.RealTime = false;
             Engine.Run(2f);
             Assert.Equal(ControllerFtue.eFtueStage.HATCHERY, ControllerFtue._pFtueStage);
+            Assert.Contains("Hand", Message); // at the HUD's nursery button
 
             Run("click NurseryButton"); // during this step it leads to the hatchery
             RunUntil(() => ActiveScene == "EggHatchery" && Showing<ScreenHatchery>(), 10f);
@@ -109,8 +110,10 @@ namespace Game.Tests
             Run("click BtnCreateEgg");
             Engine.Run(1f);
             Assert.NotNull(ControllerHatchery._pInstance.GetNest(0)._pEgg);
+            Assert.Contains("Hand", Message); // at the hatch button, on the panel that came after the fade
             Run("click BtnHatch");
             Engine.Run(6f);
+            Assert.Contains("Hand", Message); // at the send button, on the panel that came after the hatch
             Run("click BtnSendToNursery");
             Engine.Run(1f);
             Run("click BtnNursery");
