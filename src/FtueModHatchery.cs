@@ -36,9 +36,13 @@ public class FtueModHatchery : FtueModBase
 	// ACCESSORS
 	//
 
+	/// <summary>
+	/// Done once it points at the hatchery's nursery button: the nursery step then starts before the player goes there,
+	/// and its own way begins (its message in the nursery, then back to the forest).
+	/// </summary>
 	public override bool _pModFinished
 	{
-		get { return _stateCurrent == eState.DONE; }
+		get { return _stateCurrent >= eState.GO_TO_NURSERY; }
 	}
 
 	public override bool _pShouldStart

@@ -162,8 +162,7 @@ public class ScreenNursery : ScreenBaseProject
 	}
 
 	/// <summary>
-	/// Back to the forest. The nursery tutorial points here once it prompts the player to leave; a step that
-	/// started in the nursery waits for the forest's nursery button, so leaving is never held back.
+	/// Back to the forest. The nursery tutorial points here once it prompts the player to leave; leaving is never held back.
 	/// </summary>
 	public void OnBtnForest()
 	{

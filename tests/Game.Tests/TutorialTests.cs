@@ -91,11 +91,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Tutorial_A40_TheHatcheryStepPointsAtEachButtonOnceItShows_TheNurseryStepFollowsAndLetsThePlayerLeave()
+        public void Tutorial_A40_TheHatcheryStepPointsAtEachButtonOnceItShows_TheNurseryStepWelcomesInTheNurseryAndGivesThePremiumShopBack()
         {
             foreach (var (key, done) in new[] { ("FMSH2", 7), ("FMSHP2", 5), ("FMDP2", 2), ("FMFC2", 6), ("FMC", 2), ("FMDAN", 2) })
                 PlayerPrefs.SetInt(key, done);
             GameFeaturePermissions.SetPermission(eFeature.NURSERY, true); // the dust step's grant
+            GameFeaturePermissions.SetPermission(eFeature.SHOP_PREMIUM, true); // the premium shop step's
             StartToGame();
             Engine.RealTime = false;
             Engine.Run(2f);
@@ -118,11 +119,17 @@ namespace Game.Tests
             Engine.Run(1f);
             Run("click BtnNursery");
             RunUntil(() => ActiveScene == "Nursery" && Showing<ScreenNursery>(), 10f);
-            Engine.Run(1f);
 
-            Assert.Equal(ControllerFtue.eFtueStage.NURSERY, ControllerFtue._pFtueStage);
+            // The nursery step's own way: its message once the newborn has walked in, then back to the forest.
+            RunUntil(() => Message.Contains("Welcome to the nursery"), 30f);
+            Run("click MessageCloseButton");
+            Engine.Run(1f);
+            Assert.Contains("Hand", Message); // at the forest button
             Run("click BtnForest");
             RunUntil(() => ActiveScene == "Game" && Showing<ScreenInRoom>(), 10f);
+            Engine.Run(1f);
+            Assert.True(ControllerFtue.HasStageCompleted(ControllerFtue.eFtueStage.NURSERY));
+            Assert.Contains("GemsPlusButton", Run("show GemsDisplay"));
         }
 
         [Fact]
