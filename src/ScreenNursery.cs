@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 using TMPro;
 
 /// <summary>
-/// The nursery location's screen: the way back to the forest (the merge game) and to the hatchery, and the
-/// notice shown when a nomball of the nursery grows a level.
+/// The nursery location's screen: the way back to the forest (the merge game) and to the hatchery, the
+/// notice shown when a nomball of the nursery grows a level, and gems to finish a nomball's evolution.
 /// </summary>
 public class ScreenNursery : ScreenBaseProject
 {
@@ -28,6 +30,11 @@ public class ScreenNursery : ScreenBaseProject
 	private Animation _animBtnForest = null;
 	[SerializeField]
 	private Animation _animBtnHatchery = null;
+	/// <summary>Shown while a nomball of the nursery is not ready to evolve; its text is the gem price.</summary>
+	[SerializeField]
+	private Button _btnFinishEvolution = null;
+	[SerializeField]
+	private TextMeshProUGUI _txtFinishEvolutionCost = null;
 
 	/// <summary>Seconds the level-up notice stays up.</summary>
 	[SerializeField]
@@ -35,6 +42,7 @@ public class ScreenNursery : ScreenBaseProject
 
 	private float _screenAlpha;
 	private float _upgradeNoticeTimer;
+	private List<NomballInventory> _nomballs = new List<NomballInventory>();
 
 	protected override void Awake()
 	{
@@ -91,6 +99,22 @@ public class ScreenNursery : ScreenBaseProject
 				_upgradeNotice.SetActive(false);
 			}
 		}
+
+		NomballInventory toFinish = GetNomballToFinish();
+		if (_btnFinishEvolution != null && _btnFinishEvolution.gameObject.activeSelf != (toFinish != null))
+		{
+			_btnFinishEvolution.gameObject.SetActive(toFinish != null);
+		}
+		if (toFinish != null)
+		{
+			ulong cost = (ulong)toFinish.CalculateCostToFinishUpgradeProgress();
+			_txtFinishEvolutionCost?.SetText(cost.ToString("N0"));
+			// Short of gems the button leads to the gem offer only where the premium shop is open, as the hatchery's does.
+			if (_btnFinishEvolution != null)
+			{
+				_btnFinishEvolution.interactable = ControllerCurrency._pGems >= cost || GameFeaturePermissions.CheckPermission(eFeature.SHOP_PREMIUM);
+			}
+		}
 	}
 
 	/// <summary>The back button leads to the forest, as the forest button does.</summary>
@@ -105,7 +129,7 @@ public class ScreenNursery : ScreenBaseProject
 		isHandled = true;
 	}
 
-	/// <summary>A nomball grew a level: the notice shows its new level.</summary>
+	/// <summary>A nomball's level was set: when it is evolving, the notice shows its new level.</summary>
 	public void OnNomBallUpgraded(int idActor)
 	{
 		ActorLogicNomball nomball = null;
@@ -114,8 +138,12 @@ public class ScreenNursery : ScreenBaseProject
 			Debug.LogWarning(DEBUG_LOG_PREFIX + "OnNomBallUpgraded: no nomball " + idActor);
 			return;
 		}
+		if (!nomball._pIsEvolving)
+		{
+			return;
+		}
 
-		Debug.Log(DEBUG_LOG_PREFIX + "Nomball " + idActor + " upgraded to level " + nomball._pLevel);
+		Debug.Log(DEBUG_LOG_PREFIX + "Nomball " + nomball._pIndexNomball + " upgraded to level " + nomball._pLevel);
 
 		if (_upgradeLevelText != null)
 		{
@@ -134,8 +162,7 @@ public class ScreenNursery : ScreenBaseProject
 	}
 
 	/// <summary>
-	/// Back to the forest. The nursery tutorial points here once it prompts the player to leave; a step that
-	/// started in the nursery waits for the forest's nursery button, so leaving is never held back.
+	/// Back to the forest. The nursery tutorial points here once it prompts the player to leave; leaving is never held back.
 	/// </summary>
 	public void OnBtnForest()
 	{
@@ -156,6 +183,45 @@ public class ScreenNursery : ScreenBaseProject
 		PlaySelectSound();
 
 		ControllerLocation._pInstance.RequestChangeToLocation(ControllerLocation.eLocation.HATCHERY);
+	}
+
+	/// <summary>Gems finish the evolution of the nomball nearest to it, which then evolves in the parade.</summary>
+	public void OnBtnFinishEvolution()
+	{
+		NomballInventory nomball = GetNomballToFinish();
+		if (ControllerFtue._pFtueActive || nomball == null)
+		{
+			return;
+		}
+
+		ulong cost = (ulong)nomball.CalculateCostToFinishUpgradeProgress();
+		if (!Screen_GemPurchasePopup.CheckIfCanAffordGemPurchase(cost))
+		{
+			AnalyticsManager.OnGemsLacking((int)cost, eEventReasonCurrencyHardSpend.NOMBALL_EVOLVE_SPEEDUP);
+			return;
+		}
+
+		ControllerCurrency.GemsRemove(cost, eEventReasonCurrencyHardSpend.NOMBALL_EVOLVE_SPEEDUP);
+		nomball.FinishUpgradeProgress();
+		PlaySelectSound();
+	}
+
+	/// <summary>Of the nomballs in the nursery not ready to evolve, the one nearest to it; null when there is none.</summary>
+	private NomballInventory GetNomballToFinish()
+	{
+		_nomballs.Clear();
+		ControllerNomballs._pInstance?.GetInstantiationList(ref _nomballs);
+
+		NomballInventory nearest = null;
+		foreach (NomballInventory nomball in _nomballs)
+		{
+			if (nomball._actorNomball != null && nomball._data != null && !nomball._pReadyForUpgrade
+				&& (nearest == null || nomball._pUpgradeProgressNormalised > nearest._pUpgradeProgressNormalised))
+			{
+				nearest = nomball;
+			}
+		}
+		return nearest;
 	}
 
 	private void PlaySelectSound()

@@ -132,6 +132,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EggMaker_A33_AHalfMadeEggLeftThereIsFinishedByCreatingTheEggInTheHatchery()
+        {
+            StartInGame();
+            ControllerCurrency.DustsAdd(500, eEventReasonCurrencySoftGain.GAMEPLAY, eEventCurrencyType.FREE);
+            GoTo("EGG_MAKER", "ScreenEggMaker");
+            Egg egg = Nest(0)._pEgg;
+            Run("press BtnLove");
+            Run("wait 1.5");
+            Run("release BtnLove");
+
+            Run("click ScreenEggMaker/BtnHatchery");
+            RunUntil(() => OnTop == "ScreenHatchery", 10f);
+            Run("wait 1");
+            Assert.True(Shown("PanelCreateEgg")); // not a "Ready!" egg on the growing panel
+            Run("click BtnCreateEgg");
+            Run("wait 1");
+
+            Assert.Same(egg, Nest(0)._pEgg);
+            Assert.Equal(Egg.eState.BROODING, egg._pState);
+            Assert.True(Shown("BtnHatch"));
+        }
+
+        [Fact]
         public void Hatch_A34_N41_N43_AnEggCraftedFromDust_NurtureThenHatchForGems_TheNewNomballGoesToTheNursery()
         {
             StartAt("HATCHERY", "ScreenHatchery");
@@ -279,6 +302,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Nursery_A36_NomballsWalkingInShowNoLevelUpNotice()
+        {
+            StartInGame();
+            ControllerNomballs._pInstance.AddNomball(0);
+            ControllerNomballs._pInstance.AddNomball(2);
+
+            GoTo("NURSERY", "ScreenNursery");
+            RunUntil(() => ControllerNomballs._pInstance.GetNomballInventroyInstance(2)._actorNomball != null, 5f); // the second walks in after the screen shows
+
+            Assert.DoesNotContain("UpgradeLevelText", Run("show ScreenNursery"));
+        }
+
+        [Fact]
         public void Evolve_A35_ABallOlderThanItsTimeAsBallEvolvesInTheParade()
         {
             StartInGame();
@@ -295,6 +331,43 @@ namespace Game.Tests
             Assert.Contains("UpgradeLevelText \"1\"", Run("show ScreenNursery"));
             RunUntil(() => ControllerCamera._pCurrentModType == eCameraMods.NURSERY_AVERAGE_POS, 10f);
             Assert.Contains("\"l\":1", PlayerPrefs.GetString("cnb_d"));
+        }
+
+        [Fact]
+        public void EvolveForGems_A35_N44_TheShownGemPriceFinishesABallsTimeAndItEvolvesInTheParade()
+        {
+            StartInGame();
+            ControllerNomballs._pInstance.AddNomball(1);
+            NomballInventory nomball = ControllerNomballs._pInstance.GetNomballInventroyInstance(1);
+            nomball._seenInNursery = true;
+            ControllerCurrency.GemsAdd(20, eEventReasonCurrencyHardGain.REWARD, eEventCurrencyType.FREE);
+            ulong gems = ControllerCurrency._pGems;
+            GoTo("NURSERY", "ScreenNursery");
+
+            ulong cost = ulong.Parse(System.Text.RegularExpressions.Regex.Match(Run("show BtnFinishEvolution"), "TxtFinishEvolutionCost \"(\\d+)\"").Groups[1].Value);
+            Assert.True(cost > 0);
+            Run("click BtnFinishEvolution");
+
+            Assert.Equal(gems - cost, ControllerCurrency._pGems);
+            RunUntil(() => nomball._level == 1, 30f);
+            Assert.Contains("UpgradeLevelText \"1\"", Run("show ScreenNursery"));
+        }
+
+        [Fact]
+        public void EvolveForGems_A35_WithTooFewGems_OffersGemsAndTheBallKeepsWaiting()
+        {
+            StartInGame();
+            GameFeaturePermissions.SetPermission(eFeature.SHOP_PREMIUM, true);
+            ControllerCurrency.GemsRemove(ControllerCurrency._pGems, eEventReasonCurrencyHardSpend.UPGRADES);
+            ControllerNomballs._pInstance.AddNomball(1);
+            NomballInventory nomball = ControllerNomballs._pInstance.GetNomballInventroyInstance(1);
+            nomball._seenInNursery = true;
+            GoTo("NURSERY", "ScreenNursery");
+
+            Run("click BtnFinishEvolution");
+
+            Assert.Equal("screen: ScreenNursery > Screen_GemPurchasePopup", Screens);
+            Assert.False(nomball._pReadyForUpgrade);
         }
 
         [Fact]
