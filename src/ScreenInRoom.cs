@@ -968,6 +968,27 @@ public class ScreenInRoom : ScreenBaseProject
         HapticManager.DoHaptic(eHapticType.LIGHT_IMPACT);
     }
 
+    public void OnBtnDailyReward()
+    {
+        if (DailyRewardManager._pInstance == null || !DailyRewardManager._pInstance._pCanShowDailyRewards)
+            return;
+
+        if (!ScreenHelper._pHudOnTop)
+        {
+            return;
+        }
+
+        if (Screen_DailyReward._pInstance != null)
+        {
+            Facades<ScreenFacade>.Instance.ShowPopupOverlay(Screen_DailyReward._pInstance);
+            if (SoundFacade._pExists)
+            {
+                SoundFacade._pInstance.PlayOneShotSFX("GuiSelect");
+            }
+        }
+        HapticManager.DoHaptic(eHapticType.LIGHT_IMPACT);
+    }
+
     public void OnBtnVIP()
     {
         if (!GameFeaturePermissions.CheckPermission(eFeature.SHOP_PREMIUM))

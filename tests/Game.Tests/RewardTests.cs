@@ -134,10 +134,10 @@ namespace Game.Tests
                 "{\"Name of Element\":\"" + n + " Probability\",\"Current Value\":" + (i == (int)reward ? 100 : 0) + "}")) + "]}"));
         }
 
-        /// <summary>Spins (the wheel turns, lands and shows its prize) and claims the prize.</summary>
+        /// <summary>Spins with that button of the wheel (the wheel turns, lands and shows its prize) and claims the prize.</summary>
         static void SpinAndClaim(string button)
         {
-            Run("send Screen_DailyReward " + button);
+            Assert.Equal("", Run("click " + button));
             RunUntil(() => Run("show ClaimReward").Contains("_claimButton"), 10f);
             Run("click _claimButton");
             Engine.Run(0.5f);
@@ -146,6 +146,7 @@ namespace Game.Tests
         [Fact]
         public void DailyWheel_A23_N20_AFreeSpinThenOneForGems_BothPaid_TheFreeSpinRefillsAfterTimeAway()
         {
+            PlayerPrefs.SetInt("HM", 6);
             StartGame();
             WheelGivesOnly(DailyRewardManager.eRewardType.GEMS);
             Run("click DailyRewardButton");
@@ -153,11 +154,11 @@ namespace Game.Tests
             ulong gems = ControllerCurrency._pGems;
 
             // The first spin is the tutorial's free one.
-            SpinAndClaim("OnBtnWatchVideo");
+            SpinAndClaim("_watchVideoButton");
             Assert.Equal(gems + 5, ControllerCurrency._pGems);
             Assert.Contains("\"2/3\"", Run("show Screen_DailyReward"));
 
-            SpinAndClaim("OnBtnUseGems");
+            SpinAndClaim("_gemsButton");
             Assert.Equal(gems + 5 - 4 + 5, ControllerCurrency._pGems);
             Run("send Screen_DailyReward OnBtnClose");
             Engine.Run(1f);
@@ -173,37 +174,58 @@ namespace Game.Tests
             StartGame();
             ControllerCurrency.GemsAdd(30, eEventReasonCurrencyHardGain.REWARD, eEventCurrencyType.FREE);
             PlayerPrefs.SetInt("FWA_DAILY_REWARDS", 1);
-            Run("click DailyRewardButton");
+            Run("send UI ShowPopupOverlay Screen_DailyReward"); // a new player, whose field earns nothing while the wheel turns
             Engine.Run(1f);
             var wheel = DailyRewardManager._pInstance;
 
             WheelGivesOnly(DailyRewardManager.eRewardType.COINS_SMALL);
             double coins = ControllerCurrency._pCoins;
-            SpinAndClaim("OnBtnUseGems");
+            SpinAndClaim("_gemsButton");
             Assert.InRange(ControllerCurrency._pCoins - coins, wheel._pCoinsSmallSpinnerAmount, wheel._pCoinsSmallSpinnerAmount + 50);
 
             WheelGivesOnly(DailyRewardManager.eRewardType.COINS_LARGE);
             coins = ControllerCurrency._pCoins;
-            SpinAndClaim("OnBtnUseGems");
+            SpinAndClaim("_gemsButton");
             Assert.InRange(ControllerCurrency._pCoins - coins, wheel._pCoinsLargeSpinnerAmount, wheel._pCoinsLargeSpinnerAmount + 50);
 
             WheelGivesOnly(DailyRewardManager.eRewardType.GEMS);
             ulong gems = ControllerCurrency._pGems;
-            SpinAndClaim("OnBtnUseGems");
+            SpinAndClaim("_gemsButton");
             Assert.Equal(gems - 4 + wheel._pGemsSpinnerAmount, ControllerCurrency._pGems);
 
             WheelGivesOnly(DailyRewardManager.eRewardType.SPEED_BOOST_ACTUALLY_DOUBLE_GOLD);
-            SpinAndClaim("OnBtnUseGems");
+            SpinAndClaim("_gemsButton");
             Assert.True(ControllerSpells.IsSpellActive(ControllerSpells.eSpells.BEZERKER_MODE));
 
             WheelGivesOnly(DailyRewardManager.eRewardType.CRATES_REGULAR);
-            SpinAndClaim("OnBtnUseGems");
+            SpinAndClaim("_gemsButton");
             WheelGivesOnly(DailyRewardManager.eRewardType.CRATES_PREMIUM);
-            SpinAndClaim("OnBtnUseGems");
+            SpinAndClaim("_gemsButton");
             Run("send Screen_DailyReward OnBtnClose");
             Engine.Run(2f);
             Assert.Equal((int)wheel._pCratesPremiumSpinnerAmount, Gifts(MergeSlot.eGiftType.PREMIUM));
             Assert.True(Gifts(MergeSlot.eGiftType.FREE) >= (int)wheel._pCratesRegularSpinnerAmount);
+        }
+
+        [Fact]
+        public void DailyWheel_A23_OpensFromTheHudOnly_OnceTheSeventhCreatureIsSeen()
+        {
+            StartGame();
+            Run("click DailyRewardButton");
+            Engine.Run(1f);
+            Assert.Equal("screen: ScreenInRoom", Screens);
+
+            ControllerLevel._pHighestMonsterIndexSeen = 6;
+            Run("click SettingsButton");
+            Run("click DailyRewardButton");
+            Engine.Run(1f);
+            Assert.Equal("screen: ScreenInRoom > Screen_Settings", Screens);
+
+            Run("send Screen_Settings BtnOnClose");
+            Engine.Run(1f);
+            Run("click DailyRewardButton");
+            Engine.Run(1f);
+            Assert.StartsWith("screen: ScreenInRoom > Screen_DailyReward", Screens);
         }
 
         static MergeSlot[] Slots(MergeSlot.eMergeSlotState state) => MergeManager._pInstance._pMergeSlots.Where(x => x._state == state).ToArray();
