@@ -90,6 +90,7 @@ namespace Game.Tests
         {
             Console.SetError(_stderr);
             Environment.SetEnvironmentVariable("REMOTE_FILES_SERVER_ROOT", null);
+            Environment.SetEnvironmentVariable("INTERNET_CHECK_URL", null);
             Engine.Reset(SaveFolder);
             if (Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
         }

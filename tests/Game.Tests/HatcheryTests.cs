@@ -327,8 +327,10 @@ namespace Game.Tests
         [Fact]
         public void ThoughtBubble_N36_OmNomRemindsOfThePresentsAndATapOpensThem()
         {
+            using var server = new TestServer();
+            server.Files[""] = "ok";
+            Environment.SetEnvironmentVariable("INTERNET_CHECK_URL", server.Root + "/");
             StartInGame();
-            InternetReachabilityVerifier.Instance.status = InternetReachabilityVerifier.Status.NetVerified;
 
             RunUntil(() => ThoughtBubble._pIsShowing, 60f);
             Assert.True(Shown("ThoughtBubble/PRESENTS"));
