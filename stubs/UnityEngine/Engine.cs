@@ -454,20 +454,31 @@ namespace UnityEngine
             {
                 var value = f.GetValue(target);
                 if (value is Object o && map.TryGetValue(o, out var mapped)) f.SetValue(target, mapped);
-                else if (value is Array array && typeof(Object).IsAssignableFrom(array.GetType().GetElementType()))
+                else if (value is Array array && IsCopied(array.GetType().GetElementType()))
                 {
                     var copy = (Array)array.Clone();
-                    for (int i = 0; i < copy.Length; i++)
-                        if (copy.GetValue(i) is Object e && map.TryGetValue(e, out var m)) copy.SetValue(m, i);
+                    for (int i = 0; i < copy.Length; i++) copy.SetValue(CopyElement(copy.GetValue(i), map), i);
                     f.SetValue(target, copy);
                 }
-                else if (value is IList list && value.GetType().IsGenericType && typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0]))
+                else if (value is IList list && value.GetType().IsGenericType && IsCopied(value.GetType().GetGenericArguments()[0]))
                 {
                     var copy = (IList)Activator.CreateInstance(value.GetType());
-                    foreach (var e in list) copy.Add(e is Object eo && map.TryGetValue(eo, out var m) ? m : e);
+                    foreach (var e in list) copy.Add(CopyElement(e, map));
                     f.SetValue(target, copy);
                 }
             }
+        }
+
+        /// <summary>Elements a copy holds its own of: objects of the tree (remapped) and plain serializable objects (copied).</summary>
+        static bool IsCopied(Type element) => typeof(Object).IsAssignableFrom(element) || Placeholders.IsSerializableClass(element);
+
+        static object CopyElement(object element, Dictionary<object, object> map)
+        {
+            if (element is Object o) return map.TryGetValue(o, out var m) ? m : o;
+            if (element == null || !Placeholders.IsSerializableClass(element.GetType())) return element;
+            var copy = CloneFields(element, map);
+            RemapFields(copy, element.GetType(), map);
+            return copy;
         }
 
         internal static IEnumerable<FieldInfo> AllFields(Type type)

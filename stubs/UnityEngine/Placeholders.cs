@@ -50,7 +50,7 @@ namespace UnityEngine
             }
         }
 
-        static bool IsSerializableClass(Type t) =>
+        internal static bool IsSerializableClass(Type t) =>
             t.IsClass && !t.IsAbstract && (t.Attributes & TypeAttributes.Serializable) != 0 && !typeof(Object).IsAssignableFrom(t) &&
             t.Assembly != typeof(object).Assembly && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
 

@@ -200,6 +200,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WelcomeBundle_ItsRowInThePremiumShop_ShowsItsRewardsAsTheOfferDoes()
+        {
+            PlayerPrefs.SetInt("HM", 4);
+            StartWithPremiumShop(toABundleOffer: true);
+            Assert.Contains("RewardGEMS \"100\"", Run("show Screen_BundleOffer"));
+            Run("send Screen_BundleOffer BtnClose");
+            Engine.Run(1f);
+
+            Run("click GemsPlusButton");
+            Engine.Run(0.5f);
+            Assert.Contains("RewardGEMS \"100\"", Run("show WelcomeBundleSlot(Clone)"));
+        }
+
+        [Fact]
         public void WelcomeBundle_TheSecondFollowsOnceTheFirstRanOutAndItsDelayHasPassed()
         {
             // The first welcome bundle ran out; the 24 hours' wait for the second started 25 hours ago.
