@@ -374,7 +374,9 @@ namespace Game.Tests
             double paid = ControllerCurrency._pCoins - coins, gathered = rate * (Time.time - start);
             Assert.InRange(paid, gathered / 2, gathered + stored);
             Assert.InRange(paid + earnings._pStoredGold - stored, gathered - 0.01, gathered + 0.01);
-            Assert.Contains(">" + GameData._pInstance.GetMonsterGoldPerSecond(0) + "</color>/sec", Run("show GoldPerSecondShadow"));
+            // In the coins' gold (opaque), as the currency's colour.
+            string gold = ColorUtility.ToHtmlStringRGBA(GameData._pInstance._pCurrencyColour);
+            Assert.Contains("<#" + gold + "><color=#" + gold.Substring(0, 6) + ">" + GameData._pInstance.GetMonsterGoldPerSecond(0) + "</color>/sec", Run("show GoldPerSecondShadow"));
         }
 
         [Fact]
