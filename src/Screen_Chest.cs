@@ -563,6 +563,7 @@ public class Screen_Chest : ScreenBaseProject
 
         AnalyticsManager.OnAdPopupClicked(ANALYTICS_AD_PLACEMENT, "close", TreasureChestController._currentReward.ToString());
 
+        _largeReward = false;
         OnFinished(eEventReasonNomCreate.FREE, eEventCurrencyType.FREE);
     }
 

@@ -136,6 +136,10 @@ namespace Game.Tests
 
             Run("tap TreasureChest");
             Assert.Equal("screen: ScreenInRoom > Screen_Chest", Screens);
+            Run("send Screen_Chest OnVideoAdPressed"); // no ad here: the large reward is not won
+            Assert.Equal("screen: ScreenInRoom > Screen_Chest > Screen_NoAdvert", Screens);
+            Run("send Screen_NoAdvert BtnClaimPressed");
+            Engine.Run(2f);
             double held = Held(reward);
             Run("send Screen_Chest OnSmallRewardPressed");
             Assert.Equal(held + GameData._pInstance.GetChestRewardValue(reward, false), Held(reward));
