@@ -25,8 +25,7 @@ public class ControllerTotem : MonoBehaviour
 	private const double MINUTES_PER_TOTEM_LEVEL = 30.0;
 
 	/// <summary>
-	/// Minutes of the field's earnings one level of gold is worth; an empty totem still pays one
-	/// level.
+	/// Minutes of the field's earnings one level of gold is worth; an empty totem pays nothing.
 	/// </summary>
 	private const double EARNING_MINUTES_PER_LEVEL = 10.0;
 
@@ -162,10 +161,15 @@ public class ControllerTotem : MonoBehaviour
 			return;
 		}
 
+		if (_state == eTotemState.RESET)
+		{
+			return;
+		}
+
 		double gold = 0.0;
 		if (ControllerEarningsPerSecond._pInstance != null)
 		{
-			gold = ControllerEarningsPerSecond._pInstance.GetGoldFromTotalMinutes(((int)_state + 1) * EARNING_MINUTES_PER_LEVEL, true);
+			gold = ControllerEarningsPerSecond._pInstance.GetGoldFromTotalMinutes((int)_state * EARNING_MINUTES_PER_LEVEL, true);
 		}
 
 		Debug.Log(DEBUG_LOG_PREFIX + "tapped at " + _state + ", gold " + gold);

@@ -172,9 +172,14 @@ namespace Game.Tests
 
             Run("tap Totem");
 
-            Assert.Equal(coins + 30 * perMinute, ControllerCurrency._pCoins, 3);
-            Engine.Run(0.5f);
+            Assert.Equal(coins + 20 * perMinute, ControllerCurrency._pCoins, 3); // two levels of ten minutes each
+            Engine.Run(3.5f);
             Assert.Equal(eTotemState.RESET, ControllerTotem._pState);
+            coins = ControllerCurrency._pCoins;
+            string emptied = PlayerPrefs.GetString("CTE");
+            Run("tap Totem"); // an empty totem pays nothing, and goes on filling
+            Assert.Equal(coins, ControllerCurrency._pCoins);
+            Assert.Equal(emptied, PlayerPrefs.GetString("CTE"));
         }
     }
 }
