@@ -252,7 +252,7 @@ public class ControllerWaves : MonoBehaviour
 		}
 
 		_timerSpawn = _timeSpawnInterval / SpellSpawnRate._pSpawnRateMultiplier;
-		for (int i = 0; i < perSpawn; i++)
+		for (int i = 0; i < perSpawn && _kills + alive + i < _killsNeeded; i++)
 		{
 			SpawnFruit();
 		}

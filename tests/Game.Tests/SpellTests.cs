@@ -124,6 +124,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Waves_AFruitPartyBringsNoMoreFruitThanTheLevelNeeds()
+        {
+            WearHat(Hat.eHatType.FRUIT);
+            PlayerPrefs.SetInt("ZN", 2); // level 2 needs nine fruit (WaveData: eight, one more a zone), the party brings two a spawn
+            StartToGame();
+            Engine.RealTime = false;
+            Run("send SpellOmNomSlot BtnOnPressed");
+
+            int most = 0;
+            RunUntil(() => { most = Math.Max(most, LivingFruit.Length + GameBoard._pInstance._pFruitsEaten); return ControllerLevel._pLevelCurrent == 3; }, 60f);
+            Assert.Equal(9, most);
+        }
+
+        [Fact]
         public void HatPower_N35_TheCrownCastsKingsGift_GoldPerSecondDoublesForItsTime()
         {
             PlayerPrefs.SetString("MS0", (int)MergeSlot.eMergeSlotState.INPLAY + "~0~0~-1"); // a nommie out on the field
