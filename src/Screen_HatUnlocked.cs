@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using TMPro;
 
 /// <summary>
-/// Popup shown after a boss is beaten: the boss's name and picture, and that OmNom won a new hat. The level
+/// Popup shown after a boss is beaten: the boss's name and picture, and the hat OmNom won. The level
 /// transition waits while it is up (OmNomController holds it when the boss falls); closing it lets the transition
 /// go on.
 /// </summary>
@@ -23,6 +23,10 @@ public class Screen_HatUnlocked : ScreenFadingPopup
 	/// <summary>One picture per boss type, indexed as ControllerBoss counts them.</summary>
 	[SerializeField]
 	private Sprite[] _bossSprites = null;
+	[SerializeField]
+	private TextMeshProUGUI _hatNameText = null;
+	[SerializeField]
+	private Image _hatImage = null;
 	[SerializeField]
 	private Animation _animation = null;
 	[SerializeField]
@@ -61,6 +65,14 @@ public class Screen_HatUnlocked : ScreenFadingPopup
 	protected override void OnShowScreen()
 	{
 		base.OnShowScreen();
+
+		// The hat OmNomController unlocked when the boss fell.
+		Hat hat = OmNomController._pInstance != null ? OmNomController._pInstance.GetHatByType(OmNomController._pLastRandomUnlockedHatType) : null;
+		if (hat != null)
+		{
+			_hatNameText.text = LocalisationFacade.Instance?.GetString(hat._pNameNode);
+			_hatImage.sprite = hat._pSprite;
+		}
 
 		if (_animation != null)
 		{

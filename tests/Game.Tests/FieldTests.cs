@@ -85,6 +85,9 @@ namespace Game.Tests
             var hat = OmNomController._pLastRandomUnlockedHatType;
             Assert.True(OmNomController._pInstance.GetHatByType(hat)._pIsUnlocked);
             Assert.Equal(((int)hat).ToString(), PlayerPrefs.GetString("OMULH"));
+            string popup = Run("show Screen_HatUnlocked"); // the popup shows the hat won
+            Assert.Contains("_hatNameText \"" + LocalisationFacade.Instance.GetString("HAT_NAME_" + hat) + "\"", popup);
+            Assert.Contains("_hatImage [image Hat" + hat + "]", popup);
 
             // The next level waits for the popup.
             Engine.Run(3f);
