@@ -4,15 +4,16 @@ using UnityEngine;
 /// <summary>
 /// Which features (eFeature) the player may use; every gated button asks CheckPermission. The tutorial steps grant the
 /// features they introduce (and close some for a while), the player level that gives the free nommie box grants the
-/// ad gifts; everything else is open from the start. A change is kept in the player prefs at once and written to disk
-/// by SavePermissions (or by the next prefs save), so it outlasts a restart.
+/// ad gifts (open from the start when the player-level feature is off); everything else is open from the start. A
+/// change is kept in the player prefs at once and written to disk by SavePermissions (or by the next prefs save), so it
+/// outlasts a restart.
 /// </summary>
 public static class GameFeaturePermissions
 {
 	private const string SAVE_KEY_PREFIX = "GFP_";
 
 	/// <summary>
-	/// Closed for a new player until a tutorial step (or, for AD_GIFTS, a player level) grants them.
+	/// Closed for a new player until a tutorial step (or, for AD_GIFTS, a player level, if that feature is on) grants them.
 	/// </summary>
 	private static readonly eFeature[] CLOSED_AT_START =
 	{
@@ -24,6 +25,10 @@ public static class GameFeaturePermissions
 	public static bool CheckPermission(eFeature feature)
 	{
 		int openAtStart = Array.IndexOf(CLOSED_AT_START, feature) < 0 ? 1 : 0;
+		if (feature == eFeature.AD_GIFTS && GameData._pInstance != null && !GameData._pInstance._pUsePlayerLevelFeature)
+		{
+			openAtStart = 1;
+		}
 		return PlayerPrefs.GetInt(SAVE_KEY_PREFIX + feature, openAtStart) == 1;
 	}
 

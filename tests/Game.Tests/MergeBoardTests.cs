@@ -106,8 +106,7 @@ namespace Game.Tests
         [Fact]
         public void AdGift_A3_ARedGiftAboveTheBestLevelDrops_ATapOpensItIntoTheAdPresent()
         {
-            GameFeaturePermissions.SetPermission(eFeature.AD_GIFTS, true);
-            PlayerPrefs.SetInt("HM", 6);
+            PlayerPrefs.SetInt("HM", 6); // no player level opens the red gift: that feature is off in the shipped data
             PlayerPrefs.SetInt("FMSH2", 7); // the shop tutorial done
             StartFast();
 

@@ -362,7 +362,6 @@ namespace Game.Tests
         {
             PlayerPrefs.SetInt("HM", 5);
             PlayerPrefs.SetInt("FWA_AD_PRESENT", 1);
-            GameFeaturePermissions.SetPermission(eFeature.AD_GIFTS, true);
             StartGame();
             ControllerCurrency.GemsAdd(10, eEventReasonCurrencyHardGain.REWARD, eEventCurrencyType.FREE);
             ulong gems = ControllerCurrency._pGems;
