@@ -104,7 +104,6 @@ public class ControllerPermission : MirevexMonoSingleton<ControllerPermission>
 	{
 		if (PlayerPrefs.GetInt(SAVE_PREFS_RATE_ASKED, 0) == 0 && ControllerLevel._pInstance != null && (ControllerLevel._pHighestMonsterIndexSeen + 1) >= NOMMIE_LEVEL_TRIGGER)
 		{
-			PlayerPrefs.SetInt(SAVE_PREFS_RATE_ASKED, 1);
 			_rateContentToShow = ScreenRateApp.eContent.HAVING_FUN;
 		}
 
@@ -112,6 +111,7 @@ public class ControllerPermission : MirevexMonoSingleton<ControllerPermission>
 		if (_rateContentToShow != null && ScreenInRoom._pInstance != null && Facades<ScreenFacade>.Instance.IsScreenOnTop(ScreenInRoom._pInstance))
 		{
 			ScreenRateApp.Show(_rateContentToShow.Value);
+			PlayerPrefs.SetInt(SAVE_PREFS_RATE_ASKED, 1);
 			_rateContentToShow = null;
 		}
 	}

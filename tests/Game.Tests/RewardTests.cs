@@ -565,8 +565,14 @@ namespace Game.Tests
         [Fact]
         public void RateApp_N28_AskedOnceAtCreatureTen_HavingFunThenRate_OpensTheStorePageAndTheThanksPayGems()
         {
-            PlayerPrefs.SetInt("HM", 9);
+            PlayerPrefs.SetInt("HM", 8);
+            PlayerPrefs.SetString("MS0", (int)MergeSlot.eMergeSlotState.FULL + "~8~0~-1");
+            PlayerPrefs.SetString("MS1", (int)MergeSlot.eMergeSlotState.FULL + "~8~0~-1");
             StartGame();
+            Run("drag \"MergeSlot 1\" \"MergeSlot 2\""); // creature ten
+            Engine.Run(1f);
+            Assert.Equal("screen: ScreenInRoom > ScreenNommieDiscovered", Screens);
+            RestartAfter(TimeSpan.FromMinutes(1)); // a quit before the prompt could show keeps it for the next start
             CloseNews();
             Assert.Equal("screen: ScreenInRoom > ScreenRateApp", Screens);
             Assert.Contains("_transPrePopUp", Run("show ScreenRateApp"));
