@@ -19,6 +19,7 @@ public class ControllerSubscription : MonoBehaviour
     private bool _isPurchased;
     private bool _isFirstSessionToday;
     private bool _hasGivenDailyGems;
+    private bool _isFirstSessionAsked;
     private bool _isPausingForAd;
     private string _productId;
 
@@ -105,6 +106,15 @@ public class ControllerSubscription : MonoBehaviour
     // Local
     private void AwardDailyGems()
     {
+        // Without ControllerDailyOffer, the first-session flag keeps its previous value, which is
+        // false at first.
+        if (!_isFirstSessionAsked && ControllerDailyOffer._pInstance != null)
+        {
+            // Daily Offer handles first session check as it comes from server dictating the day
+            _isFirstSessionToday = ControllerDailyOffer._pInstance.IsFirstSessionToday();
+            _isFirstSessionAsked = true;
+        }
+
         // Req
         if (ScreenInRoom._pInstance._pIsShowing && _isFirstSessionToday && !_hasGivenDailyGems)
         {
@@ -126,14 +136,8 @@ public class ControllerSubscription : MonoBehaviour
     private void HandleSessionStart()
     {
         _hasGivenDailyGems = false;
-
-        // Without ControllerDailyOffer, the first-session flag keeps its previous value, which is
-        // false at first.
-        if (ControllerDailyOffer._pInstance != null)
-        {
-            // Daily Offer handles first session check as it comes from server dictating the day
-            _isFirstSessionToday = ControllerDailyOffer._pInstance.IsFirstSessionToday();
-        }
+        // Asked in the room (AwardDailyGems): ControllerDailyOffer loads the last session time in its Start, after this wakes.
+        _isFirstSessionAsked = false;
     }
 
     private void PrepareForSessionEnd()

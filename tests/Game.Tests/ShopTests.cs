@@ -317,6 +317,17 @@ namespace Game.Tests
             Assert.Equal(goldPerSecond * 2, ControllerEarningsPerSecond._pInstance._pGoldGatheredPerSecToDisplay);
             Engine.Run(2f);
             Assert.Equal(gems + 20, ControllerCurrency._pGems);
+
+            // Started again the same day: the day's gems were given.
+            Run("quit");
+            Engine.Reset(SaveFolder);
+            Play.Scenes.RegisterAll();
+            Engine.RealTime = false;
+            Start();
+            RunUntil(() => ActiveScene == "Game" && ScreenInRoom._pInstance != null && ScreenInRoom._pInstance._pIsShowing, 20f); // under the offline earnings
+            Engine.Run(2f);
+            Assert.True(ControllerSubscription._pInstance._pIsPurchased);
+            Assert.Equal(gems + 20, ControllerCurrency._pGems);
         }
 
         [Fact]
