@@ -259,13 +259,12 @@ public class ControllerIAP : MonoBehaviour
 
     public void RestorePurchases()
     {
-        // Opens the screen and asks the store to restore; restored products arrive through the
-        // restore event handled in ProcessProductRestore.
+        // Only opens the screen. Restored products arrive through the restore event handled in
+        // ProcessProductRestore.
         if ( Screen_RestorePurchases._pInstance != null )
         {
             Facades<ScreenFacade>.Instance.ShowPopupOverlay( Screen_RestorePurchases._pInstance );
         }
-        PrinoLix.Purchasing.PurchaseFacade._pInstance?.RestorePurchases();
     }
 
     private void OnDestroy()

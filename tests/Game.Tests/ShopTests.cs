@@ -354,12 +354,15 @@ namespace Game.Tests
             Run("click PremiumShopCloseButton");
             Engine.Run(1f);
 
+            // The settings' restore button only opens its screen: the store restored the account at start-up.
+            string log = Log;
             Run("send ScreenInRoom OnBtnSettingsPressed");
             Run("send Screen_Settings BtnOnRestorePurchases");
             Assert.Equal("screen: ScreenInRoom > Screen_Settings > Screen_RestorePurchases", Screens);
             Run("send Screen_RestorePurchases OnCloseBtn");
             Engine.Run(1f);
             Assert.Equal("screen: ScreenInRoom > Screen_Settings", Screens);
+            Assert.DoesNotContain("RestorePurchases: ", Log.Substring(log.Length));
         }
 
         [Fact]
