@@ -97,6 +97,7 @@ namespace Game.Tests
             GoOnline();
             Run("click GemsPlusButton");
             ulong gems = ControllerCurrency._pGems;
+            Assert.Contains("_bonusText \"+17%\"", Run("show GemShopSlotLARGE")); // 1400 gems for the 1200 of its base
 
             Run("send GemShopSlotLARGE BtnOnGemBundlePurchase");
             Assert.Equal("screen: ScreenInRoom > Screen_PremiumShop > Screen_PurchaseSpinner", Screens);
