@@ -88,6 +88,9 @@ namespace Game.Tests
             var hat = OmNomController._pLastRandomUnlockedHatType;
             Assert.True(OmNomController._pInstance.GetHatByType(hat)._pIsUnlocked);
             Assert.Equal(((int)hat).ToString(), PlayerPrefs.GetString("OMULH"));
+            string popup = Run("show Screen_HatUnlocked"); // the popup shows the hat won
+            Assert.Contains("_hatNameText \"" + LocalisationFacade.Instance.GetString("HAT_NAME_" + hat) + "\"", popup);
+            Assert.Contains("_hatImage [image Hat" + hat + "]", popup);
 
             // The next level waits for the popup.
             Engine.Run(3f);
@@ -139,6 +142,10 @@ namespace Game.Tests
 
             Run("tap TreasureChest");
             Assert.Equal("screen: ScreenInRoom > Screen_Chest", Screens);
+            Run("send Screen_Chest OnVideoAdPressed"); // no ad here: the large reward is not won
+            Assert.Equal("screen: ScreenInRoom > Screen_Chest > Screen_NoAdvert", Screens);
+            Run("send Screen_NoAdvert BtnClaimPressed");
+            Engine.Run(2f);
             double held = Held(reward);
             Run("send Screen_Chest OnSmallRewardPressed");
             Assert.Equal(held + GameData._pInstance.GetChestRewardValue(reward, false), Held(reward));
@@ -171,9 +178,14 @@ namespace Game.Tests
 
             Run("tap Totem");
 
-            Assert.Equal(coins + 30 * perMinute, ControllerCurrency._pCoins, 3);
-            Engine.Run(0.5f);
+            Assert.Equal(coins + 20 * perMinute, ControllerCurrency._pCoins, 3); // two levels of ten minutes each
+            Engine.Run(3.5f);
             Assert.Equal(eTotemState.RESET, ControllerTotem._pState);
+            coins = ControllerCurrency._pCoins;
+            string emptied = PlayerPrefs.GetString("CTE");
+            Run("tap Totem"); // an empty totem pays nothing, and goes on filling
+            Assert.Equal(coins, ControllerCurrency._pCoins);
+            Assert.Equal(emptied, PlayerPrefs.GetString("CTE"));
         }
     }
 }

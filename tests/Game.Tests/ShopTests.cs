@@ -97,6 +97,7 @@ namespace Game.Tests
             GoOnline();
             Run("click GemsPlusButton");
             ulong gems = ControllerCurrency._pGems;
+            Assert.Contains("_bonusText \"+17%\"", Run("show GemShopSlotLARGE")); // 1400 gems for the 1200 of its base
 
             Run("send GemShopSlotLARGE BtnOnGemBundlePurchase");
             Assert.Equal("screen: ScreenInRoom > Screen_PremiumShop > Screen_PurchaseSpinner", Screens);
@@ -331,6 +332,17 @@ namespace Game.Tests
             Assert.Equal(goldPerSecond * 2, ControllerEarningsPerSecond._pInstance._pGoldGatheredPerSecToDisplay);
             Engine.Run(2f);
             Assert.Equal(gems + 20, ControllerCurrency._pGems);
+
+            // Started again the same day: the day's gems were given.
+            Run("quit");
+            Engine.Reset(SaveFolder);
+            Play.Scenes.RegisterAll();
+            Engine.RealTime = false;
+            Start();
+            RunUntil(() => ActiveScene == "Game" && ScreenInRoom._pInstance != null && ScreenInRoom._pInstance._pIsShowing, 20f); // under the offline earnings
+            Engine.Run(2f);
+            Assert.True(ControllerSubscription._pInstance._pIsPurchased);
+            Assert.Equal(gems + 20, ControllerCurrency._pGems);
         }
 
         [Fact]
@@ -357,12 +369,15 @@ namespace Game.Tests
             Run("click PremiumShopCloseButton");
             Engine.Run(1f);
 
+            // The settings' restore button only opens its screen: the store restored the account at start-up.
+            string log = Log;
             Run("send ScreenInRoom OnBtnSettingsPressed");
             Run("send Screen_Settings BtnOnRestorePurchases");
             Assert.Equal("screen: ScreenInRoom > Screen_Settings > Screen_RestorePurchases", Screens);
             Run("send Screen_RestorePurchases OnCloseBtn");
             Engine.Run(1f);
             Assert.Equal("screen: ScreenInRoom > Screen_Settings", Screens);
+            Assert.DoesNotContain("RestorePurchases: ", Log.Substring(log.Length));
         }
 
         [Fact]
