@@ -970,10 +970,7 @@ public class ScreenInRoom : ScreenBaseProject
 
     public void OnBtnDailyReward()
     {
-        if (DailyRewardManager._pInstance == null || !DailyRewardManager._pInstance._pCanShowDailyRewards)
-            return;
-
-        if (!ScreenHelper._pHudOnTop)
+        if (DailyRewardManager._pInstance == null || !DailyRewardManager._pInstance._pCanShowDailyRewards || !ScreenHelper._pHudOnTop)
         {
             return;
         }
