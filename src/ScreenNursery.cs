@@ -162,10 +162,20 @@ public class ScreenNursery : ScreenBaseProject
 	}
 
 	/// <summary>
-	/// Back to the forest. The nursery tutorial points here once it prompts the player to leave; leaving is never held back.
+	/// Back to the forest. While the nursery tutorial is the current step, leaving waits for its forest prompt.
 	/// </summary>
 	public void OnBtnForest()
 	{
+		if (ControllerFtue._pFtueStage == ControllerFtue.eFtueStage.NURSERY)
+		{
+			FtueModNursery mod = ControllerFtue._pInstance._pCurrentMod as FtueModNursery;
+
+			if (mod != null && !mod._pCanLeaveNursery)
+			{
+				return;
+			}
+		}
+
 		PlayButtonAnimation(_animBtnForest);
 		PlaySelectSound();
 

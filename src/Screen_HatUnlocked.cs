@@ -66,13 +66,11 @@ public class Screen_HatUnlocked : ScreenFadingPopup
 	{
 		base.OnShowScreen();
 
-		// The hat OmNomController unlocked when the boss fell.
+		// The hat OmNomController unlocked when the boss fell; with every hat owned none was won, and none is shown.
 		Hat hat = OmNomController._pInstance != null ? OmNomController._pInstance.GetHatByType(OmNomController._pLastRandomUnlockedHatType) : null;
-		if (hat != null)
-		{
-			_hatNameText.text = LocalisationFacade.Instance?.GetString(hat._pNameNode);
-			_hatImage.sprite = hat._pSprite;
-		}
+		_hatNameText.text = hat != null ? LocalisationFacade.Instance?.GetString(hat._pNameNode) : string.Empty;
+		_hatImage.sprite = hat != null ? hat._pSprite : null;
+		_hatImage.enabled = hat != null;
 
 		if (_animation != null)
 		{

@@ -77,6 +77,7 @@ namespace Game.Tests
         public void BossKill_N33_UnlocksAHatAndShowsHatUnlocked()
         {
             SavedLevel(10);
+            PlayerPrefs.SetString("OMULH", "0~1~2~3"); // every hat but the magician's
             StartToGame();
             Engine.RealTime = false;
             double coins = ControllerCurrency._pCoins;
@@ -87,7 +88,8 @@ namespace Game.Tests
             Assert.True(ControllerCurrency._pCoins > coins); // the boss's bonus
             var hat = OmNomController._pLastRandomUnlockedHatType;
             Assert.True(OmNomController._pInstance.GetHatByType(hat)._pIsUnlocked);
-            Assert.Equal(((int)hat).ToString(), PlayerPrefs.GetString("OMULH"));
+            Assert.Equal(Hat.eHatType.MAGICIAN, hat);
+            Assert.Equal("0~1~2~3~4", PlayerPrefs.GetString("OMULH"));
             string popup = Run("show Screen_HatUnlocked"); // the popup shows the hat won
             Assert.Contains("_hatNameText \"" + LocalisationFacade.Instance.GetString("HAT_NAME_" + hat) + "\"", popup);
             Assert.Contains("_hatImage [image Hat" + hat + "]", popup);
@@ -98,6 +100,15 @@ namespace Game.Tests
             Run("send Screen_HatUnlocked BtnContinue");
             RunUntil(() => ActorDataEnemy._pNumEnemiesAlive > 0, 10f);
             Assert.Equal("screen: ScreenInRoom", Screens);
+
+            // The next boss has no hat left to give: the popup shows none.
+            Run("debug \"LEVEL CHEATS\" +10");
+            Run("debug \"LEVEL CHEATS\" -1");
+            RunUntil(() => Screens.Contains("Screen_HatUnlocked"), 90f);
+            Assert.Equal(21, ControllerLevel._pLevelCurrent);
+            popup = Run("show Screen_HatUnlocked");
+            Assert.Contains("_hatNameText \"\"", popup);
+            Assert.DoesNotContain("[image Hat", popup);
         }
 
         [Fact]

@@ -61,10 +61,11 @@ namespace Game.Tests
         [Fact]
         public void PersonalisedAds_N2_ConsentChangesFromSettings()
         {
+            PlayerPrefs.SetInt("AF_UA", 30); // an adult's age: the ads button shows only for one
             StartToGame();
             Run("send ScreenInRoom OnBtnSettingsPressed");
 
-            Run("send Screen_Settings BtnPersonalisedAds");
+            Assert.Equal("", Run("click _gameObjectAdsButton"));
             Assert.Equal("screen: ScreenInRoom > Screen_Settings > Screen_PersonalisedAds", Screens);
             Run("send Screen_PersonalisedAds BtnDenyAds");
             Assert.False(AdFacade._pHasPersonalizedAdConsent);

@@ -122,6 +122,9 @@ namespace Game.Tests
 
             // The nursery step's own way: its message once the newborn has walked in, then back to the forest.
             RunUntil(() => Message.Contains("Welcome to the nursery"), 30f);
+            Run("click BtnForest"); // held until the message is closed
+            Engine.Run(2f);
+            Assert.Equal("Nursery", ActiveScene);
             Run("click MessageCloseButton");
             Engine.Run(1f);
             Assert.Contains("Hand", Message); // at the forest button
