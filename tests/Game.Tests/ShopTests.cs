@@ -182,6 +182,7 @@ namespace Game.Tests
             StartWithPremiumShop(toABundleOffer: true);
             GoOnline();
             Assert.Equal("WELCOME_1", ControllerBundles._pInstance._pCurrentWelcomeBundle._pName);
+            Engine.Run(0.5f); // the 48 hours start counting down on the next fixed frame
             Assert.Contains("1d 23h", Text("Screen_BundleOffer/LevelBundleSlot/_levelBundleTimer"));
             ulong gems = ControllerCurrency._pGems;
 
