@@ -357,6 +357,7 @@ public class BackendFacade : MonoBehaviour, InitialisationProxy.ITarget
 	/// </summary>
 	void InitialisationProxy.ITarget.OnStartInitialising()
 	{
+		Init( null );
 		_initState = InitialisationState.FINISHED;
 	}
 	

@@ -10,7 +10,7 @@ namespace Game.Tests
     public class ServicesTests : GameTest
     {
         [Fact]
-        public void StartUp_A44_RunsEveryInitialisationTargetToFinished_TheBackendSignsNothingIn()
+        public void StartUp_A44_RunsEveryInitialisationTargetToFinished_TheBackendStartsItsSignIn()
         {
             StartToMain();
 
@@ -20,7 +20,7 @@ namespace Game.Tests
             Assert.All(targets.OfType<InitialisationObject>(), t => Assert.Equal(InitialisationState.FINISHED, t._pInitialisationState));
             Assert.True(Log.IndexOf("RemoteConfigFacade FINISHED") < Log.IndexOf("AnalyticsFacade started"));
             Assert.True(Log.IndexOf("MelsaliaAnalyticsGlobals FINISHED") < Log.IndexOf("all targets FINISHED"));
-            Assert.DoesNotContain("Authenticate", Log); // the backend reports finished without its sign-in
+            Assert.Contains("[BackendFacade] GameSparks not available yet; waiting", Log); // the backend starts its sign-in and reports finished without waiting for it
         }
 
         [Fact]
