@@ -170,6 +170,7 @@ public class ControllerDailyOffer : MonoBehaviour
         }
 
         // Get Specifc Offer
+        _currentOfferIndex %= GameData._pInstance._dailyOffers._pOffers.Length;
         _currentDailyOffer = GameData._pInstance._dailyOffers._pOffers[_currentOfferIndex];
 
         // Increment Index

@@ -310,6 +310,14 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DailyOffer_ATurnSavedWhileTheListWasLongerWrapsRoundTheShorterList()
+        {
+            PlayerPrefs.SetInt("CDO_OI", 7);
+            StartWithPremiumShop();
+            Assert.Equal("FARMER_HAT_OFFER", ControllerDailyOffer._pInstance._pCurrentDailyOffer._pName);
+        }
+
+        [Fact]
         public void Membership_A31_N15_SubscribingDoublesGoldPerSecondAndGivesTheDaysGemsOnce()
         {
             StartWithPremiumShop();
