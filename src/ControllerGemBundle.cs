@@ -172,8 +172,9 @@ public class ControllerGemBundle : MirevexMonoSingleton<ControllerGemBundle>
         if (string.IsNullOrEmpty(timeStarted) == false)
         {
             // Parses the string written by DateTime.ToString in PrepareForSessionEnd. Both use the
-            // current culture.
-            _timeStarted = Convert.ToDateTime(timeStarted);
+            // current culture. A value that no longer parses leaves DateTime.MinValue, which unlocks
+            // a claimed bundle.
+            DateTime.TryParse(timeStarted, out _timeStarted);
             _timeSinceStart = PrinoLix.InternetTime._pFallbackNow - _timeStarted;
 
             _expiryTime = new TimeSpan(_hours, 0, 0);
