@@ -118,6 +118,13 @@ public class ControllerHatchery : MonoBehaviour, InitialisationProxy.ITarget
             // Pauses caused by a full-screen ad or a purchase skip the save, and the flags
             // recorded here also make the matching resume skip the reload, so the in-memory state
             // is kept as it is.
+            // A reload still pending from the last resume runs now, so the timers are brought up to
+            // date before anything is saved.
+            if (_calculateOfflineAfterBackgrounding)
+            {
+                HandleSessionStart();
+                _calculateOfflineAfterBackgrounding = false;
+            }
             _isPausingForAd = AdFacade._pInstance != null && AdFacade._pInstance._pIsShowingFullScreenAd;
             _isPausingForStore = PurchaseFacade._pInstance != null && PurchaseFacade._pInstance._pIsMakingPurchase;
             if (!_isPausingForAd && !_isPausingForStore)
