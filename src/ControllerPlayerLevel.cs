@@ -643,6 +643,11 @@ public class ControllerPlayerLevel : MonoBehaviour, InitialisationProxy.ITarget
     {
         // The level is saved as an int and the progress as a fraction, so if the XP table changes
         // the restored progress scales to the new total.
+        if (_playerLevelNumber == PLAYER_LEVEL_INIT_VALUE)
+        {
+            return;
+        }
+
         PlayerPrefs.SetInt(SAVE_KEY_PLAYER_LEVEL, _pPlayerLevelNumber);
         PlayerPrefs.SetFloat(SAVE_KEY_NORMALISED_XP_PROGRESS, _pNormalisedXPProgress);
         PlayerPrefs.Save();
