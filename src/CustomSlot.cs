@@ -105,7 +105,7 @@ public class CustomSlot : MonoBehaviour
 				_new.SetActive(_isNew);
 				// The new flag is cleared on the hat as soon as it is shown once, so the badge
 				// appears only the first time the slot is set up.
-				hat._pIsNew = false;
+				_hat._pIsNew = false;
 			}
 
 			if(_premium != null)
@@ -132,7 +132,7 @@ public class CustomSlot : MonoBehaviour
 				
 				// Setting up the slot for the equipped hat also pushes it to the customise screen.
 				// Screen_Customise must exist at this point.
-				if(hat._pIsCurrent)
+				if(_hat._pIsCurrent)
 				{
 					Screen_Customise._pInstance.SetUIHat(_hat);
 				}
