@@ -93,8 +93,7 @@ public class FtueModFloatingChest : FtueModBase
 
 	public override void ForceComplete()
 	{
-		_stateCurrent = eState.DONE;
-		SaveProgress( true );
+		SwitchToState( eState.DONE );
 	}
 
 	public override void UpdateShouldStart()
@@ -211,6 +210,7 @@ public class FtueModFloatingChest : FtueModBase
 			break;
 			case eState.FINAL_NOTE:
 				ScreenLayerFtue2.TargetHide();
+				ScreenLayerFtue2.MessageHide();
 				ScreenLayerFtue2._OnMsgClose -= OnMsgClose;
 			break;
 		}
