@@ -129,6 +129,7 @@ public class GameBoard : MonoBehaviour
         _enemiesKilled          = PlayerPrefs.HasKey(PREFS_KEY_ENEMIES_KILLED) ? PlayerPrefs.GetInt(PREFS_KEY_ENEMIES_KILLED) : 0;
         _bossesKilled           = PlayerPrefs.HasKey(PREFS_KEY_BOSSES_KILLED) ? PlayerPrefs.GetInt(PREFS_KEY_BOSSES_KILLED) : 0;
         _adsWatched             = PlayerPrefs.HasKey(PREFS_KEY_ADS_WATCHED) ? PlayerPrefs.GetInt(PREFS_KEY_ADS_WATCHED) : 0;
+        LoadShopVideoTime();
 
         // Runs after the saved stats are loaded, so on a first game those values are overwritten
         // with zeros and saved.
@@ -213,8 +214,9 @@ public class GameBoard : MonoBehaviour
     public void UpdateShopVideoTime()
     {
         var curNow = PrinoLix.InternetTime._pFallbackNow;
-        // Only the field is set here; PlayerPrefs is written by SaveShopVideoTime.
+        // The field is set here; PlayerPrefs is written by SaveShopVideoTime.
         _shopVideoTime = (curNow).ToString();
+        SaveShopVideoTime();
     }
 
     public string GetShopVideoTime()

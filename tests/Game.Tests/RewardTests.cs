@@ -425,6 +425,7 @@ namespace Game.Tests
             Run("send Screen_NommieCollect OnCollectPressed");
             Engine.Run(1f);
             Assert.NotEmpty(GameBoard._pInstance.GetShopVideoTime()); // the row waits before it offers a video again
+            Assert.Equal(GameBoard._pInstance.GetShopVideoTime(), PlayerPrefs.GetString("SVT")); // also after a restart
             Run("click ShopCloseButton");
             Engine.Run(1f);
 
