@@ -11,9 +11,8 @@ public class ItemWithNewContent : MonoBehaviour
     {
         set
         {
-            // activeInHierarchy is false under an inactive parent, so SetActive may be repeated
-            // there.
-            if(_goNewPip!=null && _goNewPip.activeInHierarchy!=value)
+            // activeSelf reflects the pip's own state, independent of its parent's activity.
+            if(_goNewPip!=null && _goNewPip.activeSelf!=value)
             {
                 _goNewPip.SetActive(value);
             }
