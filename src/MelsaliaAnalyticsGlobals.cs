@@ -124,7 +124,10 @@ public class MelsaliaAnalyticsGlobals : InitialisationObject
             _instance = null;
         }
 
-        SaveTimers();
+        if (_isInitialised)
+        {
+            SaveTimers();
+        }
 
         base.OnDestroy();
     }
