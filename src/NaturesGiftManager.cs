@@ -408,11 +408,14 @@ using GameDefines;
 
             // Retrieve the last claim time
             string claimTimeData = PlayerPrefs.HasKey(SAVE_KEY_CLAIM_TIME) ? PlayerPrefs.GetString(SAVE_KEY_CLAIM_TIME) : PrinoLix.InternetTime._pFallbackNow.ToString();
-            // The claim time round-trips through DateTime.ToString and DateTime.Parse, which both
-            // use the current culture, so a saved value only parses reliably under the same
-            // culture it was written in. With no saved key the claim time is "now", so the first
+            // The claim time round-trips through DateTime.ToString and DateTime.TryParse, which both
+            // use the current culture; a saved value that no longer parses under the current culture
+            // is taken as "now". With no saved key the claim time is "now", so the first
             // session offers a claim immediately.
-            _claimTime = System.DateTime.Parse(claimTimeData);
+            if (!System.DateTime.TryParse(claimTimeData, out _claimTime))
+            {
+                _claimTime = PrinoLix.InternetTime._pFallbackNow;
+            }
             _numClaims = PlayerPrefs.HasKey(SAVE_KEY_NUM_CLAIMS) ? PlayerPrefs.GetInt(SAVE_KEY_NUM_CLAIMS) : 0;
 
             // Reward types

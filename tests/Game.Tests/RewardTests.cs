@@ -321,6 +321,7 @@ namespace Game.Tests
             PlayerPrefs.SetInt("NG_RR", (int)NaturesGiftManager.eRewardType.GOLDEN_GIFT_LARGE);
             PlayerPrefs.SetInt("NG_RE", 1);
             PlayerPrefs.SetInt("FWA_NATURES_GIFT", 1);
+            PlayerPrefs.SetString("NG_CT", "28.11.2026 09:15:00"); // saved before the phone's region changed
             StartGame();
             CloseNews();
 
