@@ -295,9 +295,10 @@ public class PlayerLevelData : ScriptableObject
             return;
         }
 
-        // Rebuilt from empty on every call, so configuration replaces the serialised table instead
-        // of merging into it.
-        _playerLevelsInGame = new List<PlayerLevel>();
+        // Copied from the serialised table on first use, so configuration merges into the existing
+        // levels instead of replacing them.
+        if (_playerLevelsInGame == null)
+            _playerLevelsInGame = new List<PlayerLevel>(_playerLevels);
 
         int numLevels = configData.Count;
 
