@@ -113,6 +113,7 @@ namespace PrinoLix.Ads
 				case EAdState.PREPARING:
 				{
 					_pOnNextReady += delegate() { ShowAd(onShown, onClick, onError); };
+					_pOnNextError += onError;
 					return true;
 				}
 				case EAdState.READY:
@@ -188,13 +189,14 @@ namespace PrinoLix.Ads
 
 		/// <summary>
 		/// The error callbacks run after the state refresh, so they see READY or NOT_READY; every
-		/// queued callback is then dropped.
+		/// queued callback is dropped before they run.
 		/// </summary>
 		public void OnError()
 		{
 			SetReadyOrNot();
-			SafeCallNextEvent(ref _pOnNextError);
+			System.Action onNextError = _pOnNextError;
 			ResetEvents();
+			SafeCallNextEvent(ref onNextError);
 		}
 
 		protected static void SafeCallNextEvent(ref System.Action onNextEvent)
