@@ -323,7 +323,7 @@ public class AdFacade : MonoBehaviour, ITarget {
 	}
 
 	private void SetUserAge() {
-		if (!_userAge.HasValue) {
+		if (!_userAge.HasValue || (_activeSystems == null)) {
 			return;
 		}
 
@@ -355,7 +355,7 @@ public class AdFacade : MonoBehaviour, ITarget {
 	}
 
 	private void SetPersonalizedAdConsent() {
-		if (!_hasPersonalizedAdsConsent.HasValue) {
+		if (!_hasPersonalizedAdsConsent.HasValue || (_activeSystems == null)) {
 			return;
 		}
 
