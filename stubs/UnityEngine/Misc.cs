@@ -87,6 +87,7 @@ namespace UnityEngine
         IPhonePlayer,
         Android,
         LinuxPlayer,
+        OSXEditor,
     }
 
     public static class GUI

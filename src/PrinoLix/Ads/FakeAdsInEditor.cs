@@ -305,7 +305,7 @@ namespace PrinoLix.Ads
         IEnumerator OpenFakeAdsApp(string arg, Action onOpened, Action onClosed)
         {
             var proc = new Process();
-            proc.StartInfo.FileName = WINDOWS_APP_PATH;
+            proc.StartInfo.FileName = Application.platform == RuntimePlatform.OSXEditor ? MAC_APP_PATH : WINDOWS_APP_PATH;
             proc.StartInfo.Arguments = arg;
             proc.StartInfo.UseShellExecute = true;
             proc.StartInfo.RedirectStandardOutput = false;
