@@ -282,8 +282,7 @@ public class ProjectAdFacade : MonoBehaviour, InitialisationProxy.ITarget
 		bool giveRewardOnContinue = false;
 		bool isDelayingOnContinue = false;
 		
-		// A second request while one is pending is answered false but still goes on to show, and
-		// both then share the static pending fields.
+		// A second request while one is pending is answered false and does not show.
 		if (_isWaitingForOnContinue)
 		{
 			Debug.LogError("[ProjectAdFacade] ShowRewardVideo: The previous reward ad is still being processed (fallback)");
@@ -291,6 +290,7 @@ public class ProjectAdFacade : MonoBehaviour, InitialisationProxy.ITarget
 			{
 				onContinue(false);
 			}
+			return;
 		}
 		if (_delayedOnContinue != null)
 		{
@@ -299,6 +299,7 @@ public class ProjectAdFacade : MonoBehaviour, InitialisationProxy.ITarget
 			{
 				onContinue(false);
 			}
+			return;
 		}
 		
 		_isWaitingForOnContinue = true;
@@ -354,7 +355,7 @@ public class ProjectAdFacade : MonoBehaviour, InitialisationProxy.ITarget
 						AnalyticsManager.OnRewardVideoRewarded(analyticsAdPlacement, analyticsAdLocation, analyticsAdSubplacement);
 					}
 
-					if (isDelayingOnContinue)
+					if (isDelayingOnContinue && _delayedOnContinue == onContinue)
 					{
 						Debug.Log("[ProjectAdFacade] ShowRewardVideo: Giving reward while delaying onContinue");
 						_delayedOnContinue = null;
@@ -481,7 +482,7 @@ public class ProjectAdFacade : MonoBehaviour, InitialisationProxy.ITarget
 	}
 	private void PrepareForSessionEnd()
 	{
-		// Last-active time is saved as text and read back with Convert.ToDateTime, so both sides
+		// Last-active time is saved as text and read back with DateTime.TryParse, so both sides
 		// use the current culture's format.
 		DateTime nowTime = PrinoLix.InternetTime._pFallbackNow;
 		string lastTimeAsString = nowTime.ToString();
@@ -499,10 +500,11 @@ public class ProjectAdFacade : MonoBehaviour, InitialisationProxy.ITarget
 		{
 			DateTime nowTime = PrinoLix.InternetTime._pFallbackNow;
 			string lastTimeAsString = PlayerPrefs.GetString(SAVE_KEY_LAST_TIME);
-			DateTime lastTime = Convert.ToDateTime(lastTimeAsString);
+			DateTime lastTime;
 			// Gap under the threshold (for example 60 s left, threshold 300 s, back after 100 s)
-			// restores the saved timers; a longer gap or no saved time starts fresh.
-			if ((nowTime - lastTime).TotalSeconds < GameData._pInstance._pAddsNewSessionThreshold)
+			// restores the saved timers; a longer gap, unreadable or no saved time starts fresh.
+			if (DateTime.TryParse(lastTimeAsString, out lastTime)
+				&& (nowTime - lastTime).TotalSeconds < GameData._pInstance._pAddsNewSessionThreshold)
 			{
 				_interstitialTimerMain = PlayerPrefs.GetFloat(SAVE_KEY_TIMER_MAIN, 0f);
 				_interstitialTimerSessionStartDelay = PlayerPrefs.GetFloat(SAVE_KEY_TIMER_SESH, 0f);
