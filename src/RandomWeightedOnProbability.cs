@@ -33,8 +33,8 @@ public class RandomWeightedOnProbability<T>
 
     public void AddEntry(T item, double weight)
     {
-        // Weights 2, 3, 5 are stored as 2, 5, 10. The total is never reduced when entries are
-        // removed.
+        // Weights 2, 3, 5 are stored as 2, 5, 10. Removing an entry reduces the total and the
+        // later running totals by its weight.
         _accumulatedWeight += weight;
         _entries.Add(new Entry { _item = item, _accumulatedWeight = _accumulatedWeight });
     }
@@ -45,7 +45,15 @@ public class RandomWeightedOnProbability<T>
         {
             if (EqualityComparer<T>.Default.Equals(_entries[i]._item, item))
             {
+                double weight = _entries[i]._accumulatedWeight - (i > 0 ? _entries[i - 1]._accumulatedWeight : 0);
                 _entries.RemoveAt(i);
+                for (int j = i; j < _entries.Count; j++)
+                {
+                    Entry e = _entries[j];
+                    e._accumulatedWeight -= weight;
+                    _entries[j] = e;
+                }
+                _accumulatedWeight -= weight;
             }
         }      
     }
