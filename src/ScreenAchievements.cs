@@ -561,7 +561,7 @@ public class ScreenAchievements : ScreenBaseProject {
         // cases in a different order: finished, then player level, then unlock level.
         if( (TournamentManager._pInstance != null && TournamentManager._pInstance._pTournamentActive == false) || 
             GameFeaturePermissions.CheckPermission(eFeature.LEADERBOARDS) == false || 
-            (TournamentManager._pInstance._pMaxLevel == true && TournamentManager._pInstance._pTournamentActive == false) ) {
+            (TournamentManager._pInstance != null && TournamentManager._pInstance._pMaxLevel == true && TournamentManager._pInstance._pTournamentActive == false) ) {
 
             // A bubble animation that is still playing is not restarted.
             if(_lockedBubbleAnimation.isPlaying == false) {
