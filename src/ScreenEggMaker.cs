@@ -168,6 +168,7 @@ public class ScreenEggMaker : ScreenBaseProject
 		_txtDust.SetText (ControllerCurrency._pDusts.ToString ("N0"));
 
 		bool playedAnim = false;
+		ulong ingredientsAdded = 0;
 		// Ingredients are added only while the player can afford one more click.
 		bool playFX = ControllerCurrency._pDusts >= GameData._pInstance._pEggMakerDustPerClick;
 
@@ -181,6 +182,7 @@ public class ScreenEggMaker : ScreenBaseProject
 				playedAnim = true;
 
 				_pEgg?.AddCraftingIngredient(Egg.eCraftingIngredient.LOVE, 1);
+				ingredientsAdded++;
 			}
 		}
 
@@ -192,6 +194,7 @@ public class ScreenEggMaker : ScreenBaseProject
 				playedAnim = true;
 
 				_pEgg?.AddCraftingIngredient(Egg.eCraftingIngredient.HAPPINESS, 1);
+				ingredientsAdded++;
 			}
 		}
 
@@ -203,14 +206,15 @@ public class ScreenEggMaker : ScreenBaseProject
 				playedAnim = true;
 
 				_pEgg?.AddCraftingIngredient(Egg.eCraftingIngredient.SILLINESS, 1);
+				ingredientsAdded++;
 			}
 		}
 
-		// Charges once per frame even if several buttons fired this frame, while each fired button
-		// added one ingredient.
+		// Charges once for each button that fired this frame, matching the one ingredient each
+		// fired button added.
 		if (playedAnim)
 		{
-			ControllerCurrency.DustsRemove(GameData._pInstance._pEggMakerDustPerClick, eEventReasonCurrencySoftSpend.UPGRADES);
+			ControllerCurrency.DustsRemove(GameData._pInstance._pEggMakerDustPerClick * ingredientsAdded, eEventReasonCurrencySoftSpend.UPGRADES);
 
 			// Once the total reaches the target, all holds are released so no further clicks are
 			// added.
@@ -310,7 +314,12 @@ public class ScreenEggMaker : ScreenBaseProject
 			_smoothedClicksSilliness = MathHelper.LambdaApproach(_smoothedClicksSilliness, _pEgg._pClicksSilliness, BARS_SMOOTHING_LAMBDA);
 		}
 
-		// GameData._pInstance and the bar transforms are not null-checked here.
+		if (GameData._pInstance == null)
+		{
+			return;
+		}
+
+		// The bar transforms are not null-checked here.
 		float fillAmountLove = _smoothedClicksLove / GameData._pInstance._pEggMakerClicksToFinish;
 		float fillAmountHappiness = _smoothedClicksHappiness / GameData._pInstance._pEggMakerClicksToFinish;
 		float fillAmountSilliness = _smoothedClicksSilliness / GameData._pInstance._pEggMakerClicksToFinish;

@@ -132,6 +132,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EggMaker_A33_TwoIngredientsHeldTogether_EachClickCostsItsDust()
+        {
+            StartInGame();
+            ControllerCurrency.DustsAdd(300, eEventReasonCurrencySoftGain.GAMEPLAY, eEventCurrencyType.FREE);
+            ulong dust = ControllerCurrency._pDusts;
+            GoTo("EGG_MAKER", "ScreenEggMaker");
+            Egg egg = Nest(0)._pEgg;
+
+            Run("press BtnLove");
+            Run("press BtnHappiness");
+            Run("wait 1");
+            Run("release BtnLove");
+            Run("release BtnHappiness");
+
+            Assert.True(egg._pClicksLove > 0 && egg._pClicksHappiness > 0);
+            Assert.Equal(dust - GameData._pInstance._pEggMakerDustPerClick * (ulong)(egg._pClicksLove + egg._pClicksHappiness), ControllerCurrency._pDusts);
+        }
+
+        [Fact]
         public void EggMaker_A33_AHalfMadeEggLeftThereIsFinishedByCreatingTheEggInTheHatchery()
         {
             StartInGame();
