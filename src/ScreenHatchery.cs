@@ -1039,10 +1039,13 @@ public class ScreenHatchery : ScreenBaseProject
         }
         else
         {
-            if (ControllerCurrency._pDusts >= (ulong)GameData._pInstance._pDustCostEggStandard)
+            if (ControllerCurrency._pDusts >= (ulong)GameData._pInstance._pDustCostEggStandard && !_createEggPressed)
             {
-                ControllerCurrency.DustsRemove((ulong)GameData._pInstance._pDustCostEggStandard, eEventReasonCurrencySoftSpend.EGG_CREATE);
                 CreateEgg();
+                if (_createEggPressed)
+                {
+                    ControllerCurrency.DustsRemove((ulong)GameData._pInstance._pDustCostEggStandard, eEventReasonCurrencySoftSpend.EGG_CREATE);
+                }
             }
         }
     }

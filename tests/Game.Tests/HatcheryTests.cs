@@ -200,6 +200,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CreateEgg_A34_ASecondPressWhileTheEggIsMadeCostsNoMoreDust()
+        {
+            StartAt("HATCHERY", "ScreenHatchery");
+            ControllerCurrency.DustsAdd(500, eEventReasonCurrencySoftGain.GAMEPLAY, eEventCurrencyType.FREE);
+            ulong dust = ControllerCurrency._pDusts;
+            Run("wait 0.1");
+            Run("click BtnCreateEgg");
+            Run("click BtnCreateEgg");
+            Run("wait 1");
+            Assert.Equal(Egg.eState.BROODING, Nest(0)._pEgg._pState);
+            Assert.Equal(dust - 250, ControllerCurrency._pDusts);
+        }
+
+        [Fact]
         public void Hatch_A34_WithTooFewGems_OffersGemsAndTheEggKeepsBrooding()
         {
             StartAt("HATCHERY", "ScreenHatchery");
