@@ -378,8 +378,8 @@ public class ScreenOfflineEarnings : ScreenBaseProject
 	#endregion FTUE
 
 	/// <summary>
-	/// Back acts as taking the base amount. It is marked handled even when the accept guards reject
-	/// the press.
+	/// Back acts as taking the base amount, or as Collect while the reward panel shows. It is marked
+	/// handled even when the guards reject the press.
 	/// </summary>
 	protected override void OnDeviceBackButtonPressed(ref bool isHandled)
 	{
@@ -388,7 +388,14 @@ public class ScreenOfflineEarnings : ScreenBaseProject
 			return;
 		}
 
-		BtnAcceptOfflineEarnings();
+		if(_rewardScreenShowing)
+		{
+			BtnCollect();
+		}
+		else
+		{
+			BtnAcceptOfflineEarnings();
+		}
 		isHandled = true;
 	}
 
