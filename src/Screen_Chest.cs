@@ -484,7 +484,7 @@ public class Screen_Chest : ScreenBaseProject
             return;
         }
 
-        if (ControllerFtue._pFtueActive)
+        if (ControllerFtue._pFtueActive || !_showScreen)
         {
             return;
         }
@@ -540,7 +540,7 @@ public class Screen_Chest : ScreenBaseProject
 
     public void OnSmallRewardPressed()
     {
-        if (_isWaitingForFtue)
+        if (_isWaitingForFtue || !_showScreen)
         {
             return;
         }
@@ -569,6 +569,11 @@ public class Screen_Chest : ScreenBaseProject
 
     public void OnCollectPressed()
     {
+        if (!_showScreen)
+        {
+            return;
+        }
+
         Assert.IsTrue(_largeReward, this.name + " should not be pressing the collect button if a large reward is being given??");
 
         OnFinished(eEventReasonNomCreate.ADS, eEventCurrencyType.ADVERT);

@@ -160,6 +160,10 @@ namespace Game.Tests
             double held = Held(reward);
             Run("send Screen_Chest OnSmallRewardPressed");
             Assert.Equal(held + GameData._pInstance.GetChestRewardValue(reward, false), Held(reward));
+            ControllerCurrency.GemsAdd(100, eEventReasonCurrencyHardGain.REWARD, eEventCurrencyType.FREE);
+            ulong gems = ControllerCurrency._pGems;
+            Run("send Screen_Chest OnGemsPressed"); // a tap on the gems while it fades out charges nothing
+            Assert.Equal(gems, ControllerCurrency._pGems);
 
             Engine.Run(2f);
             Assert.Equal(chests + 1, GameBoard._pInstance._pChestsOpened);
