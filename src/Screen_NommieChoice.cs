@@ -146,19 +146,19 @@ public class Screen_NommieChoice : ScreenBaseProject
             _hasInternet = false;
         }
 
-        // Runs every frame, so the watch-video button in the choice layout stays hidden and
-        // non-interactive whenever its container is active. Anything shown in OnShowScreen is
-        // overridden on the next frame.
+        // Runs every frame, so the watch-video button stays hidden and non-interactive whenever
+        // its container is active and there is no verified connection or no ready ad. Anything
+        // shown in OnShowScreen is overridden on the next frame.
         if (_adWatchObj != null && _adWatchObj.activeSelf && _videoButtonCanvas != null && _watchVideoButton != null)
         {
-            _videoButtonCanvas.alpha = 0.0f;
-            _watchVideoButton.interactable = false;
+            _videoButtonCanvas.alpha = (_hasInternet && !_hasRVNotReady ? 1.0f : 0.0f);
+            _watchVideoButton.interactable = _hasInternet && !_hasRVNotReady;
         }
 
         if (_adWatchObj_Single != null && _adWatchObj_Single.activeSelf && _videoButtonCanvas_Single != null && _watchVideoButton_Single != null)
         {
-            _videoButtonCanvas_Single.alpha = 0.0f;
-            _watchVideoButton_Single.interactable = false;
+            _videoButtonCanvas_Single.alpha = (_hasInternet && !_hasRVNotReady ? 1.0f : 0.0f);
+            _watchVideoButton_Single.interactable = _hasInternet && !_hasRVNotReady;
         }
         
         if (_rays1Rect != null)
