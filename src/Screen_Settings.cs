@@ -435,6 +435,10 @@ public class Screen_Settings : ScreenBaseProject
 
   protected override void OnDeviceBackButtonPressed(ref bool isHandled)
   {
+    if (isHandled)
+      return;
+    isHandled = true;
+
     // Back steps out of an open subpanel first; only from the main panel does it start closing the
     // screen.
     if (_panelAbout.activeSelf)
