@@ -181,7 +181,7 @@ public class Screen_TermsOfServiceNew : ScreenBaseProject
 
         _ageSliderMoved = false;
 
-        bool hasAcceptedTos = true;
+        bool hasAcceptedTos = false;
         if (PlayerPrefs.HasKey(PREFS_KEY_HAS_ACCEPTED_TOS))
         {
             hasAcceptedTos = true;
