@@ -189,8 +189,9 @@ public class SoundVolumeHandler : MonoBehaviour, InitialisationProxy.ITarget
     /// Save settings.
     private void Save()
     {
-        PlayerPrefs.SetFloat(SAVE_PREFS_MUSIC_VOLUME, _musicVolume);
-        PlayerPrefs.SetFloat(SAVE_PREFS_SFX_VOLUME, _sfxVolume);
+        // While muted by request, the user's volumes are the cached ones.
+        PlayerPrefs.SetFloat(SAVE_PREFS_MUSIC_VOLUME, _isMutedByRequest ? _cachedMusicVolume : _musicVolume);
+        PlayerPrefs.SetFloat(SAVE_PREFS_SFX_VOLUME, _isMutedByRequest ? _cachedSfxVolume : _sfxVolume);
         // Writes the prefs to disk straight away rather than waiting for a normal shutdown.
         PlayerPrefs.Save();
     }
