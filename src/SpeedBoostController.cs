@@ -150,7 +150,7 @@ public class SpeedBoostController : MonoBehaviour
 
     void OnDestroy()
     {
-        if (_instance != null)
+        if (_instance == this)
         {
             _instance = null;
         }
