@@ -154,7 +154,8 @@ public class SpellSlot : MonoBehaviour
 		{
 			if( !_locked && _spell != null && !_spell._pIsActive && _spell._pCanBeCast 
 				&& ( !ControllerFtue._pFtueActive || ControllerFtue._pInstance.AllowsSpellUse( _spellType ) )
-				&& ( ControllerSpells._pInstance == null || ! ControllerSpells._pInstance._pSpellCastIsBlocked ) )
+				&& ( ControllerSpells._pInstance == null || ! ControllerSpells._pInstance._pSpellCastIsBlocked )
+				&& _anim != null )
 			{
 				_anim.Play( ANIM_CLIP_SPELL_BUTTON_PROMPT );
 			}
