@@ -259,9 +259,15 @@ public class ControllerBundles : InitialisationObject
                 for (int i = 0; i < _queuedLevelBundlesTimeStamps.Count; i++)
                 {
                     // Timestamps are stored as DateTime.ToString() text and parsed back with
-                    // Convert.ToDateTime, so both use the current culture. A value saved under one
-                    // culture may not parse under another.
-                    TimeSpan elapsedSinceLevelBundleWasAvailable = InternetTime._pFallbackNow - Convert.ToDateTime(_queuedLevelBundlesTimeStamps[i]);
+                    // DateTime.TryParse, so both use the current culture. A value that no longer
+                    // parses restarts the bundle's clock from now, as a newly queued bundle does.
+                    DateTime levelBundleTimeStamp;
+                    if (!DateTime.TryParse(_queuedLevelBundlesTimeStamps[i], out levelBundleTimeStamp))
+                    {
+                        levelBundleTimeStamp = InternetTime._pFallbackNow;
+                        _queuedLevelBundlesTimeStamps[i] = levelBundleTimeStamp.ToString();
+                    }
+                    TimeSpan elapsedSinceLevelBundleWasAvailable = InternetTime._pFallbackNow - levelBundleTimeStamp;
                     // The expiry is measured from the time the bundle became available. For
                     // example, with 24 hours and 25 hours elapsed, the remainder is -1 hour, so
                     // the bundle is removed.
@@ -277,7 +283,13 @@ public class ControllerBundles : InitialisationObject
             }
             else
             {
-                TimeSpan elapsedSinceLevelBundleWasAvailable = InternetTime._pFallbackNow - Convert.ToDateTime(_queuedLevelBundlesTimeStamps[0]);
+                DateTime levelBundleTimeStamp;
+                if (!DateTime.TryParse(_queuedLevelBundlesTimeStamps[0], out levelBundleTimeStamp))
+                {
+                    levelBundleTimeStamp = InternetTime._pFallbackNow;
+                    _queuedLevelBundlesTimeStamps[0] = levelBundleTimeStamp.ToString();
+                }
+                TimeSpan elapsedSinceLevelBundleWasAvailable = InternetTime._pFallbackNow - levelBundleTimeStamp;
                 {
                     TimeSpan bundleExpiresIn = new TimeSpan(_queuedLevelBundles[0]._pHours, 0, 0);
                     if (bundleExpiresIn.Subtract(elapsedSinceLevelBundleWasAvailable).TotalSeconds <= 0)
@@ -620,14 +632,13 @@ public class ControllerBundles : InitialisationObject
             }
         }
 
-        if (index >= _pInstance._queuedLevelBundlesTimeStamps.Count || _pInstance._queuedLevelBundlesTimeStamps[index] == null)
+        DateTime timeLevelBundleStarted;
+        if (index >= _pInstance._queuedLevelBundlesTimeStamps.Count || _pInstance._queuedLevelBundlesTimeStamps[index] == null || !DateTime.TryParse(_pInstance._queuedLevelBundlesTimeStamps[index], out timeLevelBundleStarted))
         {
             return string.Empty;
         }
 
-        string previousBundleDateTime = _pInstance._queuedLevelBundlesTimeStamps[index];
         TimeSpan bundleExpiresIn = new TimeSpan(bundle._pHours, 0, 0);
-        DateTime timeLevelBundleStarted = Convert.ToDateTime(previousBundleDateTime);
         TimeSpan difference = InternetTime._pFallbackNow - timeLevelBundleStarted;
 
         return GlobalDefines.TimeSpanToFormattedString(bundleExpiresIn.Subtract(difference), GlobalDefines._bundleTimeColour);
@@ -960,10 +971,8 @@ public class ControllerBundles : InitialisationObject
 
         if (_currentWelcomeBundle != null)
         {
-            if (PlayerPrefs.HasKey(SAVE_PREFS_WELCOME_BUNDLE_TIME_STARTED))
+            if (PlayerPrefs.HasKey(SAVE_PREFS_WELCOME_BUNDLE_TIME_STARTED) && DateTime.TryParse(PlayerPrefs.GetString(SAVE_PREFS_WELCOME_BUNDLE_TIME_STARTED), out _welcomeTimeStarted))
             {
-                string timeStartedWelcomeToken = PlayerPrefs.GetString(SAVE_PREFS_WELCOME_BUNDLE_TIME_STARTED);
-                _welcomeTimeStarted = Convert.ToDateTime(timeStartedWelcomeToken);
                 _welcomeTimeSinceStart = InternetTime._pFallbackNow - _welcomeTimeStarted;
 
                 _welcomeExpiryTime = new TimeSpan(_currentWelcomeBundle._pHours, 0, 0);
@@ -978,7 +987,10 @@ public class ControllerBundles : InitialisationObject
             // This branch assumes the start time was saved, since PrepareForSessionEnd writes it
             // whenever the state is WAITING_FOR_BUNDLE_2.
             string timeStartedWelcomeToken = PlayerPrefs.GetString(SAVE_PREFS_WELCOME_BUNDLE_TIME_STARTED);
-            _welcomeTimeStarted = Convert.ToDateTime(timeStartedWelcomeToken);
+            if (!DateTime.TryParse(timeStartedWelcomeToken, out _welcomeTimeStarted))
+            {
+                _welcomeTimeStarted = InternetTime._pFallbackNow;
+            }
             _welcomeTimeSinceStart = InternetTime._pFallbackNow - _welcomeTimeStarted;
 
             _welcomeExpiryTime = new TimeSpan(GameData._pInstance._pWelcomeBundle2HourDelay, 0, 0);
@@ -992,9 +1004,10 @@ public class ControllerBundles : InitialisationObject
         if (PlayerPrefs.HasKey(SAVE_PREFS_OFFLINE_DELAY_TIME))
         {
             string timeOfLastSessionStr = PlayerPrefs.GetString(SAVE_PREFS_OFFLINE_DELAY_TIME);
-            if (!string.IsNullOrEmpty(timeOfLastSessionStr))
+            DateTime timeOfLastSession;
+            if (!string.IsNullOrEmpty(timeOfLastSessionStr) && DateTime.TryParse(timeOfLastSessionStr, out timeOfLastSession))
             {
-                TimeSpan timeOfflineForNative = InternetTime._pFallbackNow - Convert.ToDateTime(timeOfLastSessionStr);
+                TimeSpan timeOfflineForNative = InternetTime._pFallbackNow - timeOfLastSession;
                 // The delay is in seconds. For example, with a delay of 3600 and 2 hours offline,
                 // 3600 - 7200 is below zero, so the popup is allowed.
                 TimeSpan offlineShowWelcomeBundleDelay = new TimeSpan(0, 0, GameData._pInstance._pWelcomeBundleOfflineDelay);

@@ -294,15 +294,13 @@ public class ControllerDailyOffer : MonoBehaviour
     /// </summary>
     public bool IsFirstSessionToday()
     {
-        if (string.IsNullOrEmpty(_lastSessionEndDateTime) == true)
+        DateTime lastSessionEndTime;
+        // Reads the string written by DateTime.ToString in PrepareForSessionEnd. Both use the
+        // current culture; a string that does not parse counts as no saved time.
+        if (string.IsNullOrEmpty(_lastSessionEndDateTime) == true || DateTime.TryParse(_lastSessionEndDateTime, out lastSessionEndTime) == false)
         {
             return true;
         }
-
-        DateTime lastSessionEndTime;
-        // Reads the string written by DateTime.ToString in PrepareForSessionEnd. Both use the
-        // current culture.
-        lastSessionEndTime = DateTime.Parse(_lastSessionEndDateTime);
 
         return lastSessionEndTime.Date < _currentSessionBeginDateTime.Date;
     }

@@ -555,16 +555,17 @@ public class ControllerSpells : MonoBehaviour
     {
         string lastPlayTime = PlayerPrefs.GetString(SAVE_KEY_LAST_TIME, string.Empty);
 
-        if (!string.IsNullOrEmpty(lastPlayTime))
+        // The saved time is parsed with the current culture, matching the default
+        // DateTime.ToString used when saving; one that does not parse counts as no saved time.
+        DateTime lastPlayDateTime;
+        if (!string.IsNullOrEmpty(lastPlayTime) && DateTime.TryParse(lastPlayTime, out lastPlayDateTime))
         {
             for (int i = 0; i < _timedSpells.Length; ++i)
             {
                 eSpells spell = _timedSpells[i];
                 if (_spells.ContainsKey(spell))
                 {
-                    // The saved time is parsed with the current culture, matching the default
-                    // DateTime.ToString used when saving.
-                    TimeSpan difference = InternetTime._pFallbackNow - DateTime.Parse(lastPlayTime);
+                    TimeSpan difference = InternetTime._pFallbackNow - lastPlayDateTime;
                     // The time spent away is taken off the cooldown; for example a saved 120 s
                     // after 50 s away leaves 70 s.
                     float cooldown = PlayerPrefs.GetFloat(SAVE_KEY_SPELL_COOLDOWN_TIMER + spell, 0f) - (float)difference.TotalSeconds;

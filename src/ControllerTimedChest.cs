@@ -295,12 +295,10 @@ public class ControllerTimedChest : MonoBehaviour
         Debug.Log(DEBUG_LOG_PREFIX+"State on last session end was: "+_stateCurrent);
         if (_stateCurrent == eState.COUNTING_DOWN)
         {
-            if (PlayerPrefs.HasKey(SAVE_KEY_TIME_STARTED))
+            // Parsing uses the current culture, as DateTime.ToString does on save; a value that
+            // no longer parses is treated as no saved start time.
+            if (PlayerPrefs.HasKey(SAVE_KEY_TIME_STARTED) && DateTime.TryParse(PlayerPrefs.GetString(SAVE_KEY_TIME_STARTED), out _timeStarted))
             {
-                string deltaData = PlayerPrefs.GetString(SAVE_KEY_TIME_STARTED);
-                // Parsing uses the current culture, matching DateTime.ToString on save only while
-                // the device culture stays the same.
-                _timeStarted = Convert.ToDateTime(deltaData);//An internet time string.
                 _timeSinceStart = PrinoLix.InternetTime._pFallbackNow - _timeStarted;
             }
             else

@@ -369,11 +369,11 @@ public class DailyRewardManager : MirevexMonoSingleton<DailyRewardManager>
 
 		string lastDateTimeSeenString = PlayerPrefs.GetString("DRM_LDT", string.Empty);
 
-        if (!string.IsNullOrEmpty(lastDateTimeSeenString))
+		// Parsed with the same current-culture format that PrepareForSessionEnd writes with
+		// ToString; a value that does not parse counts as no saved time.
+		DateTime lastSessionDateTime;
+        if (!string.IsNullOrEmpty(lastDateTimeSeenString) && System.DateTime.TryParse(lastDateTimeSeenString, out lastSessionDateTime))
         {
-			// Parsed with the same current-culture format that PrepareForSessionEnd writes with
-			// ToString.
-			DateTime lastSessionDateTime = System.DateTime.Parse(lastDateTimeSeenString);
 			TimeSpan offlineTimeSpan = InternetTime._pFallbackNow - lastSessionDateTime;
 
 			// A negative span, for example a clock moved backwards, is ignored so it never adds

@@ -2074,8 +2074,12 @@ public class MergeManager : MonoBehaviour
         DateTime _now = InternetTime._pFallbackNow;
         string _sessionString = PlayerPrefs.GetString(SAVE_KEY_LAST_SESSION);
         // Parses the string written by DateTime.ToString() in SessionEnd. Both sides use the
-        // current culture, so a culture change between sessions can make this throw.
-        DateTime _session = Convert.ToDateTime(_sessionString);
+        // current culture; a value that no longer parses is treated as no saved session.
+        DateTime _session;
+        if (!DateTime.TryParse(_sessionString, out _session))
+        {
+            return;
+        }
         TimeSpan _timeDif = _now - _session;
         ShowOfflineEarnings(_timeDif);
         // The number of whole gift intervals that passed while away. For example, 600 seconds

@@ -728,17 +728,16 @@ public class ScreenInRoom : ScreenBaseProject
 
                     //Ensure grace time is respected before shimmer is applied.
                     string _videoTime = GameBoard._pInstance.GetShopVideoTime();
-                    // With no recorded shop video time, shimmer applies immediately. Otherwise it
-                    // waits until the grace period has passed since that time.
-                    if (_videoTime == string.Empty)
+                    // With no recorded shop video time, or one that does not parse under the
+                    // current culture, shimmer applies immediately. Otherwise it waits until the
+                    // grace period has passed since that time.
+                    DateTime _videoTimePlusGrace;
+                    if (_videoTime == string.Empty || !DateTime.TryParse(_videoTime, out _videoTimePlusGrace))
                     {
                         _applyStoreShimer = true;
                     }
                     else
                     {
-                        // The stored time string is parsed with Convert.ToDateTime under the
-                        // current culture. A string it cannot parse throws.
-                        DateTime _videoTimePlusGrace = Convert.ToDateTime(_videoTime);
                         int _timeFromVideoWatchToNow = (int)(InternetTime._pFallbackNow - _videoTimePlusGrace).TotalSeconds;
 
                         // The grace period defaults to 120 seconds when no GameData is present.
@@ -1917,13 +1916,13 @@ public class ScreenInRoom : ScreenBaseProject
         // This shows the video icon and pulse when no shop video time is recorded or the grace
         // period has passed, using the same rule as the store shimmer.
         string _videoTime = GameBoard._pInstance != null ? GameBoard._pInstance.GetShopVideoTime() : string.Empty;
-        if (_videoTime == string.Empty)
+        DateTime _lowAngleOKTime;
+        if (_videoTime == string.Empty || !DateTime.TryParse(_videoTime, out _lowAngleOKTime))
         {
             _showLowAngle = true;
         }
         else
         {
-            DateTime _lowAngleOKTime = Convert.ToDateTime(_videoTime);
             int _timeFromVideoWatchToNow = (int)(InternetTime._pFallbackNow - _lowAngleOKTime).TotalSeconds;
             int _minVideoWatchTime = GameData._pInstance != null ? GameData._pInstance._minimumShopVideoTime : 120;
             if (_timeFromVideoWatchToNow < _minVideoWatchTime)

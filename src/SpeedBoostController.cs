@@ -291,10 +291,10 @@ public class SpeedBoostController : MonoBehaviour
         }
 
         //If there is previous time saved
-        if (PlayerPrefs.HasKey(SAVE_KEY_SPEED_BOOST_PREV_TIME))
+        DateTime savedTime;
+        if (PlayerPrefs.HasKey(SAVE_KEY_SPEED_BOOST_PREV_TIME) && DateTime.TryParse(PlayerPrefs.GetString(SAVE_KEY_SPEED_BOOST_PREV_TIME), out savedTime))
         {
             DateTime timeNow = InternetTime._pFallbackNow;
-            DateTime savedTime = Convert.ToDateTime(PlayerPrefs.GetString(SAVE_KEY_SPEED_BOOST_PREV_TIME));
             // A saved time later than now zeroes the boost instead of extending it.
             if (savedTime > timeNow)
             {

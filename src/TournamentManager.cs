@@ -211,7 +211,10 @@ public class TournamentManager : MirevexMonoSingleton<TournamentManager>
 			// ends straight away.
 			string expiryTimeStr = PlayerPrefs.HasKey(SAVE_KEY_EXPIRY_TIME) ? PlayerPrefs.GetString(SAVE_KEY_EXPIRY_TIME) : InternetTime._pFallbackNow.ToString();
 
-			_expiryTime = System.DateTime.Parse(expiryTimeStr);
+			if (System.DateTime.TryParse(expiryTimeStr, out _expiryTime) == false)
+			{
+				_expiryTime = InternetTime._pFallbackNow;
+			}
 
 			//names
 			for (int i = 0; i < 9; i++)

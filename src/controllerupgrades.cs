@@ -340,8 +340,8 @@ public class ControllerUpgrades:MonoBehaviour {
     void PrepareForSessionEnd()
     {
         PlayerPrefs.SetFloat(SAVE_KEY_DOUBLE_GOLD_DURATION, _doubleGoldDuration);
-        // The timestamp is stored as text through ToString and read back with Convert.ToDateTime
-        // in CheckPrevSessionData, so both must use the same culture format.
+        // The timestamp is stored as text through ToString and read back with DateTime.TryParse
+        // in CheckPrevSessionData; a value that no longer parses counts as no saved time.
         PlayerPrefs.SetString(SAVE_KEY_DOUBLE_GOLD_PREV_TIME, InternetTime._pFallbackNow.ToString());
         PlayerPrefs.Save();
     }
@@ -357,10 +357,10 @@ public class ControllerUpgrades:MonoBehaviour {
             _doubleGoldDuration = 0;
         }
 
-        if(PlayerPrefs.HasKey(SAVE_KEY_DOUBLE_GOLD_PREV_TIME))
+        DateTime prevDateTime;
+        if(PlayerPrefs.HasKey(SAVE_KEY_DOUBLE_GOLD_PREV_TIME) && DateTime.TryParse(PlayerPrefs.GetString(SAVE_KEY_DOUBLE_GOLD_PREV_TIME), out prevDateTime))
         {
             DateTime now = InternetTime._pFallbackNow;
-            DateTime prevDateTime = Convert.ToDateTime(PlayerPrefs.GetString(SAVE_KEY_DOUBLE_GOLD_PREV_TIME));
 
             // A saved time later than now, such as after the device clock is moved back, forfeits
             // the whole remaining boost instead of extending it.
