@@ -102,8 +102,7 @@ public class FtueModDust : FtueModBase
 
 	public override void ForceComplete()
 	{
-		_stateCurrent = eState.DONE;
-		SaveProgress( true );
+		SwitchToState( eState.DONE );
 	}
 
 	public override void UpdateShouldStart()
@@ -203,6 +202,8 @@ public class FtueModDust : FtueModBase
 		{
 			case eState.SHOW_DUST:
 				ScreenLayerFtue2.TargetHide();
+				ScreenLayerFtue2.MessageHide();
+				ScreenLayerFtue2._OnMsgClose -= OnMsgClose;
 				// The nursery unlocks when SHOW_DUST is left, before the new state's entry actions
 				// run.
 				GameFeaturePermissions.SetPermission( eFeature.NURSERY, true );
@@ -229,8 +230,7 @@ public class FtueModDust : FtueModBase
 
 				ControllerFtue._pInstance.DisplayFtueMessage( ControllerFtue.eMessageInstance.DUST_SHOW );
 
-				// This is removed in OnMsgClose, not on exiting the state. A switch away from
-				// SHOW_DUST by another route would leave it subscribed.
+				// This is removed on exiting the state, and first in OnMsgClose.
 				ScreenLayerFtue2._OnMsgClose += OnMsgClose;
 			break;
 		}

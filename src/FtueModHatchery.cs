@@ -105,8 +105,7 @@ public class FtueModHatchery : FtueModBase
 
 	public override void ForceComplete()
 	{
-		_stateCurrent = eState.DONE;
-		SaveProgress(true);
+		SwitchToState(eState.DONE);
 	}
 
 	public override void SaveProgress(bool savePrefs = false)

@@ -123,10 +123,9 @@ public class FtueModNaturesGift : FtueModBase
 
 	public override void ForceComplete()
 	{
-		// Sets the state directly, so no exit hooks run and no feature permissions are restored
-		// here.
-		_stateCurrent = eState.DONE;
-		SaveProgress(true);
+		// Goes through SwitchToState, so the current state's exit hooks run. The feature
+		// permissions are restored by OnFinishMod.
+		SwitchToState(eState.DONE);
 	}
 
 	public override void UpdateShouldStart()
@@ -274,6 +273,7 @@ public class FtueModNaturesGift : FtueModBase
 		{
 			ScreenLayerFtue2.TargetHide();
 			ScreenLayerFtue2._OnMsgClose -= OnMsgClose;
+			ScreenLayerFtue2.MessageHide();
 			break;
 		}
 		}

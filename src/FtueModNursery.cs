@@ -99,8 +99,7 @@ public class FtueModNursery : FtueModBase
 	public override void ForceComplete()
 	{
 		GameFeaturePermissions.SetPermission(eFeature.NURSERY, true);
-		_stateCurrent  = eState.DONE;
-		SaveProgress(true);
+		SwitchToState(eState.DONE);
 		GameFeaturePermissions.SavePermissions();
 	}
 	
@@ -212,6 +211,13 @@ public class FtueModNursery : FtueModBase
 		{
 			ScreenLayerFtue2.TargetHide();
 			ScreenLayerFtue2.ClickHide();
+			ScreenInRoom._OnNurseryButtonPressed -= OnNurseryButtonPressed;
+			break;
+		}
+		case(eState.SHOW_CUTE_MSG):
+		{
+			ScreenLayerFtue2.MessageHide();
+			ScreenLayerFtue2._OnMsgClose -= OnMsgClose;
 			break;
 		}
 		case(eState.PROMPT_FOREST):
@@ -287,7 +293,7 @@ public class FtueModNursery : FtueModBase
 	
 	private void OnNurseryButtonPressed()
 	{
-		// Unsubscribes here rather than in SwitchToState, so the handler runs only once per press.
+		// Unsubscribes before switching, so the handler runs only once per press.
 		ScreenInRoom._OnNurseryButtonPressed -= OnNurseryButtonPressed;
 		SwitchToState(eState.WAIT_FOR_ARRIVAL_AND_REVEAL);
 	}

@@ -101,9 +101,7 @@ public class FtueModShop : FtueModBase
     }
     public override void ForceComplete()
     {
-        // Only the state is set here. No exit handlers run and no subscriptions are removed.
-        _stateCurrent = eState.DONE;
-        SaveProgress(true);
+        SwitchToState(eState.DONE);
     }
 
     public override void UpdateShouldStart()

@@ -108,8 +108,7 @@ public class FtueModShopPremium : FtueModBase
     }
     public override void ForceComplete()
     {
-        _stateCurrent = eState.DONE;
-        SaveProgress(true);
+        SwitchToState(eState.DONE);
     }
     public override void UpdateShouldStart()
     {
