@@ -25,7 +25,7 @@ public class ActorLogicCharacter : ActorLogicBase
 	/// <summary>
 	/// Scratch look rotation for subclasses' turning.
 	/// </summary>
-	protected Quaternion kh = Quaternion.identity;
+	protected Quaternion _scratchLookRotation = Quaternion.identity;
 
 	/// <summary>
 	/// Set by creature subclasses (they are monsters, not enemies).

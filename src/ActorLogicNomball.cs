@@ -205,8 +205,8 @@ public class ActorLogicNomball : ActorLogicNommie
             _dummyVec1 = _pBrain._pDestinationPos - _pPosition;
             if (_dummyVec1 != Vector3.zero)
             {
-                kh.SetLookRotation(_dummyVec1.normalized, Vector3.up);
-                _pRotation = Quaternion.RotateTowards(_pRotation, kh, _pActorDataCharacter._pAngVelDeg * Time.deltaTime);
+                _scratchLookRotation.SetLookRotation(_dummyVec1.normalized, Vector3.up);
+                _pRotation = Quaternion.RotateTowards(_pRotation, _scratchLookRotation, _pActorDataCharacter._pAngVelDeg * Time.deltaTime);
             }
         }
     }
