@@ -716,11 +716,11 @@ public class MergeManager : MonoBehaviour
             return false;
         }
 
-        double costc = GetPurchaseCost(monsterLevel);
+        double coinCost = GetPurchaseCost(monsterLevel);
         if (CreateGift(MergeSlot.eGiftType.PURCHASED, monsterLevel, eEventReasonNomCreate.SOFT_CURRENCY, eEventPlacementNewNom.SHOP))
         {
             // Deduct the coins spent on the nom
-            ControllerCurrency.CoinsRemove(costc, eEventReasonCurrencySoftSpend.NOMMIES);
+            ControllerCurrency.CoinsRemove(coinCost, eEventReasonCurrencySoftSpend.NOMMIES);
 
             // Increment the purchase count.
             IncreaseNomPurchaseCount(monsterLevel, 1);
@@ -741,11 +741,11 @@ public class MergeManager : MonoBehaviour
             return false;
         }
 
-        int costc = _gameData.GetMonsterDustCost(monsterLevel);
+        int dustCost = _gameData.GetMonsterDustCost(monsterLevel);
         if (CreateGift(MergeSlot.eGiftType.PURCHASED, monsterLevel, eEventReasonNomCreate.SOFT_CURRENCY, eEventPlacementNewNom.SHOP))
         {
             // Deduct the dust spent on the nom
-            ControllerCurrency.DustsRemove((ulong)costc, eEventReasonCurrencySoftSpend.NOMMIES);
+            ControllerCurrency.DustsRemove((ulong)dustCost, eEventReasonCurrencySoftSpend.NOMMIES);
 
             // Increment the purchase count.
             IncreaseNomPurchaseCount(monsterLevel, 1);
@@ -763,11 +763,11 @@ public class MergeManager : MonoBehaviour
             return false;
         }
 
-        int costc = _gameData.GetMonsterGemCost(monsterLevel);
+        int gemCost = _gameData.GetMonsterGemCost(monsterLevel);
         if (CreateGift(MergeSlot.eGiftType.PURCHASED, monsterLevel, eEventReasonNomCreate.HARD_CURRENCY, eEventPlacementNewNom.SHOP))
         {
             // Deduct the gems spent on the nom
-            ControllerCurrency.GemsRemove((ulong)costc, eEventReasonCurrencyHardSpend.NOMMIES);
+            ControllerCurrency.GemsRemove((ulong)gemCost, eEventReasonCurrencyHardSpend.NOMMIES);
 
             // Increment the purchase count.
             IncreaseNomPurchaseCount(monsterLevel, 1);
@@ -813,14 +813,12 @@ public class MergeManager : MonoBehaviour
         int _count = _monsterPurchaseCount.ContainsKey(monsterLevel) ? _monsterPurchaseCount[monsterLevel] : 0;
         // Cost grows geometrically with the purchase count for that level. With base 100, factor
         // 1.07 and 3 purchases, the cost is 100 × 1.07³ ≈ 122.5.
-        double costb = (_count == 0) ? (double)_cost : (double)_cost * Mathf.Pow(factor, _count);
+        double scaledCost = (_count == 0) ? _cost : _cost * Mathf.Pow(factor, _count);
 
         float _percent = _gameData.GetUpgradeAmount(Upgrade.eUpgradeType.DISCOUNT, ControllerUpgrades._pDiscountLevel);
         // The discount is a percentage taken off the scaled cost. A 10 percent discount turns
         // 122.5 into 110.25.
-        double costd = costb - (costb * _percent) / 100;
-
-        return costd;
+        return scaledCost - (scaledCost * _percent) / 100;
     }
 
     // Increase the nommie purchase count for the specified monster level
