@@ -99,7 +99,7 @@ public class ActorVisualEnemy : ActorVisualCharacter
 		{
 			// Bosses start their move on the first update, before base.Update runs.
 			if (_actorDataEnemy._pIsBoss && _pMovementSystem != null)
-				_pMovementSystem.PlayMove(595395885u, true, true);
+				_pMovementSystem.PlayMove(MovementSystemBase.MOVE_ID_BOSS_SPAWN, true, true);
 		}
 
 		// Runs every frame and only writes when the boost state and the stored state differ.
@@ -257,11 +257,11 @@ public class ActorVisualEnemy : ActorVisualCharacter
 			{
 				// Spells, bosses and ordinary enemies each start a different spawn move;
 				// parameters are passed straight to the move.
-				_movementSystem.PlayMove(1400571921u, true, true, parameters);
+				_movementSystem.PlayMove(MovementSystemBase.MOVE_ID_ENEMY_SPAWN_SPELL, true, true, parameters);
 			}
 			else
 			{
-				_movementSystem.PlayMove((_actorDataEnemy._pIsBoss ? 595395885u : 694420895u), true, true, parameters);
+				_movementSystem.PlayMove((_actorDataEnemy._pIsBoss ? MovementSystemBase.MOVE_ID_BOSS_SPAWN : MovementSystemBase.MOVE_ID_ENEMY_SPAWN), true, true, parameters);
 			}
 		}
 	}

@@ -134,7 +134,7 @@ public class BehaveInteractOmNom : BehaveBase
             // seconds after eating stops.
             _timer = Random.Range(MISC_BEHAVE_TIME_MIN, MISC_BEHAVE_TIME_MAX);
         }
-        else if (_pOwnerLogicOmNom._pActorVisualCharacter._pMovementSystem.IsPlayingMove(1129187123u) == false)
+        else if (_pOwnerLogicOmNom._pActorVisualCharacter._pMovementSystem.IsPlayingMove(MovementSystemBase.MOVE_ID_OMNOM_POKED) == false)
         {
             _timer -= Time.deltaTime;
             if (_timer <= 0)
@@ -142,12 +142,12 @@ public class BehaveInteractOmNom : BehaveBase
                 _timer = Random.Range(MISC_BEHAVE_TIME_MIN, MISC_BEHAVE_TIME_MAX);
                 // The countdown is redrawn even when the idle animation is already playing, so
                 // that tick is skipped and not retried on the next frame.
-                if (_pOwnerLogicOmNom._pActorVisualCharacter._pMovementSystem.IsPlayingMove(687998341u) == false)
+                if (_pOwnerLogicOmNom._pActorVisualCharacter._pMovementSystem.IsPlayingMove(MovementSystemBase.MOVE_ID_OMNOM_MISC) == false)
                 {
                     var move = _pOwnerLogicOmNom._pActorDataOmNom._pRandomMiscId;
                     var body = _animationCameraLookDict[move];
 
-                    _pOwnerLogicOmNom._pActorVisualCharacter._pMovementSystem.PlayMove(687998341u, true, true, move, body);
+                    _pOwnerLogicOmNom._pActorVisualCharacter._pMovementSystem.PlayMove(MovementSystemBase.MOVE_ID_OMNOM_MISC, true, true, move, body);
                 }
             }
         }
@@ -184,9 +184,9 @@ public class BehaveInteractOmNom : BehaveBase
     private void OnInteracted()
     {
         // A poke during a reaction already playing is ignored rather than restarting it.
-        if (_pOwnerLogicOmNom._pActorVisualCharacter._pMovementSystem.IsPlayingMove(1129187123u) == false)
+        if (_pOwnerLogicOmNom._pActorVisualCharacter._pMovementSystem.IsPlayingMove(MovementSystemBase.MOVE_ID_OMNOM_POKED) == false)
         {
-            _pOwnerLogicOmNom._pActorVisualCharacter._pMovementSystem.PlayMove(1129187123u, false, false, _pOwnerLogicOmNom._pActorDataOmNom._pRandomEntertainId);
+            _pOwnerLogicOmNom._pActorVisualCharacter._pMovementSystem.PlayMove(MovementSystemBase.MOVE_ID_OMNOM_POKED, false, false, _pOwnerLogicOmNom._pActorDataOmNom._pRandomEntertainId);
         }
     }
 }

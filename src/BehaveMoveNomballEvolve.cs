@@ -271,7 +271,7 @@ public class BehaveMoveNomballEvolve : BehaveBase
                 {
                     if (_pOwnerActor._pMovementSystem != null)
                     {
-                        _pOwnerActor._pMovementSystem.PlayMove(1376126948u, true, true);
+                        _pOwnerActor._pMovementSystem.PlayMove(MovementSystemBase.MOVE_ID_NOMBALL_PARADE, true, true);
                     }
                     break;
                 }

@@ -164,7 +164,7 @@ public class BehaveMoveNomballWitness : BehaveBase
                     // without an actor would fail.
                     if (_pOwnerActor._pMovementSystem != null)
                     {
-                        _pOwnerActor._pMovementSystem.PlayMove(1135609674u, true, true);
+                        _pOwnerActor._pMovementSystem.PlayMove(MovementSystemBase.MOVE_ID_NOMBALL_WITNESS, true, true);
                     }
                     break;
                 }

@@ -117,9 +117,9 @@ public class BehaveMoveOmNomFruitAuto : BehaveBase
 
             // The brain and visual are not null-checked here even though the move order above
             // checks the brain.
-            if (_pOwnerBrainOmNom._pIsAtCurrentDestination && !_pOwnerVisOmNom._pMovementSystem.IsPlayingMove(496043160u))
+            if (_pOwnerBrainOmNom._pIsAtCurrentDestination && !_pOwnerVisOmNom._pMovementSystem.IsPlayingMove(MovementSystemBase.MOVE_ID_OMNOM_EAT))
             {
-                _pOwnerVisOmNom._pMovementSystem.PlayMove(496043160u, true, false, _targetActor, false);
+                _pOwnerVisOmNom._pMovementSystem.PlayMove(MovementSystemBase.MOVE_ID_OMNOM_EAT, true, false, _targetActor, false);
             }
         }
         else
