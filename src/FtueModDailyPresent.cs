@@ -110,9 +110,7 @@ public class FtueModDailyPresent : FtueModBase
 	{
 		Debug.Log("FtueModDailyPresent - Saving Progress");
 
-		eState currentState = _stateCurrent;
-
-		PlayerPrefsFacade._pInstance.SetInt( PREFS_KEY_MOD_STATE, (int)currentState );
+		PlayerPrefsFacade._pInstance.SetInt( PREFS_KEY_MOD_STATE, (int)_stateCurrent );
 		
 		if (savePrefs)
 			PlayerPrefsFacade._pInstance.Save();

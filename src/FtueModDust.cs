@@ -132,9 +132,7 @@ public class FtueModDust : FtueModBase
 	{
 		Debug.Log("FtueModAdGiftBar - Saving Progress");
 
-		eState currentState = _stateCurrent;
-		
-		PlayerPrefsFacade._pInstance.SetInt( PREFS_KEY_MOD_STATE, (int)currentState );
+		PlayerPrefsFacade._pInstance.SetInt( PREFS_KEY_MOD_STATE, (int)_stateCurrent );
 		
 		if (savePrefs)
 			PlayerPrefsFacade._pInstance.Save();

@@ -120,9 +120,7 @@ public class FtueModFloatingChest : FtueModBase
 	{
 		Debug.Log("FtueModFloatingChest - Saving Progress");
 
-		eState currentState = _stateCurrent;
-
-		PlayerPrefsFacade._pInstance.SetInt( PREFS_KEY_MOD_STATE, (int)currentState );
+		PlayerPrefsFacade._pInstance.SetInt( PREFS_KEY_MOD_STATE, (int)_stateCurrent );
 		
 		if (savePrefs)
 			PlayerPrefsFacade._pInstance.Save();

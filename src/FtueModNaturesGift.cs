@@ -161,8 +161,7 @@ public class FtueModNaturesGift : FtueModBase
 		Debug.Log(DEBUG_LOG_PREFIX + "Saving Progress");
 
 		// Simple enum as int
-		eState n = _stateCurrent;
-		PlayerPrefsFacade._pInstance.SetInt(PREFS_KEY_MOD_STATE, (int)n);
+		PlayerPrefsFacade._pInstance.SetInt(PREFS_KEY_MOD_STATE, (int)_stateCurrent);
 
 		if( savePrefs )
 			PlayerPrefsFacade._pInstance.Save();

@@ -110,8 +110,7 @@ public class FtueModNursery : FtueModBase
 	{
 		Debug.Log(DEBUG_LOG_PREFIX + "Saving Progress");
 		
-		eState n = _stateCurrent;
-		PlayerPrefsFacade._pInstance.SetInt(PREFS_KEY_MOD_STATE, (int)n);
+		PlayerPrefsFacade._pInstance.SetInt(PREFS_KEY_MOD_STATE, (int)_stateCurrent);
 		
 		if( savePrefs )
 			PlayerPrefsFacade._pInstance.Save();

@@ -140,9 +140,7 @@ public class FtueModShop : FtueModBase
         Debug.Log(DEBUG_LOG_PREFIX + "Saving Progress");
 
         PlayerPrefsFacade prefs = MirevexScriptableSingleton<PlayerPrefsFacade>._pInstance;
-        eState saveStart = _stateCurrent;
-
-        prefs.SetInt(PREFS_KEY_MOD_STATE, (int)(saveStart));
+        prefs.SetInt(PREFS_KEY_MOD_STATE, (int)_stateCurrent);
 
         if (savePrefs)
             prefs.Save();
