@@ -465,8 +465,8 @@ public class AchievementSlot : MonoBehaviour
 		// Pulsing
 		//
 		_pulseTimer = MathProject.Repeat(_pulseTimer +Time.deltaTime * 8.0f, 6.28318548f);
-		float trap = Mathf.Cos(_pulseTimer) + 1.0f;
-		float scale = (_complete && !_claimed) ? trap * 0.06f + 1.0f : 1.0f;
+		float pulse = Mathf.Cos(_pulseTimer) + 1.0f;
+		float scale = (_complete && !_claimed) ? pulse * 0.06f + 1.0f : 1.0f;
 		// Multiplying by the shrinking base scale lets the shrink override the pulse.
 		scale *= _claimButtonBaseScale;
 		if (_claimTransform != null)

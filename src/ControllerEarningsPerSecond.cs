@@ -225,8 +225,7 @@ public class ControllerEarningsPerSecond : MonoBehaviour
 			// Limit accumlated gold to 10s worth when no nommies are free
 			if(_nommiesInPlay.Count == 0)
 			{
-				double tempGold = OmNomController._pInstance._pOmnomGoldPerSecond * 10;
-				_omnomTotalGold = Math.Min(_omnomTotalGold, (double)tempGold);
+				_omnomTotalGold = Math.Min(_omnomTotalGold, OmNomController._pInstance._pOmnomGoldPerSecond * 10);
 			}
 		}
 
@@ -438,8 +437,8 @@ public class ControllerEarningsPerSecond : MonoBehaviour
 	/// </summary>
 	public static void OnExitNursery()
 	{
-		TimeSpan twpScreenLifeTime = (PrinoLix.InternetTime._pFallbackNow - _dateTimeEnterNursery);
-		double totalMinutes = twpScreenLifeTime.TotalSeconds / 60;
+		TimeSpan timeInNursery = (PrinoLix.InternetTime._pFallbackNow - _dateTimeEnterNursery);
+		double totalMinutes = timeInNursery.TotalSeconds / 60;
 
 		// OmNom is included here, so nursery time credits its rate too.
 		double totalCoins = _instance.GetGoldFromTotalMinutes(totalMinutes, true);
