@@ -248,6 +248,22 @@ public class ControllerBundles : InitialisationObject
         UpdateWelcomebundleTimer();
     }
 
+    /// <summary>
+    /// Timestamps are stored as DateTime.ToString() text and parsed back with DateTime.TryParse, so
+    /// both use the current culture. A value that no longer parses restarts the bundle's clock from
+    /// now, as a newly queued bundle does.
+    /// </summary>
+    DateTime GetLevelBundleTimeStamp(int index)
+    {
+        DateTime levelBundleTimeStamp;
+        if (!DateTime.TryParse(_queuedLevelBundlesTimeStamps[index], out levelBundleTimeStamp))
+        {
+            levelBundleTimeStamp = InternetTime._pFallbackNow;
+            _queuedLevelBundlesTimeStamps[index] = levelBundleTimeStamp.ToString();
+        }
+        return levelBundleTimeStamp;
+    }
+
     void UpdateLevelBundleTimer()
     {
         if (_queuedLevelBundles != null && _queuedLevelBundles.Count > 0)
@@ -258,16 +274,7 @@ public class ControllerBundles : InitialisationObject
             {
                 for (int i = 0; i < _queuedLevelBundlesTimeStamps.Count; i++)
                 {
-                    // Timestamps are stored as DateTime.ToString() text and parsed back with
-                    // DateTime.TryParse, so both use the current culture. A value that no longer
-                    // parses restarts the bundle's clock from now, as a newly queued bundle does.
-                    DateTime levelBundleTimeStamp;
-                    if (!DateTime.TryParse(_queuedLevelBundlesTimeStamps[i], out levelBundleTimeStamp))
-                    {
-                        levelBundleTimeStamp = InternetTime._pFallbackNow;
-                        _queuedLevelBundlesTimeStamps[i] = levelBundleTimeStamp.ToString();
-                    }
-                    TimeSpan elapsedSinceLevelBundleWasAvailable = InternetTime._pFallbackNow - levelBundleTimeStamp;
+                    TimeSpan elapsedSinceLevelBundleWasAvailable = InternetTime._pFallbackNow - GetLevelBundleTimeStamp(i);
                     // The expiry is measured from the time the bundle became available. For
                     // example, with 24 hours and 25 hours elapsed, the remainder is -1 hour, so
                     // the bundle is removed.
@@ -283,13 +290,7 @@ public class ControllerBundles : InitialisationObject
             }
             else
             {
-                DateTime levelBundleTimeStamp;
-                if (!DateTime.TryParse(_queuedLevelBundlesTimeStamps[0], out levelBundleTimeStamp))
-                {
-                    levelBundleTimeStamp = InternetTime._pFallbackNow;
-                    _queuedLevelBundlesTimeStamps[0] = levelBundleTimeStamp.ToString();
-                }
-                TimeSpan elapsedSinceLevelBundleWasAvailable = InternetTime._pFallbackNow - levelBundleTimeStamp;
+                TimeSpan elapsedSinceLevelBundleWasAvailable = InternetTime._pFallbackNow - GetLevelBundleTimeStamp(0);
                 {
                     TimeSpan bundleExpiresIn = new TimeSpan(_queuedLevelBundles[0]._pHours, 0, 0);
                     if (bundleExpiresIn.Subtract(elapsedSinceLevelBundleWasAvailable).TotalSeconds <= 0)
