@@ -272,8 +272,8 @@ public class ScreenOfflineEarnings : ScreenBaseProject
 	{
 		Debug.Log("[ScreenOfflineEarnings] BtnAdvertOfflineEarnings");
 		if(_isWaitingForFtue) return;
-		// _clickedVideo stops repeat taps. It is cleared again only when no ad is available, so
-		// the player can retry.
+		// _clickedVideo stops repeat taps. It is cleared again when no ad is available or the
+		// video is closed early, so the player can retry.
 		if(_clickedVideo) return;
 		if(_screenIsInteractable == false) return;
 		if(GameData._pInstance == null) return;
@@ -313,10 +313,27 @@ public class ScreenOfflineEarnings : ScreenBaseProject
 					_clickedVideo = false;
 					return;
 				}
+
+				// The reward waits for the video; one closed early clears _clickedVideo so the
+				// player can retry.
+				ProjectAdFacade._pInstance.ShowRewardVideo(OnRewardVideoContinue, ANALYTICS_AD_PLACEMENT, ANALYTICS_AD_LOCATION);
+				return;
 			}
 			// With no AdFacade this goes straight to the reward. The default startAlpha of 1 shows
 			// the panel at full opacity with no fade-in.
 			ShowRewardScreen(GameData._pInstance._pVideoMultiplierOfflineEarnings, eEventCurrencyType.ADVERT);
+		}
+	}
+
+	void OnRewardVideoContinue(bool rewarded)
+	{
+		if(rewarded)
+		{
+			ShowRewardScreen(GameData._pInstance._pVideoMultiplierOfflineEarnings, eEventCurrencyType.ADVERT);
+		}
+		else
+		{
+			_clickedVideo = false;
 		}
 	}
 

@@ -96,6 +96,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OfflineEarnings_N24_TheVideoChoice_PaysOnlyOnceTheVideoIsWatched_AClosedVideoLetsThePlayerTryAgain()
+        {
+            BackAfterHalfAnHour();
+            var ads = TestAdNetwork.Ready();
+
+            Run("send ScreenOfflineEarnings BtnAdvertOfflineEarnings");
+            Engine.Run(1f);
+            Assert.Equal(1, ads.VideosShown);
+            Assert.Contains("_rewardAmountText \"\"", Run("show ScreenOfflineEarnings"));
+            ads.End(false);
+            Engine.Run(1f);
+            Assert.Contains("_rewardAmountText \"\"", Run("show ScreenOfflineEarnings"));
+
+            Run("send ScreenOfflineEarnings BtnAdvertOfflineEarnings");
+            ads.End(true);
+            Engine.Run(1f);
+            Assert.Equal(2, ads.VideosShown);
+            Assert.Matches("_rewardAmountText \".*20\\dk<", Run("show ScreenOfflineEarnings")); // twice the 103k
+        }
+
+        [Fact]
         public void OfflineEarnings_IdleUpgrades_GatheringAddsItsShare_StorageCapsTheHoursPaid()
         {
             Preset(0, MergeSlot.eMergeSlotState.INPLAY, 5);
