@@ -38,6 +38,7 @@ public class ScreenSafeTester : MonoBehaviour
 
     private void Update()
     {
+        Refresh();
     }
 
     private void Refresh()

@@ -33,6 +33,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SafeArea_APanelWithTheSafeAreaTester_IsFittedToTheScreensSafeArea()
+        {
+            StartToGame();
+            var panel = new GameObject("SafePanel").AddComponent<ScreenSafeTester>().GetComponent<RectTransform>();
+            Engine.Run(Engine.FrameTime);
+
+            Assert.Equal(Vector2.zero, panel.anchorMin);
+            Assert.Equal(Vector2.one, panel.anchorMax);
+        }
+
+        [Fact]
         public void BackButton_N8_GoesToTheTopPopup_OnTheHudAsksToQuit_NoClosesIt_YesQuits()
         {
             StartToGame();
