@@ -604,8 +604,8 @@ public class Screen_DailyReward : ScreenBaseProject
     }
 
     /// <summary>
-    /// Grants a spin when no ad can be shown, after closing the no-ad popup. The final unlock
-    /// overrides the lock set by Spin, so the buttons stay usable during the spin.
+    /// Grants a spin when no ad can be shown, after closing the no-ad popup. The unlock comes
+    /// before Spin, which locks the screen again until the reward is claimed.
     /// </summary>
     private void OnNoAdClaimedPressed()
     {
@@ -617,10 +617,10 @@ public class Screen_DailyReward : ScreenBaseProject
             Screen_NoAdvert._pInstance.EndFlow();
         }
 
+        _screenIsInteractable = true;
         //use the spin and receive the reward
         DailyRewardManager._pInstance.UseSpin();
         Spin(eEventReasonNomCreate.NO_AD, eEventCurrencyType.ADVERT);
-        _screenIsInteractable = true;
     }
 
     /// <summary>
@@ -738,8 +738,9 @@ public class Screen_DailyReward : ScreenBaseProject
     }
 
     /// <summary>
-    /// In tutorial mode this spins for free. Otherwise it only logs the click and either shows the
-    /// no-ad popup or locks the screen; no ad is started and no spin begins from this method.
+    /// In tutorial mode this spins for free. Otherwise it logs the click and either shows the
+    /// no-ad popup or locks the screen and plays a reward video; the spin begins in
+    /// OnRewardVideoContinue once the video is watched to its end.
     /// </summary>
     public void OnBtnWatchVideo()
     {
@@ -813,6 +814,22 @@ public class Screen_DailyReward : ScreenBaseProject
             }
 
             _screenIsInteractable = false;
+            // A video closed early unlocks the screen again so the player can retry or close.
+            ProjectAdFacade._pInstance.ShowRewardVideo(OnRewardVideoContinue, ANALYTICS_AD_PLACEMENT, ANALYTICS_AD_LOCATION);
+        }
+    }
+
+    private void OnRewardVideoContinue(bool rewarded)
+    {
+        if (rewarded)
+        {
+            //use the spin and receive the reward
+            DailyRewardManager._pInstance.UseSpin();
+            Spin(eEventReasonNomCreate.ADS, eEventCurrencyType.ADVERT);
+        }
+        else
+        {
+            _screenIsInteractable = true;
         }
     }
 

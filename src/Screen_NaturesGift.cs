@@ -866,7 +866,27 @@ public class Screen_NaturesGift
 
 				// The screen stays locked until the ad flow finishes.
 				_screenIsInteractable = false;
+				ProjectAdFacade._pInstance.ShowRewardVideo( OnRewardVideoContinue, ANALYTICS_AD_PLACEMENT, ANALYTICS_AD_LOCATION );
 			}
+		}
+	}
+
+	/// <summary>
+	/// A watched video claims the reward picked before it, as a free claim does; a video closed
+	/// early only unlocks the screen, so the player can retry or close.
+	/// </summary>
+	private void OnRewardVideoContinue( bool rewarded )
+	{
+		_screenIsInteractable = true;
+
+		if( rewarded )
+		{
+			_claimed = true;
+
+			if( _gameObjectButtonClose != null )
+				_gameObjectButtonClose.SetActive( false );
+
+			InitialiseSelectedReward_PlayAnim();
 		}
 	}
 

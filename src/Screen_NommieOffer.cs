@@ -188,6 +188,15 @@ public class Screen_NommieOffer : ScreenBaseProject
 			}
 			return;
 		}
+		ProjectAdFacade._pInstance.ShowRewardVideo(this.OnRewardVideoContinue, ANALYTICS_AD_PLACEMENT, ANALYTICS_AD_LOCATION);
+	}
+
+	private void OnRewardVideoContinue(bool rewarded)
+	{
+		if (rewarded)
+		{
+			this.RewardPlayer(true);
+		}
 	}
 
 	private void OnNoAdClaimedPressed()
@@ -200,8 +209,8 @@ public class Screen_NommieOffer : ScreenBaseProject
 	}
 
 	/// <summary>
-	/// _awarded makes this run at most once per show, whichever of gems or the no-ad claim triggers
-	/// it.
+	/// _awarded makes this run at most once per show, whichever of gems, a watched video or the
+	/// no-ad claim triggers it.
 	/// </summary>
 	private void RewardPlayer(bool watchedAdd = true)
 	{

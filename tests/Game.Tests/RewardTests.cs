@@ -249,6 +249,33 @@ namespace Game.Tests
             Assert.StartsWith("screen: ScreenInRoom > Screen_DailyReward", Screens);
         }
 
+        [Fact]
+        public void DailyWheel_A23_TheVideoSpin_SpinsOnlyOnceTheVideoIsWatched_AClosedVideoLetsThePlayerTryAgain()
+        {
+            StartGame();
+            PlayerPrefs.SetInt("FWA_DAILY_REWARDS", 1);
+            Run("send UI ShowPopupOverlay Screen_DailyReward");
+            Engine.Run(1f);
+            var ads = TestAdNetwork.Ready();
+            WheelGivesOnly(DailyRewardManager.eRewardType.GEMS);
+            ulong gems = ControllerCurrency._pGems;
+
+            Run("send Screen_DailyReward OnBtnWatchVideo");
+            Engine.Run(1f);
+            ads.End(false);
+            Engine.Run(1f);
+            Run("send Screen_DailyReward OnBtnWatchVideo"); // the screen took the press again
+            Engine.Run(4f);
+            Assert.Equal(2, ads.VideosShown);
+            Assert.DoesNotContain("_claimButton", Run("show ClaimReward"));
+
+            ads.End(true);
+            RunUntil(() => Run("show ClaimReward").Contains("_claimButton"), 10f);
+            Run("click _claimButton");
+            Engine.Run(0.5f);
+            Assert.Equal(gems + DailyRewardManager._pInstance._pGemsSpinnerAmount, ControllerCurrency._pGems);
+        }
+
         static MergeSlot[] Slots(MergeSlot.eMergeSlotState state) => MergeManager._pInstance._pMergeSlots.Where(x => x._state == state).ToArray();
 
         /// <summary>Closes what pops up over the HUD on its own (a new creature, the tournament's results, a bundle offer) as the player would.</summary>
@@ -362,6 +389,40 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void NaturesGift_N22_TheVideoClaim_PaysOnlyOnceTheVideoIsWatched_AClosedVideoLetsThePlayerTryAgain()
+        {
+            TutorialDone();
+            PlayerPrefs.SetInt("HM", 6);
+            PlayerPrefs.SetInt("NG_NC", 1);
+            PlayerPrefs.SetInt("NG_RR", (int)NaturesGiftManager.eRewardType.GOLDEN_GIFT_LARGE);
+            PlayerPrefs.SetInt("NG_RE", 1);
+            PlayerPrefs.SetInt("FWA_NATURES_GIFT", 1);
+            StartGame();
+            CloseNews();
+            var ads = TestAdNetwork.Ready();
+
+            Run("click NaturesGiftButton");
+            Engine.Run(3f);
+            Run("send Screen_NaturesGift OnBtnSelect 1");
+            Run("send Screen_NaturesGift OnBtnClaim");
+            Engine.Run(1f);
+            ads.End(false);
+            Engine.Run(1f);
+            Run("send Screen_NaturesGift OnBtnClaim"); // the screen took the press again
+            Engine.Run(3f);
+            Assert.Equal(2, ads.VideosShown);
+            Assert.DoesNotContain("ButtonCollect [button]", Run("show Screen_NaturesGift"));
+
+            ads.End(true);
+            Engine.Run(3f);
+            Run("send Screen_NaturesGift OnBtnCollect");
+            Engine.Run(2f);
+            Assert.Equal("screen: ScreenInRoom", Screens);
+            Assert.Equal(4, Gifts(MergeSlot.eGiftType.PREMIUM));
+            Assert.Equal(2, NaturesGiftManager._pInstance._pNumClaims);
+        }
+
+        [Fact]
         public void GoldenFruit_N23_PipsForGems_PayTheirPrizesAtOneThreeAndFivePips_ThenTheBoostRunsDownWhileAway()
         {
             Preset(0, MergeSlot.eMergeSlotState.INPLAY, 5);
@@ -455,6 +516,37 @@ namespace Game.Tests
             var given = MergeManager._pInstance._pMergeSlots.Where(s => s._state == MergeSlot.eMergeSlotState.GIFT && s._monsterIndex == 4).ToArray();
             Assert.Single(given);
             Assert.Equal(MergeSlot.eGiftType.MEGA, given[0]._pGiftType);
+        }
+
+        [Fact]
+        public void CreatureOffer_N26_TheVideo_GivesTheCreatureOnlyOnceTheVideoIsWatched()
+        {
+            foreach (var feature in new[] { eFeature.SHOP_OPEN, eFeature.SHOP_NOM_TAB, eFeature.SHOP_PURCHASE, eFeature.SHOP_CLOSE })
+                GameFeaturePermissions.SetPermission(feature, true);
+            PlayerPrefs.SetInt("HM", 6);
+            PlayerPrefs.SetInt("FMSH2", 7); // the shop tutorial done
+            StartGame();
+            var ads = TestAdNetwork.Ready();
+            ulong gems = ControllerCurrency._pGems;
+            Run("click ShopButton");
+            Engine.Run(1f);
+
+            Run("send ShopSlot_4 BtnOnPurchase");
+            Engine.Run(1f);
+            Run("send Screen_NommieOffer AdGiftClicked");
+            Engine.Run(1f);
+            Assert.Equal(1, ads.VideosShown);
+            Assert.Equal("screen: ScreenInRoom > ScreenShop > Screen_NommieOffer", Screens);
+
+            ads.End(true);
+            Engine.Run(1f);
+            Assert.Equal("screen: ScreenInRoom > ScreenShop > Screen_NommieCollect", Screens);
+            Run("send Screen_NommieCollect OnCollectPressed");
+            Engine.Run(1f);
+            Run("click ShopCloseButton");
+            Engine.Run(1f);
+            Assert.Equal(gems, ControllerCurrency._pGems);
+            Assert.Single(MergeManager._pInstance._pMergeSlots, s => s._state == MergeSlot.eMergeSlotState.GIFT && s._monsterIndex == 4);
         }
 
         /// <summary>A player with that many coins, in the creature shop's upgrades tab.</summary>
