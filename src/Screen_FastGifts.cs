@@ -299,9 +299,20 @@ public class Screen_FastGifts : ScreenBaseProject
                     
                 }
 
-                // Input stays blocked while the ad plays; nothing in this class sets it back to
-                // true, so the reward call or the close has to come from elsewhere.
+                // Input stays blocked while the ad plays; the video's answer unlocks it, so a
+                // video closed early lets the player try again or close.
                 _screenIsInteractable = false;
+                ProjectAdFacade._pInstance.ShowRewardVideo(OnRewardVideoContinue, ANALYTICS_AD_PLACEMENT, ANALYTICS_AD_LOCATION);
+            }
+        }
+
+        private void OnRewardVideoContinue(bool rewarded)
+        {
+            _screenIsInteractable = true;
+
+            if (rewarded)
+            {
+                RewardPlayerFastFreeGifts();
             }
         }
 

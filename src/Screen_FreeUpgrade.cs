@@ -776,9 +776,25 @@ public class Screen_FreeUpgrade : ScreenBaseProject {
                         }
                     }
                 }
+                else
+                {
+                    // The upgrade waits for the video; one closed early unlocks the screen so the
+                    // player can retry or close.
+                    ProjectAdFacade._pInstance.ShowRewardVideo(OnRewardVideoContinue, ANALYTICS_AD_PLACEMENT, ANALYTICS_AD_LOCATION);
+                }
             }
 		}
 	}
+
+    void OnRewardVideoContinue(bool rewarded)
+    {
+        _screenIsInteractable = true;
+
+        if (rewarded)
+        {
+            DoUpgrade(_upgradeNommieLevel);
+        }
+    }
 
     public void BtnOnGems()
 	{

@@ -23,7 +23,7 @@ public class Screen_NommieChoice : ScreenBaseProject
     private static Screen_NommieChoice _instance = null;
     /// <summary>
     /// Static so other code can ask whether a video ad was started from this popup. It is set when
-    /// the watch request goes through and cleared on each show.
+    /// the watch request goes through and cleared when the video answers and on each show.
     /// </summary>
     private static bool _isAdShowing = false;
 
@@ -445,6 +445,33 @@ public class Screen_NommieChoice : ScreenBaseProject
 
             _isWatchingAd = true;
             _isAdShowing = true;
+
+            // The large reward waits for the video; one closed early unlocks the buttons again.
+            ProjectAdFacade._pInstance.ShowRewardVideo(OnRewardVideoContinue, ANALYTICS_AD_PLACEMENT, ANALYTICS_AD_LOCATION);
+        }
+    }
+
+    void OnRewardVideoContinue(bool rewarded)
+    {
+        _isAdShowing = false;
+
+        if (rewarded == true)
+        {
+            _largeReward = true;
+
+            RewardPlayer(true);
+        }
+        else
+        {
+            if (_nonAdButtons != null)
+            {
+                for (int i = 0; i < _nonAdButtons.Length; i++)
+                {
+                    _nonAdButtons[i].interactable = true;
+                }
+            }
+
+            _isWatchingAd = false;
         }
     }
 

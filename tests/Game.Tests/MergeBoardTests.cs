@@ -141,6 +141,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FastGifts_A4_N21_TheVideo_SpeedsTheGiftsOnlyOnceWatched_AClosedVideoLetsThePlayerTryAgain()
+        {
+            PlayerPrefs.SetInt("FWA_FAST_GIFTS", 1); // the tutorial's free gift used before
+            StartFast();
+            var ads = TestAdNetwork.Ready();
+            Run("click FastGiftsButton");
+            Engine.Run(2f);
+
+            Run("send Screen_FastGifts ActivateDoubleRewardTimer");
+            Engine.Run(1f);
+            Assert.Equal(1, ads.VideosShown);
+            Assert.False(Board._rewardDoubleAds);
+            ads.End(false);
+            Engine.Run(1f);
+            Assert.False(Board._rewardDoubleAds);
+
+            Run("send Screen_FastGifts ActivateDoubleRewardTimer");
+            ads.End(true);
+            Engine.Run(1f);
+            Assert.Equal(2, ads.VideosShown);
+            Assert.True(Board._rewardDoubleAds);
+        }
+
+        [Fact]
         public void DragToField_A5_TheCreatureWalksOnTheField_ATapCallsItBack()
         {
             Preset(0, State.FULL, 3);
@@ -331,6 +355,41 @@ namespace Game.Tests
             Run("send Screen_FreeUpgrade BtnOnVideo");
             Assert.Equal(coins - cost, ControllerCurrency._pCoins, 6);
 
+            Run("send Screen_FreeUpgrade OnCollectPressed");
+            Engine.Run(2f);
+            Run("click ShopCloseButton");
+            Engine.Run(1f);
+            Assert.Equal(4 - 3, Assert.Single(Gifts)._monsterIndex);
+        }
+
+        [Fact]
+        public void FreeUpgrade_A9_N12_TheVideo_UpgradesOnlyOnceWatched_AClosedVideoLetsThePlayerTryAgain()
+        {
+            GrantShop();
+            PlayerPrefs.SetInt("HM", 4);
+            PlayerPrefs.SetInt("FMSH2", 7); // the shop tutorial done
+            PlayerPrefs.SetInt("CP", 4); // four coin purchases since the last offer
+            PlayerPrefs.SetInt("FWA_UPGRADE_NOMMIE", 1); // the ads tutorial's free video used before
+            StartFast();
+            var ads = TestAdNetwork.Ready();
+            Run("click ShopButton");
+            Engine.Run(1f);
+            Run("send ShopSlot_0 BtnOnPurchase");
+            Engine.Run(2f);
+
+            Run("send Screen_FreeUpgrade BtnOnVideo");
+            Engine.Run(1f);
+            Assert.Equal(1, ads.VideosShown);
+            ads.End(false);
+            Engine.Run(1f);
+            Assert.DoesNotContain("_gameObjectCollectButton", Run("show Screen_FreeUpgrade"));
+
+            Run("send Screen_FreeUpgrade BtnOnVideo");
+            double coins = ControllerCurrency._pCoins, cost = Board.GetPurchaseCost(0);
+            ads.End(true);
+            Assert.Equal(2, ads.VideosShown);
+            Assert.Equal(coins - cost, ControllerCurrency._pCoins, 6);
+            Assert.Contains("_gameObjectCollectButton", Run("show Screen_FreeUpgrade"));
             Run("send Screen_FreeUpgrade OnCollectPressed");
             Engine.Run(2f);
             Run("click ShopCloseButton");

@@ -427,6 +427,37 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TimedGift_N25_TheVideoGivesTheLargeCreatureOnlyOnceWatched_AClosedVideoLetsThePlayerChooseAgain()
+        {
+            PlayerPrefs.SetInt("HM", 5);
+            PlayerPrefs.SetInt("FWA_AD_PRESENT", 1);
+            StartGame();
+            var ads = TestAdNetwork.Ready();
+            MergeManager._pInstance._pGiftAdCounter = 0f;
+            Engine.Step();
+            Run("tap \"" + Assert.Single(GiftsOf(MergeSlot.eGiftType.AD)).name + "\"");
+            Engine.Run(1f);
+
+            Run("send Screen_NommieChoice OnVideoAdPressed");
+            Engine.Run(1f);
+            Assert.Equal(1, ads.VideosShown);
+            ads.End(false);
+            Engine.Run(1f);
+            Assert.Equal("screen: ScreenInRoom > Screen_NommieChoice", Screens);
+            Assert.Contains("ButtonChoice0 [button]", Run("show Screen_NommieChoice")); // the free creature's choice unlocked again
+
+            Run("send Screen_NommieChoice OnVideoAdPressed");
+            Assert.Equal("screen: ScreenInRoom > Screen_NommieChoice", Screens);
+            ads.End(true);
+            Engine.Run(1f);
+            Assert.Equal(2, ads.VideosShown);
+            Run("send Screen_NommieCollect OnCollectPressed");
+            Engine.Run(1f);
+            Assert.Equal("screen: ScreenInRoom", Screens);
+            Assert.Equal(new[] { 4 }, GiftsOf(MergeSlot.eGiftType.PURCHASED).Select(s => s._monsterIndex));
+        }
+
+        [Fact]
         public void CreatureOffer_N26_TheShopsVideoRowOffersItsCreature_PaidWithGems_TheCollectGivesItOnce()
         {
             foreach (var feature in new[] { eFeature.SHOP_OPEN, eFeature.SHOP_NOM_TAB, eFeature.SHOP_PURCHASE, eFeature.SHOP_CLOSE })
