@@ -938,6 +938,25 @@ public class ScreenHatchery : ScreenBaseProject
         // Blocks further input until the next Update recomputes interactability from the panel
         // alphas.
         _interactable = false;
+
+        ProjectAdFacade._pInstance.ShowRewardVideo(OnRewardVideoHatchContinue, ANALYTICS_AD_PLACEMENT_HATCH, ANALYTICS_AD_LOCATION);
+    }
+
+    //----------------------------------------------------------------------------------------------------
+    void OnRewardVideoHatchContinue(bool rewarded)
+    {
+        if (rewarded)
+        {
+            _limitedAdPipsHatchEgg.OnAdWatched();
+
+            GetValidatedEgg().Hatch();
+
+            _panelFadeDelay = PlayButtonAnimation(_animBtnHatchFromAd);
+
+            SwitchPanel(Hatchery.NestCarousel._pInstance._pSelectedNest);
+
+            _OnBtnHatchEggPressed?.Invoke();
+        }
     }
 
     //----------------------------------------------------------------------------------------------------
@@ -1036,6 +1055,8 @@ public class ScreenHatchery : ScreenBaseProject
             }
 
             _interactable = false;
+
+            ProjectAdFacade._pInstance.ShowRewardVideo(OnRewardVideoCreateEggContinue, ANALYTICS_AD_PLACEMENT_BUY, ANALYTICS_AD_LOCATION);
         }
         else
         {
@@ -1047,6 +1068,17 @@ public class ScreenHatchery : ScreenBaseProject
                     ControllerCurrency.DustsRemove((ulong)GameData._pInstance._pDustCostEggStandard, eEventReasonCurrencySoftSpend.EGG_CREATE);
                 }
             }
+        }
+    }
+
+    //----------------------------------------------------------------------------------------------------
+    void OnRewardVideoCreateEggContinue(bool rewarded)
+    {
+        if (rewarded)
+        {
+            _limitedAdPipsBuyEgg.OnAdWatched();
+
+            CreateEgg();
         }
     }
 

@@ -475,6 +475,26 @@ public class Screen_Chest : ScreenBaseProject
         }
         
         _isAdShowing = true;
+
+        ProjectAdFacade._pInstance.ShowRewardVideo(OnRewardVideoContinue, ANALYTICS_AD_PLACEMENT, ANALYTICS_AD_LOCATION);
+    }
+
+    private void OnRewardVideoContinue(bool rewarded)
+    {
+        if (_nonAdButtons != null)
+        {
+            for (int a = 0; a < _nonAdButtons.Length; ++a)
+            {
+                _nonAdButtons[a].interactable = true;
+            }
+        }
+
+        _isAdShowing = false;
+
+        if (rewarded)
+        {
+            TurnOnCollectElements();
+        }
     }
     
     public void OnGemsPressed()

@@ -691,6 +691,19 @@ public class Screen_ChestNothingFree : ScreenBaseProject
             _screenIsInteractable = false;
 
             _isAdShowing = true;
+
+            ProjectAdFacade._pInstance.ShowRewardVideo( OnRewardVideoContinue, ANALYTICS_AD_PLACEMENT, ANALYTICS_AD_LOCATION );
+        }
+    }
+
+    private void OnRewardVideoContinue( bool rewarded )
+    {
+        _isAdShowing = false;
+        _screenIsInteractable = true;
+
+        if( rewarded )
+        {
+            SwitchToCollect();
         }
     }
 

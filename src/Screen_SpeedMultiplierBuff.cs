@@ -349,9 +349,18 @@ public class Screen_SpeedMultiplierBuff : ScreenBaseProject
                 return;
             }   
         }
-        // Input stays locked after a normal ad request. Nothing shown here clears it except
-        // OnClaimedReward, OnNoAdClaimedPressed or the next OnShowScreen.
+        // Input stays locked while the video plays; OnRewardVideoContinue unlocks it, paying the
+        // boost once the video is watched.
         _screenIsInteractable = false;
+        ProjectAdFacade._pInstance.ShowRewardVideo(OnRewardVideoContinue, ANALYTICS_AD_PLACEMENT, ANALYTICS_AD_LOCATION);
+    }
+
+    void OnRewardVideoContinue(bool rewarded)
+    {
+        if (rewarded)
+            SpeedBoostController.AddToDuration(-1, eEventReasonNomCreate.ADS, eEventCurrencyType.ADVERT);
+
+        _screenIsInteractable = true;
     }
 
 	/// <summary>

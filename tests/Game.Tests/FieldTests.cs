@@ -181,6 +181,38 @@ namespace Game.Tests
         };
 
         [Fact]
+        public void FloatingChest_A16_N19_TheVideoWinsTheLargeRewardOnlyOnceWatched_AClosedVideoLetsThePlayerTryAgain()
+        {
+            PlayerPrefs.SetInt("GFP_" + eFeature.FLOATING_CHEST, 1);
+            PlayerPrefs.SetInt("FMFC2", 6);
+            PlayerPrefs.SetInt("FWA_" + FtueWatchAds.eVideoAdLocation.TREASURE_CHEST, 1);
+            StartToGame();
+            Engine.RealTime = false;
+            var ads = TestAdNetwork.Ready();
+            RunUntil(() => TreasureChestController._pChestActive, 40f);
+            var reward = TreasureChestController._currentReward;
+            Run("tap TreasureChest");
+
+            Run("send Screen_Chest OnVideoAdPressed");
+            Engine.Run(1f);
+            Assert.Equal(1, ads.VideosShown);
+            ads.End(false);
+            Engine.Run(1f);
+            string chest = Run("show Screen_Chest");
+            Assert.DoesNotContain("CollectElements", chest); // the large reward is not won
+            Assert.DoesNotContain("ButtonCollect [button, not interactable]", chest);
+
+            Run("send Screen_Chest OnVideoAdPressed");
+            ads.End(true);
+            Engine.Run(1f);
+            Assert.Equal(2, ads.VideosShown);
+            Assert.Contains("CollectElements", Run("show Screen_Chest"));
+            double held = Held(reward);
+            Run("send Screen_Chest OnCollectPressed");
+            Assert.Equal(held + GameData._pInstance.GetChestRewardValue(reward, true), Held(reward));
+        }
+
+        [Fact]
         public void Totem_N9_PaysTheGoldItFilledWith()
         {
             PlayerPrefs.SetInt("CTA", 1); // the gold statue was bought, and last emptied 65 minutes ago

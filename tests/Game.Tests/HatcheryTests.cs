@@ -241,6 +241,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HatchFromAd_A34_TheVideoHatchesTheEggOnlyOnceWatched_AClosedVideoLetsThePlayerTryAgain()
+        {
+            StartAt("HATCHERY", "ScreenHatchery");
+            Egg egg = CreateEggFromDust();
+            var ads = TestAdNetwork.Ready();
+
+            Run("send ScreenHatchery OnBtnHatchFromAd");
+            Run("wait 1");
+            Assert.Equal(1, ads.VideosShown);
+            ads.End(false);
+            Run("wait 1");
+            Assert.Equal(Egg.eState.BROODING, egg._pState);
+
+            Run("send ScreenHatchery OnBtnHatchFromAd");
+            ads.End(true);
+            Run("wait 1");
+            Assert.Equal(2, ads.VideosShown);
+            Assert.Equal(Egg.eState.HATCHED, egg._pState);
+            Assert.True(Shown("PanelHatched"));
+        }
+
+        [Fact]
         public void TimeAway_A34_TheHatchTimerRunsOnWithNurturedSecondsCountingTwice()
         {
             StartAt("HATCHERY", "ScreenHatchery");

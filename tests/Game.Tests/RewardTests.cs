@@ -399,6 +399,31 @@ namespace Game.Tests
             Assert.False(SpeedBoostController.IsPrizeClaimed(Screen_SpeedMultiplierBuff.eRewardType.LARGE));
         }
 
+        [Fact]
+        public void GoldenFruit_N23_TheVideoPaysAPipOnlyOnceWatched_AClosedVideoLetsThePlayerTryAgain()
+        {
+            Preset(0, MergeSlot.eMergeSlotState.INPLAY, 5);
+            PlayerPrefs.SetInt("FWA_SPEED_BOOST", 1);
+            StartGame();
+            var ads = TestAdNetwork.Ready();
+            Run("click SpeedButton");
+            Engine.Run(1f);
+
+            Run("send Screen_SpeedMultiplierBuff OnVideoAdPressed");
+            Engine.Run(1f);
+            Assert.Equal(1, ads.VideosShown);
+            Assert.Equal(0, SpeedBoostController._pSpeedBoostDuration);
+            ads.End(false);
+            Engine.Run(1f);
+            Assert.Equal(0, SpeedBoostController._pSpeedBoostDuration);
+
+            Run("send Screen_SpeedMultiplierBuff OnVideoAdPressed");
+            ads.End(true);
+            Engine.Run(1f);
+            Assert.Equal(2, ads.VideosShown);
+            Assert.InRange(SpeedBoostController._pSpeedBoostDuration, 290, 300);
+        }
+
         static MergeSlot[] GiftsOf(MergeSlot.eGiftType type) => MergeManager._pInstance._pMergeSlots.Where(s => s._state == MergeSlot.eMergeSlotState.GIFT && s._pGiftType == type).ToArray();
 
         [Fact]
